@@ -310,7 +310,7 @@ namespace VALSALOR.Tools.ProcessMonitoring {
 
             DateTime waitForReturnOnExit_lp = DateTime.Now.AddSeconds(clArgs.waitForReturnOnExitSeconds);
             do {
-              if(System.Console.KeyAvailable == true) {
+              if(!System.Console.IsInputRedirected && System.Console.KeyAvailable == true) {
                 break;
               }
               System.Threading.Thread.Sleep(10);
@@ -371,7 +371,7 @@ namespace VALSALOR.Tools.ProcessMonitoring {
     /// blocks, because KeyAvailable is checked first.
     /// </summary>
     private static void ProcessMonitorProcessMonitoringLoop(object sender, ProcessLocation.ProcessMonitoringLoopEventArgs e) {
-      if(Console.KeyAvailable) {
+      if(!Console.IsInputRedirected && Console.KeyAvailable) {
 
         ConsoleKeyInfo keyPressed = Console.ReadKey(true);
 

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Catel.Windows.Interactivity;
 using GongSolutions.Wpf.DragDrop;
+using DragDrop = GongSolutions.Wpf.DragDrop.DragDrop;
 
 namespace JFPropertyEditor.Wpf;
 

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.ComponentModel;
-using Infragistics.Controls.Internal;
 
 
 namespace Infragistics.Controls.Description

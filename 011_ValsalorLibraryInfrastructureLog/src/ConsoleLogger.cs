@@ -1,6 +1,5 @@
 using System;
 
-using Valsalor.Library.Infrastructure.Logging.Interface;
 
 namespace Valsalor.Library.Infrastructure.Logging
 {

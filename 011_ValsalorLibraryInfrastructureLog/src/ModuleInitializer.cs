@@ -1,5 +1,3 @@
-using Valsalor.Library.Infrastructure.Logging.Interface;
-
 namespace Valsalor.Library.Infrastructure.Logging
 {
     /// <summary>
@@ -14,6 +12,7 @@ namespace Valsalor.Library.Infrastructure.Logging
         /// <summary>
         /// Initializes the module.
         /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
         public static void Initialize()
         {
             // Loggers created through LogManager after this call are NLog based; ones created

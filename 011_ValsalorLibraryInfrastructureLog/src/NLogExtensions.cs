@@ -1,6 +1,5 @@
 using JetBrains.Annotations;
 
-using Valsalor.Library.Infrastructure.Logging.Interface;
 
 namespace Valsalor.Library.Infrastructure.Logging
 {

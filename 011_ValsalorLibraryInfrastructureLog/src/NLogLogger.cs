@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 
 using JetBrains.Annotations;
 
-using Valsalor.Library.Infrastructure.Logging.Interface;
 
 using NLog;
 using NLog.Config;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 
-using Valsalor.Library.Infrastructure.Logging.Interface;
 
 using NLog;
 using NLog.Config;

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 
-using Valsalor.Library.Infrastructure.Logging.Interface;
 
 namespace Valsalor.Library.Infrastructure.Logging
 {
@@ -39,7 +38,7 @@ namespace Valsalor.Library.Infrastructure.Logging
                 // so the next shown delta counts only from the suppressed entry.
                 if (logLevel >= this.minLogLevel)
                 {
-                    Debug.WriteLine(line);
+                    System.Diagnostics.Debug.WriteLine(line);
                 }
 
                 lastLogDateTime = DateTime.Now;

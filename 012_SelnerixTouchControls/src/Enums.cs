@@ -29,7 +29,13 @@ namespace Selnerix.TouchControls
         Close,
         Cancel,
         Yes,
-        No
+        No,
+
+        // Other spellings of the same buttons: OK is Ok; Button1 and Button3 number the buttons of this list
+        // (Custom is 0), i.e. Ok and Cancel.
+        OK = Ok,
+        Button1 = Ok,
+        Button3 = Cancel,
     }
 
     public enum MessageDialogDefaultButtons
@@ -39,7 +45,14 @@ namespace Selnerix.TouchControls
         Close,
         OkCancel,
         YesNo,
-        YesNoCancel
+        YesNoCancel,
+
+        // Other spellings of the same sets. Cancel is the one dismissing button like Close, so Cancel | Ok gives
+        // OkCancel.
+        OK = Ok,
+        OKOnly = Ok,
+        OKCancel = OkCancel,
+        Cancel = Close,
     }
 
     public enum MessageType

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
@@ -12,7 +13,7 @@ namespace Selnerix.TouchControls
     /// <summary>
     /// Conveys a set inline elements per name for usage in popup messages.
     /// </summary>
-    public class MessageInlineElements
+    public class MessageInlineElements : IEnumerable
     {
         /* PUBLIC */
         /* PUBLIC - Methods */
@@ -101,6 +102,12 @@ namespace Selnerix.TouchControls
             };
             this.Add(elementName, checkbox);
             return checkbox;
+        }
+
+        // Enumerates the registered (name, element) pairs; lets callers fill the set with a collection initializer.
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return elements.GetEnumerator();
         }
 
         /* PRIVATE */

@@ -14,7 +14,6 @@ using Grpc.Core;
 using Grpc.Net.Client;
 
 using Valsalor.Library.Infrastructure.Commandline;
-using Valsalor.Library.Infrastructure.Commandline.Arguments;
 using Valsalor.Library.Extensions.Core;
 
 using VALSALOR.Tools;
@@ -24,7 +23,6 @@ using PLMPerformanceAnalytics.Data;
 using Rpc = PLMPerformanceAnalytics.Rpc.ServerConfigurationService;
 using PLMPerformanceAnalytics.Model;
 using Selnerix.TouchControls;
-using InfoSys.TouchControls;
 using PLMPerformanceAnalytics.Rpc.ServerConfigurationService;
 
 

@@ -72,9 +72,9 @@ namespace PLMPerformanceAnalytics
             // Cancel is only the starting value; both branches overwrite it.
             MessageDialogDefaultButton result = MessageDialogDefaultButton.Cancel;
             if (useAsync)
-                result = await dialog.ShowDialogAsync(caption, text, messageHeaderBrushes, defaultButtons: buttons, defaultButton: defaultButton);
+                result = await dialog.ShowDialogAsync(caption, text, messageHeaderBrushes, defaultButtons: buttons, defaultSelectedButton: defaultButton);
             else
-                result = dialog.ShowDialog(caption, text, messageHeaderBrushes, defaultButtons: buttons, defaultButton: defaultButton);
+                result = dialog.ShowDialog(caption, text, messageHeaderBrushes, defaultButtons: buttons, defaultSelectedButton: defaultButton);
             // Focus is restored only if an element had keyboard focus before the dialog opened.
             if (startingFocusedElement is not null)
                 Keyboard.Focus(startingFocusedElement);

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Windows.Data;
 using Valsalor.Library.Extensions.Core;
-using PLMPerformanceAnalytics.Data.All;
+using static PLMPerformanceAnalytics.Data.All;
 using PLMPerformanceAnalytics.Model;
 using PLMPerformanceAnalytics.Model.Configuration;
 

@@ -8,6 +8,8 @@ namespace PLMPerformanceAnalytics.Data
     {
         public struct AggregatedValues
         {
+            public AggregatedValues() { }
+
             public float AverageValue { readonly get; internal set; } = float.NaN;
             public float MinimumValue { readonly get; internal set; } = float.NaN;
             public float MaximumValue { readonly get; internal set; } = float.NaN;

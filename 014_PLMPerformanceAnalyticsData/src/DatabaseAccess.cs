@@ -5,8 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Dapper;
-using Valsalor.InfoSys.Common;
-using PLMPerformanceAnalytics.Data.Extensions;
 using PLMPerformanceAnalytics.Model;
 using Microsoft.Data.SqlClient;
 

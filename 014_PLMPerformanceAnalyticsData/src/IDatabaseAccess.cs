@@ -22,7 +22,7 @@ public interface IDatabaseAccess
 
     Task<int> Execute(string sql, object param, DatabaseAccessOptions? databaseAccessOptions = null);
 
-    Task<ICollection<T>> Query<T>(string sql, object param, DatabaseAccessOptions? databaseAccessOptions = null);
+    Task<ICollection<T>> Query<T>(string sql, object param = null, DatabaseAccessOptions? databaseAccessOptions = null);
 
     Task<T?> QueryFirstOrDefault<T>(string sql, object param, DatabaseAccessOptions? databaseAccessOptions = null);
 

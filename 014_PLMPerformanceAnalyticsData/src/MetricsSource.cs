@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using PLMPerformanceAnalytics.Model.Configuration;
 using PLMPerformanceAnalytics.Model.Data;
-using PLMPerformanceAnalytics.Model.View;
 
 namespace PLMPerformanceAnalytics.Data
 {

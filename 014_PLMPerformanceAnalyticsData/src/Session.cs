@@ -122,7 +122,7 @@ namespace PLMPerformanceAnalytics.Data
 
             using Context context = GetContext(connectionOptions);
 
-            if (!context.TryDatabaseConnection(throwOnError: false))
+            if (!context.TryDatabaseConnection(throwOnFailure: false))
                 return;
 
             DatabaseSchemaVersionException databaseSchemaVersionException = new(context.GetPpaDatabaseVersion());

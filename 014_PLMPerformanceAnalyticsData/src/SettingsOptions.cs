@@ -1,6 +1,4 @@
 using System.Data;
-using Valsalor.InfoSys.Common.Hosting;
-using Valsalor.InfoSys.Common.Timekeeping;
 using PLMPerformanceAnalytics.Model;
 using PLMPerformanceAnalytics.Model.Configuration;
 

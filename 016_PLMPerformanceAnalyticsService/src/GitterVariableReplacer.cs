@@ -111,8 +111,8 @@ public partial class GitterVariableReplacer
 		// name.
 		var dbProvider = siteDefinition.DbProvider switch
         {
-            DBProvider_enum.DBProvider_enum_ORACLE => "System.Data.OracleClient",
-            DBProvider_enum.DBProvider_enum_SQLSERVER => "System.Data.SqlClient",
+            DBProvider_enum.OracleClient => "System.Data.OracleClient",
+            DBProvider_enum.SqlClient => "System.Data.SqlClient",
             _ => siteDefinition.DbProvider.ToString(),
         };
 

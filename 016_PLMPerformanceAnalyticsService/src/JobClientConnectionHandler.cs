@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using VALSALOR.PlmJobManager.JobServer.ClientCommunication;
 using VALSALOR.Tools;
-using JobManagerContract.ClientCommunication;
 using JobManagerContract.MeasureJobResults;
 using Microsoft.AspNetCore.Connections;
 using Microsoft.AspNetCore.Http.Features;
@@ -19,18 +18,7 @@ using NLog;
 using NLog.Web;
 using PLMPerformanceAnalytics.Data;
 using PLMPerformanceAnalytics.Model.Configuration;
-using PLMPerformanceAnalytics.Model.Configuration.MailNotification;
 using PLMPerformanceAnalytics.Model.Data;
-using PLMPerformanceAnalytics.Model.Data.Grouping;
-using PLMPerformanceAnalytics.Model.Defaults;
-using PLMPerformanceAnalytics.Model.Logic.MailNotification;
-using PLMPerformanceAnalytics.Model.Shared;
-using PLMPerformanceAnalytics.Resources.Translation;
-using PLMPerformanceAnalytics.Service.Transfer;
-using JobFile = PLMPerformanceAnalytics.Model.Data.JobFile;
-using JobHostInfo = PLMPerformanceAnalytics.Model.Data.JobHostInfo;
-using SequenceType = PLMPerformanceAnalytics.Model.Data.SequenceType;
-using Status = PLMPerformanceAnalytics.Model.Configuration.PlmJobStatusNative;
 using PLMPerformanceAnalytics.Rpc;
 using  PLMPerformanceAnalytics.Rpc.ServerStatusService;
 using Microsoft.Extensions.Configuration;
@@ -40,7 +28,6 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Primitives;
 using System.Runtime.InteropServices;
-using PLMPerformanceAnalytics.Service.EventMessages;
 
 namespace PLMPerformanceAnalytics.Service;
 
@@ -48,7 +35,7 @@ internal class JobClientConnectionHandler
 {
     private readonly VALSALOR.PlmJobManager.JobServer.ClientCommunication.SendAndReceive_cls sendAndReceive;
     private readonly System.Net.EndPoint jobClientRemoteEndPoint;
-    private readonly Microsoft.AspNetCore.Connections.ConnectionContext connectionContext;
+    private readonly ConnectionContext connectionContext;
     private readonly PLMPerformanceAnalytics.Data.IContext context;
     private readonly System.IServiceProvider serviceProvider;
     private readonly Microsoft.Extensions.Logging.ILogger<JobClientConnectionHandler> logger;
@@ -56,7 +43,7 @@ internal class JobClientConnectionHandler
     private readonly IServerProvidedResources serverProvidedResources;
     private string messagePrefix;
 
-    public JobClientConnectionHandler(VALSALOR.PlmJobManager.JobServer.ClientCommunication.SendAndReceive_cls sendAndReceive, System.Net.EndPoint jobClientRemoteEndPoint, Microsoft.AspNetCore.Connections.ConnectionContext connectionContext, PLMPerformanceAnalytics.Data.IContext context, System.IServiceProvider serviceProvider, Microsoft.Extensions.Logging.ILogger<JobClientConnectionHandler> logger, Valsalor.InfoSys.IInfoSys infoSys, IServerProvidedResources serverProvidedResources)
+    public JobClientConnectionHandler(VALSALOR.PlmJobManager.JobServer.ClientCommunication.SendAndReceive_cls sendAndReceive, System.Net.EndPoint jobClientRemoteEndPoint, ConnectionContext connectionContext, PLMPerformanceAnalytics.Data.IContext context, System.IServiceProvider serviceProvider, Microsoft.Extensions.Logging.ILogger<JobClientConnectionHandler> logger, Valsalor.InfoSys.IInfoSys infoSys, IServerProvidedResources serverProvidedResources)
     {
         this.sendAndReceive = sendAndReceive;
         this.jobClientRemoteEndPoint = jobClientRemoteEndPoint;
@@ -94,9 +81,9 @@ internal class JobClientConnectionHandler
                 continue;
             }
 
-            status.CurrentInformation = "Got HostInfo ";
             this.logger.LogInformation("{MessagePrefix}HostInfo: {TransportHostInfo}", this.MessagePrefix, hostInfo);
             var jobClient = await this.GetOrCreateJobClient(hostInfo);
+            JobServerService.UpdateHostInfos(jobClient, hostInfo);
             this.logger.LogInformation("{MessagePrefix}JobClient added or updated.", this.MessagePrefix);
 
             // Resources are checked after the client record is stored, so a failed resource

@@ -259,7 +259,7 @@ internal class JobGenerator
     var lastJobExecutionStartTimestamp = await this._context.Settings.Get(
         "LastJobExecutionStartTimestamp",
         settingsOptions,
-        defaultIfNotExists: VALSALOR.Tools.JF_ToolsFile.JF_DateReset
+        defaultResult: VALSALOR.Tools.JF_ToolsFile.JF_DateReset
         );
 
     if (serialExecutionGroupInfo.IsSecondaryMetricSerie(metricSerie) && !string.IsNullOrWhiteSpace(metricSerie.MeasurementJobSchedule))

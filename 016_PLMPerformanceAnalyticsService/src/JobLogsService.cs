@@ -1,28 +1,11 @@
-using CompressionLibrary.SevenZip.SevenZipSharpConnection;
 using Grpc.Core;
-using Valsalor.CSharp.Library.DebugTools;
-using Valsalor.CSharp.Library.IOTools;
-using Valsalor.CSharp.Library.Licensing.Protection;
-using Valsalor.CSharp.Library.Systems.Windows;
-using Valsalor.CSharp.Library.Tools;
-using Valsalor.CSharp.Library.Tools.CLI;
-using Valsalor.CSharp.Library.Tools.Debugger;
-using Valsalor.InfoSys.Common.Implementation;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using NLog.Extensions.Logging;
 using PLMPerformanceAnalytics.Data;
 using PLMPerformanceAnalytics.Model.Data;
-using PLMPerformanceAnalytics.Model.Views.Service;
-using PLMPerformanceAnalytics.Model.Views.Service.AppSettings;
-using PLMPerformanceAnalytics.Model.Views.Service.Connectors;
-using PLMPerformanceAnalytics.Model.Views.Service.Debug;
-using PLMPerformanceAnalytics.MonitoringAPI.MonitoringAPIConnection;
 using PLMPerformanceAnalytics.Rpc.JobLogsService;
-using PLMPerformanceAnalytics.Service.Connectors.HostMachine;
-using PLMPerformanceAnalytics.Service.Contracts;
-using PLMPerformanceAnalytics.Service.LogsMonitoring;
 
 namespace PLMPerformanceAnalytics.Service;
 

@@ -53,11 +53,11 @@ internal class JobServerService : BackgroundService
 		});
 	}
 
-	public static ServerStatusService.GetStatusResponse GetStatus()
+	public static Rpc.ServerStatusService.GetStatusResponse GetStatus()
 	{
 		if (Instance == null)
 		{
-			return new ServerStatusService.GetStatusResponse
+			return new Rpc.ServerStatusService.GetStatusResponse
 			{
 				CurrentStatus = Status.Stop
 			};
@@ -74,7 +74,7 @@ internal class JobServerService : BackgroundService
 		var waitingJobsCount = hostInfos.Sum(x => x.hostInfo.WaitingForExecutionJobsCurrent.Length);
 		var staleJobsCount = staleJobClientHostInfos.Sum(x => x.hostInfo.ExecutingJobsCurrent.Length + x.hostInfo.WaitingForExecutionJobsCurrent.Length);
 
-		var getStatusResponse = new ServerStatusService.GetStatusResponse
+		var getStatusResponse = new Rpc.ServerStatusService.GetStatusResponse
 		{
 			RequestedStatus = Instance.RequestedStatus,
 			CurrentStatus = Instance.CurrentStatus,
@@ -87,13 +87,15 @@ internal class JobServerService : BackgroundService
 		return getStatusResponse;
 	}
 
-	public static void SetStatus(ServerStatusService.Status newStatus)
+	public static void SetStatus(Status newStatus)
 	{
 		if (Instance == null)
 		{
 			return;
 		}
 
+		// The client's Pause stops the listener like Stop; ReceiveAndSend resumes it.
+		if (newStatus == Status.Pause) newStatus = Status.Stop;
 		Instance.RequestedStatus = newStatus;
 		Instance.logger.LogInformation("Service is switching to {newStatus} mode... ", newStatus);
 		switch (newStatus)

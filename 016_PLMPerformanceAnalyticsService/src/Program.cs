@@ -114,6 +114,8 @@ internal class Program
         ApplicationPaths.Current.InitializeFromConfiguration(builder.Configuration);
 
         await Console.Out.WriteAsync("web server... ");
+        // The named pipe exists on Windows only; everywhere the TCP endpoint of appsettings.json (Kestrel:Endpoints) serves.
+        if (OperatingSystem.IsWindows())
         builder.WebHost.UseNamedPipes(pipeOptions =>
         {
             // Setting this to false lets accounts other than the one running the service connect;
@@ -174,6 +176,7 @@ internal class Program
             pipeOptions.PipeSecurity = pipeSecurity;
         });
 
+        if (OperatingSystem.IsWindows())
         builder.WebHost.ConfigureKestrel((context, serverOptions) =>
         {
             // gRPC needs HTTP/2, so the pipe endpoint accepts nothing else; HTTP/1.1 clients

@@ -1,4 +1,3 @@
-using PLMPerformanceAnalytics.Interfaces;
 using SevenZip;
 using Valsalor.InfoSys;
 using Valsalor.Library.Extensions.Core;

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Windows.Data;
-using Catel.Logging;
 
 namespace PLMPerformanceAnalytics.ValueConverters;
 

@@ -13,32 +13,14 @@ using System.Windows;
 using System.Windows.Data;
 using Catel.MVVM;
 using Grpc.Core;
-using Valsalor.InfoSys.Common.ProductionMetrics;
-using Valsalor.InfoSys.Common.Shared;
 using Valsalor.Library.Extensions.Core;
 using Valsalor.Library.Extensions.Wpf.Commanding;
-using Valsalor.Library.Infrastructure.Services.ClusterBrain;
-using Valsalor.PlmPerformanceAnalyticsService;
-using Valsalor.PlmPerformanceAnalyticsService.Pro4200.ServiceOp.Shared;
-using JF.PropertyGrid;
 using Selnerix.TouchControls;
 using PLMPerformanceAnalytics.Behaviors;
 using PLMPerformanceAnalytics.Data;
 using PLMPerformanceAnalytics.Model;
-using PLMPerformanceAnalytics.Model.BackgroundJobs;
-using PLMPerformanceAnalytics.Model.CTP;
-using PLMPerformanceAnalytics.Model.CTP.Comparisons;
-using PLMPerformanceAnalytics.Model.CTP.FinalAssessments;
 using PLMPerformanceAnalytics.Model.Configuration;
-using PLMPerformanceAnalytics.Model.Configuration.ScoringModel;
-using PLMPerformanceAnalytics.Model.Configuration.TransformationFormula;
 using PLMPerformanceAnalytics.ViewModels.ConfigurationViewModels;
-using PLMPerformanceAnalytics.ViewModels.CTPViewModels.Comparisons;
-using PLMPerformanceAnalytics.ViewModels.CTPViewModels.FinalAssessments;
-using PLMPerformanceAnalytics.ViewModels.CTPViewModels.FinalAssessments.ScenarioFilterProxies.CompareOptions;
-using PLMPerformanceAnalytics.ViewModels.CTPViewModels.FinalAssessments.ScenarioFilterProxies.Filters;
-using PLMPerformanceAnalytics.ViewModels.CTPViewModels.FinalAssessments.ScenarioFilterProxies.MetricSeriesOptions;
-using PLMPerformanceAnalytics.ViewModels.CTPViewModels.FinalAssessments.ScenarioFilterProxies.ScenarioFilters;
 
 namespace PLMPerformanceAnalytics.ViewModels
 {

@@ -13,7 +13,6 @@ using PLMPerformanceAnalytics.Model;
 using PLMPerformanceAnalytics.Model.Configuration;
 using PLMPerformanceAnalytics.Model.Data;
 using Valsalor.Library.Extensions.Core;
-using JFTools;
 
 namespace PLMPerformanceAnalytics.ViewModels
 {

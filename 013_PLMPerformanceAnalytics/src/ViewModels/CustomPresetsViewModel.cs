@@ -15,20 +15,8 @@ using Selnerix.TouchControls;
 using Newtonsoft.Json;
 using PLMPerformanceAnalytics.Data;
 using PLMPerformanceAnalytics.Model.Configuration;
-using PLMPerformanceAnalytics.WPF.Views;
 
 namespace PLMPerformanceAnalytics.ViewModels;
-
-public interface ICustomPresetsViewModel
-{
-    void SetSelectedPresets(IEnumerable<CustomPreset> selectedPresets);
-
-    void SavePreset(CustomPreset preset);
-    void LoadPreset(CustomPreset preset);
-    void LoadLastActivePreset();
-
-    void ExecuteCustomPresetsActionCommandRaiseCanExecuteChanged();
-}
 
 /// <summary>
 /// The first type argument is the concrete subclass itself. Its new() constraint lets the static

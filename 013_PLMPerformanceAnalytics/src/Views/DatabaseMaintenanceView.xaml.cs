@@ -3,9 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using PLMPerformanceAnalytics.Data;
 using PLMPerformanceAnalytics.ViewModels;
-using PLMPerformanceAnalytics.Windows;
 using Dapper;
-using Valsalor.Logging;
 
 namespace PLMPerformanceAnalytics.Views
 {

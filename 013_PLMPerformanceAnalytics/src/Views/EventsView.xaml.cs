@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Input;
-using Catel.MVVM.Views;
 using Catel.MVVM;
 using PLMPerformanceAnalytics.ViewModels;
 using System.Windows.Controls;

@@ -3,7 +3,6 @@ using Grpc.Net.Client;
 using Valsalor.InfoSys;
 using Valsalor.Library.Extensions.Core;
 using Valsalor.Library.Infrastructure.Logging;
-using PLMPerformanceAnalytics.PrivatePluginExtensions;
 using PLMPerformanceAnalytics.Rpc.ServerStatusService;
 using PLMPerformanceAnalytics.ViewModels;
 using System;

@@ -1,6 +1,5 @@
 using System.Text.Json.Serialization;
 using PLMPerformanceAnalytics.Model.Data;
-using PLMPerformanceAnalytics.Model.Export;
 
 namespace PLMPerformanceAnalytics.Data.Export;
 

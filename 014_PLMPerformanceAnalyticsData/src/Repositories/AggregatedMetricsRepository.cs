@@ -1,5 +1,3 @@
-using Valsalor.InfoSys.Common.Database;
-using Valsalor.InfoSys.Common.Timekeeping;
 using Valsalor.Library.Extensions.Core;
 using PLMPerformanceAnalytics.Model;
 using PLMPerformanceAnalytics.Model.Configuration;

@@ -1,6 +1,4 @@
 using Dapper;
-using Valsalor.InfoSys.Common.Database;
-using Valsalor.InfoSys.Common.Timekeeping;
 using Valsalor.Library.Extensions.Core;
 using PLMPerformanceAnalytics.Model.Configuration;
 using System.Data;

@@ -1,5 +1,4 @@
 using Dapper;
-using Valsalor.InfoSys.Common.Database;
 using PLMPerformanceAnalytics.Model.Configuration;
 
 namespace PLMPerformanceAnalytics.Data.Repositories;

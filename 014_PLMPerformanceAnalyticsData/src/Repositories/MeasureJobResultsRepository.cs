@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Dapper;
-using JFTools.Collections;
-using JFTools.Reflection;
-using JFTools.String;
 using PLMPerformanceAnalytics.Model.Configuration;
 using PLMPerformanceAnalytics.Model.Data;
 

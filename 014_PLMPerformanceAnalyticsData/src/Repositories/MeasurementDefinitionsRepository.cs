@@ -1,4 +1,3 @@
-using JFTools.String;
 using PLMPerformanceAnalytics.Model.Configuration;
 
 namespace PLMPerformanceAnalytics.Data.Repositories

@@ -1,4 +1,3 @@
-using JFTools.String;
 using PLMPerformanceAnalytics.Model;
 using PLMPerformanceAnalytics.Model.Configuration;
 

@@ -4,11 +4,10 @@ using Dapper;
 using Valsalor.Library.Database.BulkImport;
 using Valsalor.Library.Extensions.Core;
 using Microsoft.Data.SqlClient;
-using PLMPerformanceAnalytics.Data.Export.ExportTypes;
+using static PLMPerformanceAnalytics.Data.Export.ExportTypes;
 using PLMPerformanceAnalytics.Model;
 using PLMPerformanceAnalytics.Model.Configuration;
 using PLMPerformanceAnalytics.Model.Data;
-using PLMPerformanceAnalytics.Model.Services;
 using static PLMPerformanceAnalytics.Data.Repositories.PingResultsRepository;
 
 namespace PLMPerformanceAnalytics.Data.Repositories
@@ -325,16 +324,16 @@ namespace PLMPerformanceAnalytics.Data.Repositories
                     new(x => x.MeasureTimestampId, SqlDbType.BigInt) { IsPrimaryKey = true },
                     new(
                         MeasureTimeZoneIndexFieldName,
-                        dataType: typeof(short),
-                        sqlType: null,
-                        customGetter: null
+                        clrType: typeof(short),
+                        sqlDbType: null,
+                        fieldValueGetter: null
                     ),
-                    new(x => x.MetricResultValue, "ResultValue", isNotNull: true),
+                    new(x => x.MetricResultValue, "ResultValue") { IsNullable = false },
                     new(
                         MeasuredByJobClientIdFieldName,
-                        dataType: typeof(Guid?),
-                        sqlType: null,
-                        customGetter: null
+                        clrType: typeof(Guid?),
+                        sqlDbType: null,
+                        fieldValueGetter: null
                     )
                 };
                 if (!includePingResults)
@@ -354,9 +353,9 @@ namespace PLMPerformanceAnalytics.Data.Repositories
                     new(x => x.PingHopCount),
                     new(
                         PingRouteHashFieldName,
-                        dataType: typeof(byte[]),
+                        clrType: typeof(byte[]),
                         SqlDbType.Binary,
-                        customGetter: null
+                        fieldValueGetter: null
                     ) { MaxLength = 8 },
                 };
 
@@ -457,8 +456,8 @@ namespace PLMPerformanceAnalytics.Data.Repositories
                 // consumed it; routesBulkImporter is kept only to drop its table later.
                 using var networkRoutesReader = new ObjectDataReader<NetworkRoute>(
                     networkRouteMapping.Values,
-                    new(p => p.HashKey, isPrimaryKey: true),
-                    new(p => p.Route, isPrimaryKey: true)
+                    new(p => p.HashKey) { IsPrimaryKey = true },
+                    new ObjectFieldDefinition<NetworkRoute>(p => p.Route) { IsPrimaryKey = true }
                 );
 
                 routesBulkImporter = new SqlBulkDataImporter<NetworkRoute>(

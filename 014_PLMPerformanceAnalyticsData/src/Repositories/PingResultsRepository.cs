@@ -1,6 +1,4 @@
 using Valsalor.Library.Database.BulkImport;
-using Valsalor.Library.Database.Connections;
-using Valsalor.Library.Database.Extensions;
 using Nito.AsyncEx.Synchronous;
 using PLMPerformanceAnalytics.Model.Data;
 using System;

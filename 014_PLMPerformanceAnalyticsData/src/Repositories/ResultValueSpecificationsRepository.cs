@@ -1,4 +1,3 @@
-using Valsalor.Library.Database.Connections;
 using PLMPerformanceAnalytics.Model.Configuration;
 using System;
 

@@ -1,6 +1,4 @@
 using Dapper;
-using Valsalor.Library.Database.Connections;
-using Valsalor.Library.Database.Extensions;
 using Valsalor.Library.Extensions.Core;
 using System;
 using System.Linq;

@@ -1,6 +1,4 @@
 using Dapper;
-using PLMPerformanceAnalytics.Data.Entity;
-using PLMPerformanceAnalytics.Data.Extensions;
 using PLMPerformanceAnalytics.Model;
 using System.Data;
 

@@ -3,35 +3,28 @@ using System;
 namespace PLMPerformanceAnalytics.Model.Configuration;
 
 /// <summary>
-/// Flags values: Normal is 0, so it means that no flag is set. The values 1, 2, 4 and 16 can be
-/// combined; 8 is not used.
+/// The kind of run a measurement is meant for. The job generator hands a measurement only to a job
+/// client whose mode accepts it; RealMeasurement is 0, the default, and every client mode accepts it.
 /// </summary>
-[Flags]
 public enum MeasurementExecutionMode
 {
     /// <summary>
-    /// Normal Mode without any Debug or Test option
+    /// Real measurement; the only mode a LIVE job client accepts.
     /// </summary>
-    Normal = 0,
+    RealMeasurement = 0,
 
     /// <summary>
-    /// Debug and or Test mode
+    /// Run by job clients in LOCAL_TEST mode.
     /// </summary>
-    DebugOrTest = 1,
+    LocalTest = 1,
 
     /// <summary>
-    /// Debug mode. Starts a "real" measurement, but nothing will be saved to the database. Errors are thrown and more logs are written.
-    /// You can break the value box to see the result value before it would normaly be passed on.
+    /// Run by job clients in DEMO mode.
     /// </summary>
-    Debug = 2,
+    Demo = 2,
 
     /// <summary>
-    /// Test mode. Starts a "fake" measurement and no interaction with the backend or database will be done. A random value will be generted for the defined mock value type.
+    /// Run by job clients in RANDOM_WAIT mode.
     /// </summary>
-    Test = 1 << 2,
-
-    /// <summary>
-    /// Pass on to Debug AND Test
-    /// </summary>
-    TestAndDebug = 1 << 4,
+    TimeJitter = 3,
 }

@@ -14,11 +14,8 @@ public static class MeasurementJobUsernameAndPassword
 
     public static IMeasurementJobUsernameAndPassword GetWithFallbacksFrom(MetricSerie metricSerie)
     {
-        // Order sets priority: the series itself, then its job client, then the site definition.
-        return FirstOrDefaultFrom(
-            metricSerie,
-            metricSerie.MeasureByJobClient,
-            metricSerie.SiteDefinition);
+        // Only the series carries job credentials; job clients and site definitions have none.
+        return FirstOrDefaultFrom(metricSerie);
     }
 
     public static IMeasurementJobUsernameAndPassword? FirstOrDefaultFrom(params IMeasurementJobUsernameAndPassword[] credentialProviders)

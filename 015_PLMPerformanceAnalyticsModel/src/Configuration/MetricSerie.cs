@@ -17,7 +17,7 @@ namespace PLMPerformanceAnalytics.Model.Configuration
     /// ---- MetricKind is explicitly User-defined (no longer derived from data file contents). ----
     /// </summary>
     [Table("MetricSeries", Schema = "Configuration")]
-    public class MetricSerie : ConfigurationEntity, IDataStatusEntity
+    public class MetricSerie : ConfigurationEntity, IDataStatusEntity, IMeasurementJobUsernameAndPassword
     {
         /// <summary>
         /// The parameterless constructor gives every deserialized instance a new sequential id; the

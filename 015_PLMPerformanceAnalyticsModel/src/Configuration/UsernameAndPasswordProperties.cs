@@ -36,5 +36,4 @@ public interface IMeasurementJobUsernameAndPassword
 {
     string MeasurementJobUsername { get; set; }
     string MeasurementJobPasswordEncrypted { get; set; }
-    string MeasurementJobPasswordFileNameOrPath { get; set; }
 }

@@ -20,7 +20,7 @@ public class AggregatedMetricsByMetricSeriesAndTimeZones
 
     public int DistinctMetricSerieAndAggregationTimeZoneCount => data.Count;
 
-    public IEnumerable<(MetricSerie, TimeZoneInfo, ICollection<AggregatedMetrics>)> GetAll()
+    public IEnumerable<(MetricSerie metricSerie, TimeZoneInfo timeZoneInfo, ICollection<AggregatedMetrics> aggregatedMetricsByAggregationDate)> GetAll()
     {
         foreach (var p in data)
         {

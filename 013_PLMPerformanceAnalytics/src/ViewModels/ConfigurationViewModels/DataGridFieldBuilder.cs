@@ -16,7 +16,6 @@ using Valsalor.Library.Extensions.Wpf;
 using PLMPerformanceAnalytics.Data;
 using static PLMPerformanceAnalytics.Data.All;
 using PLMPerformanceAnalytics.Model;
-using PLMPerformanceAnalytics.Resources.I18n;
 using PLMPerformanceAnalytics.ValueConverters;
 using GongSolutions.Wpf.DragDrop.Utilities;
 

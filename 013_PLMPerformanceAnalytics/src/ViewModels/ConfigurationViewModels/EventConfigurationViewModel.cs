@@ -6,7 +6,6 @@ using static PLMPerformanceAnalytics.Data.All;
 using PLMPerformanceAnalytics.Model;
 using PLMPerformanceAnalytics.Model.Configuration;
 using PLMPerformanceAnalytics.Model.Data;
-using PLMPerformanceAnalytics.Resources.I18n;
 using PLMPerformanceAnalytics.Behaviors;
 using PLMPerformanceAnalytics.Views;
 

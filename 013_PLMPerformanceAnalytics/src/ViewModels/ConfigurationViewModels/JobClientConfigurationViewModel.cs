@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using Infragistics.Windows.DataPresenter;
 using PLMPerformanceAnalytics.Data;
-using PLMPerformanceAnalytics.Resources.I18n;
 using PLMPerformanceAnalytics.Model.Configuration;
 
 namespace PLMPerformanceAnalytics.ViewModels.ConfigurationViewModels

@@ -4,7 +4,6 @@ using Nito.AsyncEx.Synchronous;
 
 using PLMPerformanceAnalytics.Data;
 using PLMPerformanceAnalytics.Model.Configuration;
-using PLMPerformanceAnalytics.ViewModels.ProcessRunnerStrategies;
 using PLMPerformanceAnalytics.Views;
 
 using System;
@@ -108,10 +107,10 @@ namespace PLMPerformanceAnalytics.ViewModels.ConfigurationViewModels
         [Category(ActivationPropertiesCategory)]
         [DisplayName("Execution Mode")]
         [Description("Defines the Execution Mode \n"
-                    +"Normal        -> job will be executed when JobClient is in 'Automatic' Mode \n"
-                    +"Debug         -> job will be executed when JobClient is in 'Debug' Mode \n"
-                    +"Test          -> job will be executed when JobClient is in 'Test' Mode \n"
-                    +"TestAndDebug  -> job will be executed when JobClient is in 'TestAndDebug' Mode ")]
+                    +"RealMeasurement -> job will be executed when JobClient is in any Mode \n"
+                    +"LocalTest       -> job will be executed when JobClient is in 'LOCAL_TEST' Mode \n"
+                    +"Demo            -> job will be executed when JobClient is in 'DEMO' Mode \n"
+                    +"TimeJitter      -> job will be executed when JobClient is in 'RANDOM_WAIT' Mode ")]
         public MeasurementExecutionMode MeasurementExecutionMode
         {
             get => Entity.MeasurementExecutionMode;

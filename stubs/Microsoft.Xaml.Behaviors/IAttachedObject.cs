@@ -1,0 +1,13 @@
+// Stand-in for Microsoft.Xaml.Behaviors.IAttachedObject: an object that attaches to one DependencyObject at a time.
+using System.Windows;
+
+namespace Microsoft.Xaml.Behaviors;
+
+public interface IAttachedObject
+{
+    DependencyObject AssociatedObject { get; }
+
+    void Attach(DependencyObject dependencyObject);
+
+    void Detach();
+}

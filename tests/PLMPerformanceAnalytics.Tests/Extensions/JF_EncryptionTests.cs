@@ -1,0 +1,38 @@
+using System.Security.Cryptography;
+using VALSALOR.Tools;
+
+namespace PLMPerformanceAnalytics.Tests.Extensions;
+
+public class JF_EncryptionTests
+{
+	[Fact]
+	public void Encrypt_IsRecognisedAndDecryptsBack()
+	{
+		string encrypted = JF_Encryption.Encrypt( "Sécret pass" );
+
+		Assert.NotEqual( "Sécret pass", encrypted );
+		Assert.True( JF_Encryption.IsEncrypted( encrypted ) );
+		Assert.Equal( encrypted, JF_Encryption.EncryptAuto( encrypted ) );
+		Assert.Equal( "Sécret pass", JF_Encryption.DecryptIfEncrypted( encrypted, null ) );
+	}
+
+	[Theory]
+	[InlineData( "plain" )]
+	[InlineData( "ENC:no base64!" )]
+	[InlineData( "ENC:" )]
+	public void PlainText_IsNotEncryptedAndStaysAsItIs( string text )
+	{
+		Assert.False( JF_Encryption.IsEncrypted( text ) );
+		Assert.Equal( text, JF_Encryption.DecryptIfEncrypted( text ) );
+	}
+
+	[Fact]
+	public void OwnKey_IsUsedAndTheDefaultKeyCannotReadIt()
+	{
+		var keyAndIV = new JF_Encryption.KeyAndIV( new byte[ 32 ], new byte[ 16 ] );
+		string encrypted = JF_Encryption.Encrypt( "pw", keyAndIV );
+
+		Assert.Equal( "pw", JF_Encryption.DecryptIfEncrypted( encrypted, keyAndIV ) );
+		Assert.ThrowsAny<CryptographicException>( () => JF_Encryption.DecryptIfEncrypted( encrypted ) );
+	}
+}
