@@ -425,7 +425,7 @@ namespace VALSALOR.Tools.ProcessMonitoring {
     }
 
     public static void ProcessMonitorSearchingForProcess(object sender, ProcessLocation.SearchingForProcessEventArgs e) {
-      consoleTitle_obj.Status = string.Format("waiting for Process [{0} Sec.]", e.WaitTime.TotalSeconds);
+      consoleTitle_obj.Status = string.Format("waiting for Process [{0} Sec.]", e.WaitTime == TimeSpan.MinValue ? 0d : e.WaitTime.TotalSeconds);
       // TimeSpan.MinValue marks a search for an already running process with no wait time.
       if(e.WaitTime == TimeSpan.MinValue) {
         Console.WriteLine("...searching for running process...");

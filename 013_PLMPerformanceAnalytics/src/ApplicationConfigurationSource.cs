@@ -138,7 +138,7 @@ public static class ApplicationConfigurationSource
                     messageBoxText: message2 + "\nDo you want to create the profile along with an initial configuration?",
                     caption: "Service configuration",
                     buttons: MessageBoxButton.YesNo,
-                    icon: MessageBoxImage.Question,
+                    image: MessageBoxImage.Question,
                     defaultResult: MessageBoxResult.Yes) == MessageBoxResult.Yes;
                 if (!confirmedCreateProfileAndConfiguration)
                 {
@@ -167,7 +167,7 @@ public static class ApplicationConfigurationSource
                         messageBoxText: message2 + "\nDo you want to create an initial configuration?",
                         caption: "Service configuration",
                         buttons: MessageBoxButton.YesNo,
-                        icon: MessageBoxImage.Question,
+                        image: MessageBoxImage.Question,
                         defaultResult: MessageBoxResult.Yes) == MessageBoxResult.Yes;
                 }
 
@@ -325,7 +325,7 @@ public static class ApplicationConfigurationSource
         serviceConfiguration = null;
         try
         {
-            var client = new Rpc.ServerConfiguration.ServerConfigurationClient(channel);
+            var client = new ServerConfiguration.ServerConfigurationClient(channel);
             var response = client.GetConfiguration(new Empty(), RpcExtensions.GetTimeoutCallOptions());
 
             serviceConfiguration = ServiceConfiguration.FromJson(response.ServiceConfigurationJson, false);
@@ -392,7 +392,7 @@ public static class ApplicationConfigurationSource
             messageBoxText: "[inline:content]",
             caption: header,
             buttons: MessageBoxButton.OK, 
-            icon: image,
+            image: image,
             inlineElements: messageInlineElements);
     }
 

@@ -200,7 +200,7 @@ public class ApplicationPaths : ApplicationPathsBase<ApplicationPaths>
     {
         using Grpc.Net.Client.GrpcChannel channel = GrpcConnectionFactory.CreateGrpcChannel(out _);
 
-        var client = new Rpc.ServerConfiguration.ServerConfigurationClient(channel);
+        var client = new ServerConfiguration.ServerConfigurationClient(channel);
         var request = new ApplicationPathsRequest()
         {
             ForceUncPaths = forceUncPaths

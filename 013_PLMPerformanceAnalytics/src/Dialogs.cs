@@ -51,8 +51,17 @@ namespace PLMPerformanceAnalytics
                                                        MessageDialogDefaultButtons buttons = MessageDialogDefaultButtons.OK,
                                                        MessageDialogDefaultButton defaultButton = MessageDialogDefaultButton.OK,
                                                        bool isWarning = false,
-                                                       bool isError = false)
+                                                       bool isError = false,
+                                                       bool isCancelButtonVisible = false)
         {
+            // A visible cancel button extends Ok to OkCancel and YesNo to YesNoCancel.
+            if (isCancelButtonVisible)
+                buttons = buttons switch
+                {
+                    MessageDialogDefaultButtons.Ok => MessageDialogDefaultButtons.OkCancel,
+                    MessageDialogDefaultButtons.YesNo => MessageDialogDefaultButtons.YesNoCancel,
+                    _ => buttons,
+                };
             return await ShowMessageImpl(true, text, caption, buttons, defaultButton, isWarning, isError);
         }
 

@@ -13,6 +13,8 @@ using Grpc.Net.Client;
 
 using Valsalor.Library.Infrastructure.Logging;
 
+using PLMPerformanceAnalytics.Data;
+
 using PLMPerformanceAnalytics.Rpc.ServerStatusService;
 
 namespace PLMPerformanceAnalytics

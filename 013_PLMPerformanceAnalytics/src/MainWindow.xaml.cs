@@ -17,6 +17,7 @@ using Selnerix.TouchControls;
 using PLMPerformanceAnalytics.Data;
 using PLMPerformanceAnalytics.Rpc.ServerConfigurationService;
 using PLMPerformanceAnalytics.Rpc.ServerStatusService;
+using Status = PLMPerformanceAnalytics.Rpc.ServerStatusService.Status;
 using PLMPerformanceAnalytics.Views;
 
 namespace PLMPerformanceAnalytics
@@ -103,7 +104,7 @@ namespace PLMPerformanceAnalytics
                   // The configuration is stored in Tag so the closing handler sends the same
                   // object the editor was given.
                   window.Tag = cfg;
-              }, sidePanelMinSize: 200);
+              }, nameColumnWidth: 200);
         }
 
         /// <summary>

@@ -178,5 +178,5 @@ public static class RpcExtensions
     /// <summary>
     /// Values are nullable so that failed lookups are cached as well.
     /// </summary>
-    private static readonly ConcurrentDictionary<(Type type, string methodName), MethodInfo?> MethodInfoCache = new();
+    private static readonly ConcurrentDictionary<(System.Type type, string methodName), MethodInfo?> MethodInfoCache = new();
 }

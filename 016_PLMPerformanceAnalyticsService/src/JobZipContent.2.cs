@@ -29,7 +29,7 @@ public partial class JobZipContentFile
 	private Stream CreateStream()
 	{
 		var fileStream = File.Open(sourceFileDPNE, FileMode.Open, FileAccess.Read, FileShare.Read);
-		if (!variableReplacer.TextFileWildcards.Any(fileNE.IsLikeWildcard))
+		if (!variableReplacer.CanReplaceVariables(fileNE))
 		{
 			return fileStream;
 		}

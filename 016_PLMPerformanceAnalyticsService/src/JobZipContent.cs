@@ -20,8 +20,7 @@ public partial class JobZipContent : IDisposable
 	}
 
 	/// <summary>
-	/// Ignore patterns: AddFolder only forwards wildcardsToIgnore, so this list is not applied by
-	/// the code shown.
+	/// Ignore patterns: AddFile leaves out files matching these as well as wildcardsToIgnore.
 	/// </summary>
 	public static string[] IgnoreFileWildcards = ["*.bak", "*.tmp", "zzTracActionInfo_log.txt"];
 

@@ -114,7 +114,7 @@ internal class Program
         ApplicationPaths.Current.InitializeFromConfiguration(builder.Configuration);
 
         await Console.Out.WriteAsync("web server... ");
-        // The named pipe exists on Windows only; everywhere the TCP endpoint of appsettings.json (Kestrel:Endpoints) serves.
+        // The named pipe runs on Windows only; the TCP endpoint of appsettings.json (Kestrel:Endpoints) serves on every platform.
         if (OperatingSystem.IsWindows())
         builder.WebHost.UseNamedPipes(pipeOptions =>
         {

@@ -1,8 +1,11 @@
 // Stands in for SevenZipSharp's SevenZipCompressor, SevenZipExtractor and their enums (namespace SevenZip).
-// No native 7-Zip library is used: archives are written and read as ZIP containers by System.IO.Compression
-// (Deflate), whatever format and method are set; 7-Zip itself opens such files by their signature.
+// No native 7-Zip library is used: archives are written as ZIP containers by System.IO.Compression (Deflate),
+// whatever format and method are set (7-Zip itself opens such files by their signature); they are read, 7z and
+// ZIP alike, by the SharpCompress package.
 using System.Collections.ObjectModel;
 using System.IO.Compression;
+using SharpCompress.Archives;
+using SharpCompress.Readers;
 using IOCompressionLevel = System.IO.Compression.CompressionLevel;
 
 namespace SevenZip;
@@ -36,11 +39,14 @@ public class SevenZipCompressor
             : CompressionLevel <= CompressionLevel.Low ? IOCompressionLevel.Fastest : IOCompressionLevel.Optimal;
         var append = CompressionMode == CompressionMode.Append && File.Exists(archiveName);
 
+        if (!append)
+            File.Delete(archiveName);
         using var archive = ZipFile.Open(archiveName, append ? ZipArchiveMode.Update : ZipArchiveMode.Create);
         foreach (var (name, stream) in streamDictionary)
         {
             var entryName = name.Replace('\\', '/');
-            archive.GetEntry(entryName)?.Delete();
+            if (append)
+                archive.GetEntry(entryName)?.Delete();
             using var entryStream = archive.CreateEntry(entryName, level).Open();
             stream.CopyTo(entryStream);
         }
@@ -49,12 +55,12 @@ public class SevenZipCompressor
 
 public sealed class SevenZipExtractor : IDisposable
 {
-    private readonly ZipArchive archive;
+    private readonly IArchive archive;
 
     public SevenZipExtractor(Stream archiveStream)
     {
-        archive = new ZipArchive(archiveStream, ZipArchiveMode.Read, leaveOpen: true);
-        ArchiveFileNames = archive.Entries.Where(x => !x.FullName.EndsWith('/')).Select(x => x.FullName.Replace('/', Path.DirectorySeparatorChar)).ToList().AsReadOnly();
+        archive = ArchiveFactory.Open(archiveStream, new ReaderOptions { LeaveStreamOpen = true });
+        ArchiveFileNames = archive.Entries.Where(x => !x.IsDirectory).Select(x => ToFileName(x.Key)).ToList().AsReadOnly();
     }
 
     /// <summary>Entry names with directory separators of this platform.</summary>
@@ -62,11 +68,12 @@ public sealed class SevenZipExtractor : IDisposable
 
     public void ExtractFile(string fileName, Stream stream)
     {
-        var entry = archive.GetEntry(fileName.Replace('\\', '/'))
+        var entry = archive.Entries.FirstOrDefault(x => !x.IsDirectory && ToFileName(x.Key) == ToFileName(fileName))
             ?? throw new ArgumentOutOfRangeException(nameof(fileName), fileName, "The archive has no such file.");
-        using var entryStream = entry.Open();
-        entryStream.CopyTo(stream);
+        entry.WriteTo(stream);
     }
+
+    private static string ToFileName(string? key) => (key ?? "").Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar);
 
     public void Dispose() => archive.Dispose();
 }

@@ -346,7 +346,7 @@ public class ConfigurationExportImportHandler
         await context.Metrics
           .BatchImportWithoutAggregation(metricSerie, exportModel.Metrics, 
             timeZoneIndexMapping, importJobClientMapping, importRoutesMapping, 
-            dbAccessOptions);
+            dbAccessOptions, CancellationToken.None);
         
         // Aggregates are rebuilt only after the commit, since the batch import skips aggregation.
         // This step runs outside the transaction.
@@ -424,7 +424,7 @@ public class ConfigurationExportImportHandler
       TimeZoneInfo foundTimezone = null;
       // A match by Id replaces the match by index. Example: exported index 40 whose Id is found
       // locally at index 41 maps 40 -> 41.
-      if (TimeZoneInfoSource.TryFindSystemTimeZoneById(timeZone.Id, ref foundTimezone))
+      if (TimeZoneInfoSource.TryFindSystemTimeZoneById(timeZone.Id, out foundTimezone))
       {
         matchedTimezone = foundTimezone;
         matchedTimeZoneIndex = TimeZoneInfoSource.FindTimeZoneIndex(foundTimezone);
@@ -518,7 +518,7 @@ public class ConfigurationExportImportHandler
     try
     {
       var entityType = 
-        ConfigurationEntityViewModel.GetSupportedEntityType(gridViewModel.GetType());
+        ConfigurationEntityViewModel.GetSupportedEntityType(gridViewModel.ConfigurationEntityViewModelType);
       
       var json = Clipboard.GetText();
       var importedConfigEntities = await ImportFromJson(json, entityType, ImportMode.Add);
@@ -542,7 +542,7 @@ public class ConfigurationExportImportHandler
     ConfigurationGridViewModel gridViewModel)
   {
     var entityType = 
-      ConfigurationEntityViewModel.GetSupportedEntityType(gridViewModel.GetType());
+      ConfigurationEntityViewModel.GetSupportedEntityType(gridViewModel.ConfigurationEntityViewModelType);
     
     var json = GenerateJson(
       entityViewModels.Select(x => x.AbstractEntity).ToArray());

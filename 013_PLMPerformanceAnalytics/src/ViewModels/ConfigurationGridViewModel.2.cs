@@ -36,7 +36,7 @@ namespace PLMPerformanceAnalytics.ViewModels
             // The entity type must be resolved first because the repository is looked up for that
             // type.
             var entityType = ConfigurationEntityViewModel.GetSupportedEntityType<TConfigurationEntityViewModel>();
-            var repository = Repository.GetRepositoryFor(entityType, Context);
+            var repository = Data.Repository.GetRepositoryFor(entityType, Context);
             EntityType = entityType;
             ConfigurationEntityViewModelType = typeof(TConfigurationEntityViewModel);
             Repository = repository;
@@ -89,7 +89,7 @@ namespace PLMPerformanceAnalytics.ViewModels
                 // This loads once on the first read and blocks until the repository returns.
                 // Entities that are not ConfigurationEntity, or whose view model is not
                 // TConfigurationEntityViewModel, are dropped.
-                var configurationEntityViewModels = Repository.GetAll(ExecutionMode.Synchronous).Result
+                var configurationEntityViewModels = Repository.GetAll(ExecutionMode.Synchronously).Result
                                                               .OfType<ConfigurationEntity>()
                                                               .Select(ConfigurationEntityViewModel.GetConfigurationEntityViewModel)
                                                               .OfType<TConfigurationEntityViewModel>();

@@ -295,7 +295,7 @@ namespace PLMPerformanceAnalytics.ViewModels
             using var transaction = Repository.BeginTransaction();
             
             // For fast deletion of many objects
-            var deleteOptions = new DatabaseAccessOptions(transaction)
+            var deleteOptions = new DatabaseAccessOptions(transaction, ExecutionMode.Synchronously)
             {
                 KeepEntityDataStatusOnDelete = true,
                 KeepEntityInCacheOnDelete = true,

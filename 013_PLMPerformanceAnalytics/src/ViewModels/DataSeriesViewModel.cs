@@ -20,7 +20,7 @@ namespace PLMPerformanceAnalytics.ViewModels
             
             // The key resolver reads XValue, so every point computes and caches its X value with
             // the time zone current at insertion.
-            this.DataPoints = new AddRangeObservableCollection<DataPointViewModel, DateTime>(dataPoints, keyResolver: x => x.XValue);
+            this.DataPoints = new AddRangeObservableCollection<DataPointViewModel, DateTime>(dataPoints, getItemIdFunc: x => x.XValue);
         }
                
         /// <summary>

@@ -45,7 +45,7 @@ public class EventsViewModel : ViewModelBase
     /// </summary>
     public async Task InitializeAsync()
     {
-        var databaseAccessOptions = new EventsRepository.GetByConditions(IsActive: true, this.MeasurementProfile, true, PeriodOfTime: null);
+        var databaseAccessOptions = new EventsRepository.GetByConditions(IsVisible: true, this.MeasurementProfile, true, PeriodOfTime: null);
         var eventEntities = await Session.GetContext().Events.GetBy(databaseAccessOptions);
         this.InitializeEvents(eventEntities);
     }

@@ -78,17 +78,17 @@ namespace PLMPerformanceAnalytics.ViewModels
         }
 
         /// <summary>
-        /// A panel counts as the first one only when its metric kinds include HDDSize; every other
-        /// panel falls back to the outgoing-ping specification.
+        /// A panel counts as the first one only when its metric kinds include Performance; every other
+        /// panel falls back to the ping specification.
         /// </summary>
-        private bool Is1stPanel => forMetricKinds.Any(x => x == MetricKind.HDDSize);
+        private bool Is1stPanel => forMetricKinds.Any(x => x == MetricKind.Performance);
         private bool Is2ndPanel => !Is1stPanel;
         /// <summary>
-        /// Takes the first enabled PingOutgoing series; if none is enabled, the result is null and
+        /// Takes the first enabled Ping series; if none is enabled, the result is null and
         /// the averages are requested with a null specification.
         /// </summary>
         private ResultValueSpecification GetPingResultValueSpecification()
-            => All.MetricSeries.Entities.Where(x => x.MetricIsEnabledToView).Where(x => x.MetricKind == MetricKind.PingOutgoing).Select(x => x.ResultValueSpecification).FirstOrDefault();
+            => All.MetricSeries.Entities.Where(x => x.MetricIsEnabledToView).Where(x => x.MetricKind == MetricKind.Ping).Select(x => x.ResultValueSpecification).FirstOrDefault();
 
         private readonly string customTitle;
         public string CustomTitle => customTitle;

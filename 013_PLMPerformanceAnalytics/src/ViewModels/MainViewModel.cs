@@ -1109,7 +1109,7 @@ public class MainViewModel : ViewModelBase
             
             // The filter selects elements to remove, not to keep. Names are compared
             // case-insensitively.
-            var includeFilter = customizationSet switch
+            Func<XElement, bool> includeFilter = customizationSet switch
                                 {
                                     XamDataGridCustomizationSet.DisplayPresets => (XElement x) => !x.Name.LocalName.EqualsAnyOfIgnoringCase("sortedFields", "recordFilters"),
                                     XamDataGridCustomizationSet.GridLayout => (XElement x) => x.Name.LocalName.EqualsAnyOfIgnoringCase("sortedFields", "recordFilters"),

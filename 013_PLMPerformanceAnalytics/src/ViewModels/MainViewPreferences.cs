@@ -101,7 +101,7 @@ public record MainViewPreferences
         using var context = Session.GetContext();
 
         context.Settings.Save(
-                value: this,
+                setting: this,
                 SettingsOptions.Synchronously())
             .WaitAndUnwrapException();
     }
@@ -111,7 +111,7 @@ public record MainViewPreferences
         using var context = Session.GetContext();
 
         await context.Settings.Save(
-            value: this,
+            setting: this,
             SettingsOptions.Async());
     }
 

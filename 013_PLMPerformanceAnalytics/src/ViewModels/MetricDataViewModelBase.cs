@@ -36,7 +36,7 @@ public abstract class MetricDataViewModelBase : ViewModelBase
         var metricsCollection = metrics.AsCollection();
         Metrics = new AddRangeObservableCollection<IMetric, DateTime>(
             metricsCollection,
-            keySelector: x => x.MeasureTimestampUtc);
+            getItemIdFunc: x => x.MeasureTimestampUtc);
 
         // The first metric decides for the whole series. An empty series counts as not aggregated.
         IsAggregated = metricsCollection.FirstOrDefault()?.IsAggregatedMetric ?? false;

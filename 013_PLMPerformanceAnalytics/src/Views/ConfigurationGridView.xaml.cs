@@ -1,5 +1,4 @@
 using Infragistics.Controls.Menus;
-using Infragistics.Windows.Controls.Events;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Valsalor.Library.Extensions.Wpf.Commanding;

@@ -11,6 +11,7 @@ using PLMPerformanceAnalytics.Rpc.JobLogsService;
 using PLMPerformanceAnalytics.Rpc.ServerConfigurationService;
 using PLMPerformanceAnalytics.Rpc.ServerStatusService;
 using PLMPerformanceAnalytics.Service;
+using VALSALOR.PlmJobManager.JobServer.ClientCommunication;
 using Status = PLMPerformanceAnalytics.Rpc.ServerStatusService.Status;
 
 namespace PLMPerformanceAnalytics.Tests.Service;
@@ -91,21 +92,21 @@ public sealed class ServiceTests : IDisposable
     }
 
     [Fact]
-    public async Task Configuration_GetFillsTheHost_UpdateWritesTheProfileFile()
+    public async Task Configuration_MissingFileIsCreated_GetFillsTheHost_UpdateWritesTheProfileFile()
     {
         var paths = InitializePaths("Cfg");
-        Directory.CreateDirectory(paths.CustomProfile_DP);
-        File.WriteAllText(paths.ConfigurationFile_DPNE, """{ "DatabaseServer": "db-from-file", "ApplicationServiceHost": "" }""");
         var service = new ServerConfigurationService(NullLogger<WindowsService>.Instance);
+        var context = new TestCallContext("ipv4:127.0.0.1:1");
 
-        var json = JsonNode.Parse((await service.GetConfiguration(new Empty(), new TestCallContext("ipv4:127.0.0.1:1"))).ServiceConfigurationJson)!;
-        Assert.Equal("db-from-file", (string?)json["DatabaseServer"]);
+        var json = JsonNode.Parse((await service.GetConfiguration(new Empty(), context)).ServiceConfigurationJson)!;
+        Assert.True(File.Exists(paths.ConfigurationFile_DPNE));
+        Assert.Equal("", (string?)JsonNode.Parse(File.ReadAllText(paths.ConfigurationFile_DPNE))!["ApplicationServiceHost"]);
         Assert.False(string.IsNullOrEmpty((string?)json["ApplicationServiceHost"]));
 
-        await service.UpdateConfiguration(new SerializedConfiguration { ServiceConfigurationJson = """{ "DatabaseName": "db-sent" }""" }, new TestCallContext("ipv4:127.0.0.1:1"));
-        var written = JsonNode.Parse(File.ReadAllText(paths.ConfigurationFile_DPNE))!;
-        Assert.Equal("db-sent", (string?)written["DatabaseName"]);
-        Assert.Equal("", (string?)written["DatabaseServer"]);
+        await service.UpdateConfiguration(new SerializedConfiguration { ServiceConfigurationJson = """{ "DatabaseServer": "db-sent" }""" }, context);
+        Assert.Equal("db-sent", (string?)JsonNode.Parse(File.ReadAllText(paths.ConfigurationFile_DPNE))!["DatabaseServer"]);
+        json = JsonNode.Parse((await service.GetConfiguration(new Empty(), context)).ServiceConfigurationJson)!;
+        Assert.Equal("db-sent", (string?)json["DatabaseServer"]);
     }
 
     [Theory]
@@ -159,9 +160,12 @@ public sealed class ServiceTests : IDisposable
         }
         await Call<SetStatusRequest, SetStatusResponse>(invoker, typeof(ServerStatus), "SetStatus", new() { NewStatus = Status.ReceiveAndSend });
         Assert.Equal(Status.ReceiveAndSend, (await Call<GetStatusRequest, GetStatusResponse>(invoker, typeof(ServerStatus), "GetStatus", new())).CurrentStatus);
+        // Resumed: the job server accepts a job client again and opens the session by asking for its host info.
         using (var jobClient = new TcpClient())
         {
             await WaitFor(async () => { try { await jobClient.ConnectAsync(IPAddress.Loopback, jobServerPort); return true; } catch (SocketException) { return false; } }, x => x);
+            using var sendAndReceive = new SendAndReceive_cls(jobClient, jobClient.GetStream());
+            Assert.Equal(Command.CMD_HostInfoRequest, (await sendAndReceive.ReceiveAsync(TimeSpan.FromSeconds(10), "test", CancellationToken.None)).Command);
         }
 
         var configuration = await Call<Empty, SerializedConfiguration>(invoker, typeof(ServerConfiguration), "GetConfiguration", new());

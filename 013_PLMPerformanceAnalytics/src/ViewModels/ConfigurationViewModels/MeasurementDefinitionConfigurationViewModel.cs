@@ -154,7 +154,7 @@ namespace PLMPerformanceAnalytics.ViewModels.ConfigurationViewModels
 			// changes while the editor is open.
 			var client_DP = CustomClientScriptsManager.GetClientScripts_DP(ScriptPath);
 			var subActionSettingsCollection = CustomClientScriptsManager.LoadSubActionSettingsFromFiles(client_DP).ToList();
-			PropertyEditor.Show(subActionSettingsCollection, window: window=>
+			PropertyEditor.Show(subActionSettingsCollection, windowInitializer: window=>
 			{
 				// The editor changes the list in place; files are written only when the window
 				// closes, then the displayed text is refreshed.

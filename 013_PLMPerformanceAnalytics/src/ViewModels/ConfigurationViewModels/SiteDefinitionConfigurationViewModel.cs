@@ -6,6 +6,7 @@ namespace PLMPerformanceAnalytics.ViewModels.ConfigurationViewModels
     using System.ComponentModel.DataAnnotations;
     using PLMPerformanceAnalytics.Data;
     using PLMPerformanceAnalytics.Model.Configuration;
+    using VALSALOR.Tools;
 
     /// <summary>
     /// Edits a SiteDefinition in place, holding the connection settings of one site. Every property

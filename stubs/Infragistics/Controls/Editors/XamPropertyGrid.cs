@@ -32,6 +32,10 @@ public class XamPropertyGrid : Control
     {
         Properties = new ReadOnlyObservableCollection<PropertyGridPropertyItem>(properties);
         EditorDefinitions.CollectionChanged += (_, _) => RebuildProperties();
+        // The rows follow the object's changes only while the grid is shown, so a closed grid is not kept alive
+        // by the object.
+        Loaded += (_, _) => RebuildProperties();
+        Unloaded += (_, _) => ReleaseProperties();
     }
 
     public object SelectedObject
@@ -73,7 +77,7 @@ public class XamPropertyGrid : Control
         PropertyItemValueChanged?.Invoke(this, new PropertyItemEventArgs(item));
     }
 
-    private void RebuildProperties()
+    private void ReleaseProperties()
     {
         foreach (var item in properties)
         {
@@ -81,6 +85,11 @@ public class XamPropertyGrid : Control
         }
 
         properties.Clear();
+    }
+
+    private void RebuildProperties()
+    {
+        ReleaseProperties();
         var source = SelectedObject;
         if (source == null)
         {
