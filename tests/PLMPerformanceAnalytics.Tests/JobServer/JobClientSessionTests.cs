@@ -64,7 +64,9 @@ public sealed class JobClientSessionTests
             await link.SendAsync(new TransportPaket_cls(PaketTyp.HostInfo) { HostInfo = hostInfo }, "host info", CancellationToken.None);
             await Assert.ThrowsAnyAsync<IOException>(() => link.ReceiveAsync(Wait, "after host info", CancellationToken.None));
 
-            File.WriteAllLines("/tmp/sessionlog.txt", log.Entries.Select(x => $"{x.Level} {x.Message} {x.Exception?.GetType().Name}: {x.Exception?.Message}"));
+            // The socket closes with the stream, before the server logs why.
+            for (var i = 0; i < 100 && !log.Entries.Any(x => x.Message.Contains("Closing connection")); i++)
+                await Task.Delay(50);
             Assert.Single(log.Entries, x => x.Message.Contains("Got no HostInfo"));
             Assert.Contains(log.Entries, x => x.Message.Contains("HostInfo: jc-test (jc-test.local)"));
             Assert.Contains(log.Entries, x => x.Level == LogLevel.Warning && x.Exception is SqlException && x.Message.Contains("Handling connection from"));
