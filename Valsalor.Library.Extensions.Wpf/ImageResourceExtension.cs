@@ -30,8 +30,7 @@ public class ImageResourceExtension : MarkupExtension
 	}
 
 	/// <summary>
-	/// pack://application:,,,/&lt;entry assembly&gt;;component/&lt;path&gt;; without an entry assembly (designer) the
-	/// application's own resources are meant.
+	/// pack://application:,,,/&lt;entry assembly&gt;;component/&lt;path&gt;.
 	/// </summary>
 	private static Uri GetPackUri( string path )
 	{
@@ -39,10 +38,8 @@ public class ImageResourceExtension : MarkupExtension
 		_ = PackUriHelper.UriSchemePack;
 
 		var relativePath = path.TrimStart( '/' );
-		var assemblyName = Assembly.GetEntryAssembly()?.GetName().Name;
+		var assemblyName = Assembly.GetEntryAssembly()!.GetName().Name;
 
-		return assemblyName == null
-			? new Uri( $"pack://application:,,,/{relativePath}", UriKind.Absolute )
-			: new Uri( $"pack://application:,,,/{assemblyName};component/{relativePath}", UriKind.Absolute );
+		return new Uri( $"pack://application:,,,/{assemblyName};component/{relativePath}", UriKind.Absolute );
 	}
 }

@@ -11,7 +11,6 @@ namespace VALSALOR.Tools.ProcessMonitoring {
     /// "Duration..........").
     /// </summary>
     public static string StringFixLen(string text, int length, char padChar) {
-      text = text ?? "";
       return text.Length >= length ? text.Substring(0, length) : text.PadRight(length, padChar);
     }
   }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -14,12 +13,11 @@ using System.Windows.Threading;
 namespace Selnerix.TouchControls
 {
     /// <summary>
-    /// A message overlay: a coloured header, the content, a row with the custom commands and the default
-    /// buttons. Placed over a window's content it covers that content while open; GetPopupWindow gives one
-    /// that shows in its own borderless window instead. Clicking a default button sets DialogResult, raises
-    /// DefaultButtonClicked and closes the dialog; a custom command closes it with DialogResult Custom.
+    /// A message overlay: a coloured header, the content and a row with the default buttons. Placed over a
+    /// window's content it covers that content while open; GetPopupWindow gives one that shows in its own
+    /// borderless window instead. Clicking a default button sets DialogResult, raises DefaultButtonClicked and
+    /// closes the dialog.
     /// </summary>
-    [TemplatePart(Name = HeaderPartName, Type = typeof(FrameworkElement))]
     public class MessageDialog : HeaderedContentControl
     {
         /* PUBLIC */
@@ -50,10 +48,6 @@ namespace Selnerix.TouchControls
         public static readonly DependencyProperty DefaultSelectedButtonProperty =
             DependencyProperty.Register(nameof(DefaultSelectedButton), typeof(MessageDialogDefaultButton?), typeof(MessageDialog),
                 new FrameworkPropertyMetadata(null));
-
-        public static readonly DependencyProperty CommandsProperty =
-            DependencyProperty.Register(nameof(Commands), typeof(CommandsCollection), typeof(MessageDialog),
-                new FrameworkPropertyMetadata(null, (d, e) => ((MessageDialog)d).OnCommandsChanged((CommandsCollection)e.OldValue, (CommandsCollection)e.NewValue)));
 
         /* PUBLIC - Events */
         public event EventHandler<DefaultButtonClickedEventArgs> DefaultButtonClicked;
@@ -131,16 +125,7 @@ namespace Selnerix.TouchControls
         }
 
         /// <summary>
-        /// Custom buttons shown before the default buttons.
-        /// </summary>
-        public CommandsCollection Commands
-        {
-            get { return (CommandsCollection)GetValue(CommandsProperty); }
-            set { SetValue(CommandsProperty, value); }
-        }
-
-        /// <summary>
-        /// The custom commands followed by the default buttons of DefaultButtons, as the template shows them.
+        /// The default buttons of DefaultButtons, as the template shows them.
         /// </summary>
         public ReadOnlyObservableCollection<ButtonBase> DisplayedButtons { get; }
 
@@ -151,8 +136,7 @@ namespace Selnerix.TouchControls
         public ICollection<IInputElement> CustomFocusableInputElements { get; set; } = new List<IInputElement>();
 
         /// <summary>
-        /// The button that closed the dialog last; Custom while open, or when a custom command or an outside
-        /// IsOpen = false closed it.
+        /// The button that closed the dialog last; Custom while open, or when an outside IsOpen = false closed it.
         /// </summary>
         public MessageDialogDefaultButton DialogResult { get; private set; }
 
@@ -180,30 +164,13 @@ namespace Selnerix.TouchControls
             };
         }
 
-        /* PUBLIC - Methods */
-        public override void OnApplyTemplate()
-        {
-            if (headerPart != null)
-                headerPart.MouseLeftButtonDown -= OnHeaderMouseLeftButtonDown;
-
-            base.OnApplyTemplate();
-
-            headerPart = GetTemplateChild(HeaderPartName) as FrameworkElement;
-            if (headerPart != null)
-                headerPart.MouseLeftButtonDown += OnHeaderMouseLeftButtonDown;
-        }
-
         /* PRIVATE */
-        /* PRIVATE - Constants */
-        private const string HeaderPartName = "PART_Header";
-
         /* PRIVATE - Attributes */
         private readonly Dictionary<MessageDialogDefaultButton, Button> defaultButtons = new Dictionary<MessageDialogDefaultButton, Button>();
         private readonly ObservableCollection<ButtonBase> displayedButtons = new ObservableCollection<ButtonBase>();
         private bool isPopup;
         private IntPtr popupOwnerHandle;
         private Window popupWindow;
-        private FrameworkElement headerPart;
 
         /* PRIVATE - Methods */
         private static string GetButtonText(MessageDialogDefaultButton buttonType)
@@ -239,11 +206,6 @@ namespace Selnerix.TouchControls
         {
             var shownDefaultButtons = GetButtonsOf(DefaultButtons);
             displayedButtons.Clear();
-            if (Commands != null)
-            {
-                foreach (var command in Commands)
-                    displayedButtons.Add(command);
-            }
 
             foreach (var pair in defaultButtons)
                 pair.Value.IsCancel = false;
@@ -253,42 +215,6 @@ namespace Selnerix.TouchControls
 
             if (shownDefaultButtons.Length > 0)
                 defaultButtons[shownDefaultButtons.Last()].IsCancel = true;
-        }
-
-        private void OnCommandsChanged(CommandsCollection oldCommands, CommandsCollection newCommands)
-        {
-            if (oldCommands != null)
-            {
-                oldCommands.CollectionChanged -= OnCommandsCollectionChanged;
-                foreach (var command in oldCommands)
-                    command.Click -= OnCustomCommandClick;
-            }
-
-            if (newCommands != null)
-            {
-                newCommands.CollectionChanged += OnCommandsCollectionChanged;
-                foreach (var command in newCommands)
-                    command.Click += OnCustomCommandClick;
-            }
-
-            UpdateDisplayedButtons();
-        }
-
-        private void OnCommandsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            foreach (var command in e.OldItems?.OfType<ButtonBase>() ?? Enumerable.Empty<ButtonBase>())
-                command.Click -= OnCustomCommandClick;
-
-            foreach (var command in e.NewItems?.OfType<ButtonBase>() ?? Enumerable.Empty<ButtonBase>())
-                command.Click += OnCustomCommandClick;
-
-            UpdateDisplayedButtons();
-        }
-
-        private void OnCustomCommandClick(object sender, RoutedEventArgs e)
-        {
-            DialogResult = MessageDialogDefaultButton.Custom;
-            IsOpen = false;
         }
 
         private void OnDefaultButtonClick(MessageDialogDefaultButton buttonType)
@@ -374,13 +300,6 @@ namespace Selnerix.TouchControls
             popupWindow = window;
             window.Show();
             window.Activate();
-        }
-
-        private void OnHeaderMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
-        {
-            // A borderless popup window is moved by dragging its header.
-            if (popupWindow != null && e.ButtonState == MouseButtonState.Pressed)
-                popupWindow.DragMove();
         }
     }
 }

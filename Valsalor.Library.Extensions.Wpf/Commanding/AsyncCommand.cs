@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Windows.Input;
 
 namespace Valsalor.Library.Extensions.Wpf.Commanding;
@@ -36,12 +35,7 @@ public class AsyncCommand : ICommand
 	/// </summary>
 	public async void Execute( object? parameter )
 	{
-		await ExecuteAsync( parameter );
-	}
-
-	public Task ExecuteAsync( object? parameter = null )
-	{
-		return execute( parameter );
+		await execute( parameter );
 	}
 
 	public void RaiseCanExecuteChanged()
@@ -51,8 +45,7 @@ public class AsyncCommand : ICommand
 }
 
 /// <summary>
-/// An AsyncCommand with a parameter of type <typeparamref name="T"/>. A parameter of another type (e.g. the string
-/// of a XAML CommandParameter) is converted with the type converter of <typeparamref name="T"/>; null gives
+/// An AsyncCommand with a parameter of type <typeparamref name="T"/>; a parameter of another type, or null, gives
 /// default(T).
 /// </summary>
 public class AsyncCommand<T> : AsyncCommand
@@ -65,12 +58,6 @@ public class AsyncCommand<T> : AsyncCommand
 
 	private static T ConvertParameter( object? parameter )
 	{
-		if ( parameter is T value )
-			return value;
-
-		if ( parameter == null )
-			return default!;
-
-		return (T)TypeDescriptor.GetConverter( typeof( T ) ).ConvertFrom( parameter )!;
+		return parameter is T value ? value : default!;
 	}
 }

@@ -70,13 +70,8 @@ namespace Catel
         public static void SubscribeToWeakPropertyChangedEvent(TTarget target, TSource source,
             EventHandler<PropertyChangedEventArgs> handler)
         {
-            if (source is not INotifyPropertyChanged notifyingSource)
-            {
-                throw new NotSupportedException($"{typeof(TSource).Name} does not implement INotifyPropertyChanged.");
-            }
-
             // The WPF weak event manager holds the handler's target weakly and drops it once collected.
-            PropertyChangedEventManager.AddHandler(notifyingSource, handler, string.Empty);
+            PropertyChangedEventManager.AddHandler((INotifyPropertyChanged)source, handler, string.Empty);
         }
     }
 }

@@ -16,9 +16,7 @@ namespace CommandLineParser
         private readonly HashSet<ArgumentAttribute> usedArguments = [];
         private object? target;
 
-        public bool ParsingSucceeded { get; private set; }
-
-        /// <summary>Text printed above the argument list by <see cref="PrintUsage"/>.</summary>
+        /// <summary>Text written above the argument list by <see cref="GetUsage"/>.</summary>
         public string? ShowUsageHeader { get; set; }
 
         public void ExtractArgumentAttributes(object parsingTarget)
@@ -37,7 +35,6 @@ namespace CommandLineParser
         /// <summary>Parses the arguments into the target. Throws <see cref="CommandLineException"/> on any error.</summary>
         public void ParseCommandLine(string[] args)
         {
-            ParsingSucceeded = false;
             usedArguments.Clear();
             for (int i = 0; i < args.Length; i++)
             {
@@ -56,8 +53,6 @@ namespace CommandLineParser
             var missing = arguments.Where(x => !x.Argument.Optional && !usedArguments.Contains(x.Argument)).Select(x => x.Argument.DisplayName).ToList();
             if (missing.Count > 0)
                 throw new CommandLineException($"Mandatory argument(s) not set: {string.Join(", ", missing)}.");
-
-            ParsingSucceeded = true;
         }
 
         /// <summary>Checks the certification attributes of the target class against the arguments used. Throws <see cref="CommandLineException"/> on the first broken rule.</summary>
@@ -100,10 +95,6 @@ namespace CommandLineParser
             name.Length == 1
                 ? argument.ShortName == name[0] || argument.Names.Skip(argument.ShortName != null ? 1 : 0).Contains(name, StringComparer.OrdinalIgnoreCase)
                 : argument.Names.Contains(name, StringComparer.OrdinalIgnoreCase);
-
-        public void ShowUsage() => PrintUsage(Console.Out);
-
-        public void PrintUsage(TextWriter writer) => writer.Write(GetUsage());
 
         public string GetUsage()
         {

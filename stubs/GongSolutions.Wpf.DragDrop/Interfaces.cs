@@ -16,9 +16,6 @@ public interface IDropTarget
 
 public interface IDragInfo
 {
-    /// <summary>The dragged item.</summary>
-    object SourceItem { get; }
-
     /// <summary>Index of the dragged item in its ItemsControl.</summary>
     int SourceIndex { get; }
 }

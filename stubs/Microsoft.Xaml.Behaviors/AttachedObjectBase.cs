@@ -31,12 +31,6 @@ public abstract class AttachedObjectBase : Animatable, IAttachedObject
             return;
         }
 
-        if (associatedObject != null)
-        {
-            throw new InvalidOperationException($"{GetType().Name} is already attached to another element.");
-        }
-
-        VerifyAssociatedObject(dependencyObject);
         WritePreamble();
         associatedObject = dependencyObject;
         WritePostscript();
@@ -61,10 +55,6 @@ public abstract class AttachedObjectBase : Animatable, IAttachedObject
     }
 
     protected virtual void OnDetaching()
-    {
-    }
-
-    private protected virtual void VerifyAssociatedObject(DependencyObject dependencyObject)
     {
     }
 

@@ -6,28 +6,14 @@ namespace Microsoft.Xaml.Behaviors;
 
 public abstract class Behavior : AttachedObjectBase
 {
-    private readonly Type associatedType;
-
-    internal Behavior(Type associatedType)
+    private protected Behavior()
     {
-        this.associatedType = associatedType;
-    }
-
-    protected Type AssociatedType => associatedType;
-
-    private protected override void VerifyAssociatedObject(DependencyObject dependencyObject)
-    {
-        if (dependencyObject != null && !associatedType.IsInstanceOfType(dependencyObject))
-        {
-            throw new InvalidOperationException(
-                $"{GetType().Name} can only be attached to {associatedType.Name}, not to {dependencyObject.GetType().Name}.");
-        }
     }
 }
 
 public abstract class Behavior<T> : Behavior where T : DependencyObject
 {
-    protected Behavior() : base(typeof(T))
+    protected Behavior()
     {
     }
 

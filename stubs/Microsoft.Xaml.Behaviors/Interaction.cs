@@ -24,7 +24,6 @@ public static class Interaction
     private static TCollection GetCollection<TCollection>(DependencyObject obj, DependencyProperty property,
         Func<TCollection> create) where TCollection : class, IAttachedObject
     {
-        ArgumentNullException.ThrowIfNull(obj);
         if (obj.GetValue(property) is not TCollection collection)
         {
             collection = create();

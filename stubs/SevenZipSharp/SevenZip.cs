@@ -10,44 +10,32 @@ using IOCompressionLevel = System.IO.Compression.CompressionLevel;
 
 namespace SevenZip;
 
-public enum OutArchiveFormat { SevenZip, Zip, GZip, BZip2, Tar, XZ }
+public enum OutArchiveFormat { SevenZip, Zip }
 
-public enum CompressionMethod { Copy, Deflate, Deflate64, BZip2, Lzma, Lzma2, Ppmd, Default }
+public enum CompressionMethod { Lzma }
 
-public enum CompressionLevel { None, Fast, Low, Normal, High, Ultra }
+public enum CompressionLevel { Normal }
 
-public enum CompressionMode { Create, Append }
+public enum CompressionMode { Create }
 
 public class SevenZipCompressor
 {
-    public OutArchiveFormat ArchiveFormat { get; set; } = OutArchiveFormat.SevenZip;
-    public CompressionMethod CompressionMethod { get; set; } = CompressionMethod.Default;
-    public CompressionLevel CompressionLevel { get; set; } = CompressionLevel.Normal;
-    public CompressionMode CompressionMode { get; set; } = CompressionMode.Create;
+    public OutArchiveFormat ArchiveFormat { get; set; }
+    public CompressionMethod CompressionMethod { get; set; }
+    public CompressionLevel CompressionLevel { get; set; }
+    public CompressionMode CompressionMode { get; set; }
 
     /// <summary>
-    /// Writes each stream (read from its current position) as an entry named by its key; Append adds to an
-    /// existing archive, Create replaces it.
+    /// Writes a new archive (replacing an existing one) with each stream, read from its current position, as an
+    /// entry named by its key. The callers pass no password.
     /// </summary>
-    public void CompressStreamDictionary(IDictionary<string, Stream> streamDictionary, string archiveName, string password = "")
+    public void CompressStreamDictionary(IDictionary<string, Stream> streamDictionary, string archiveName, string password)
     {
-        if (!string.IsNullOrEmpty(password))
-            throw new NotSupportedException("Password protected archives are not supported.");
-
-        var level = CompressionMethod == CompressionMethod.Copy || CompressionLevel == CompressionLevel.None
-            ? IOCompressionLevel.NoCompression
-            : CompressionLevel <= CompressionLevel.Low ? IOCompressionLevel.Fastest : IOCompressionLevel.Optimal;
-        var append = CompressionMode == CompressionMode.Append && File.Exists(archiveName);
-
-        if (!append)
-            File.Delete(archiveName);
-        using var archive = ZipFile.Open(archiveName, append ? ZipArchiveMode.Update : ZipArchiveMode.Create);
+        File.Delete(archiveName);
+        using var archive = ZipFile.Open(archiveName, ZipArchiveMode.Create);
         foreach (var (name, stream) in streamDictionary)
         {
-            var entryName = name.Replace('\\', '/');
-            if (append)
-                archive.GetEntry(entryName)?.Delete();
-            using var entryStream = archive.CreateEntry(entryName, level).Open();
+            using var entryStream = archive.CreateEntry(name.Replace('\\', '/'), IOCompressionLevel.Optimal).Open();
             stream.CopyTo(entryStream);
         }
     }
@@ -68,9 +56,7 @@ public sealed class SevenZipExtractor : IDisposable
 
     public void ExtractFile(string fileName, Stream stream)
     {
-        var entry = archive.Entries.FirstOrDefault(x => !x.IsDirectory && ToFileName(x.Key) == ToFileName(fileName))
-            ?? throw new ArgumentOutOfRangeException(nameof(fileName), fileName, "The archive has no such file.");
-        entry.WriteTo(stream);
+        archive.Entries.First(x => !x.IsDirectory && ToFileName(x.Key) == ToFileName(fileName)).WriteTo(stream);
     }
 
     private static string ToFileName(string? key) => (key ?? "").Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar);

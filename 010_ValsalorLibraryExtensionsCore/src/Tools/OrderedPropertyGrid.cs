@@ -23,8 +23,6 @@ public class PropertyOrderAttribute : Attribute
 /// </summary>
 public class PropertySorter : ExpandableObjectConverter
 {
-	public override bool GetPropertiesSupported( ITypeDescriptorContext? context ) => true;
-
 	public override PropertyDescriptorCollection GetProperties( ITypeDescriptorContext? context, object value, Attribute[]? attributes )
 	{
 		var properties = TypeDescriptor.GetProperties( value, attributes );

@@ -23,8 +23,6 @@ public readonly record struct UtcDateTime : IComparable<UtcDateTime>
 
 	public static UtcDateTime MinValue => new( DateTime.MinValue );
 
-	public static UtcDateTime MaxValue => new( DateTime.MaxValue );
-
 	/// <summary>
 	/// Reads any invariant date form; text without a zone is taken as UTC.
 	/// </summary>

@@ -23,6 +23,16 @@ public class DatabaseMaintenanceViewModel : ViewModelBase, IDisposable
             ProgressValueHandler = (value, maxValue) => infoSys?.Ex.SetProgress(maxValue > 0 ? (int)(100 * value / maxValue) : null),
         };
         Maintenance = new DatabaseMaintenance(connectionOptions, notifyHandlers);
+        // A login entered in the view (user id, password; none = Windows authentication) runs the checks again.
+        connectionOptions.PropertyChanged += async (_, e) =>
+        {
+            if (infoSys is null || e.PropertyName is not (nameof(DatabaseConnectionOptions.UserId) or nameof(DatabaseConnectionOptions.Password)))
+                return;
+            connectionOptions.AuthenticationMethod = string.IsNullOrEmpty(connectionOptions.UserId)
+                ? DatabaseAuthenticationMethod.WindowsAuthentication
+                : DatabaseAuthenticationMethod.SqlServerAuthentication;
+            await RunAndReportAsync();
+        };
     }
 
     public DatabaseMaintenance Maintenance { get; }
@@ -62,6 +72,11 @@ public class DatabaseMaintenanceViewModel : ViewModelBase, IDisposable
     {
         infoSys?.Dispose();
         infoSys = new InfoSysViewModel(infoSysControl, 500);
+        await RunAndReportAsync();
+    }
+
+    private async Task RunAndReportAsync()
+    {
         try
         {
             await RunAsync();

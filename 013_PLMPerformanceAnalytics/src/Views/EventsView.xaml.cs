@@ -26,6 +26,13 @@ public partial class EventsView
         e.Handled = true;
     }
 
+    private void OnEventsListBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        // ListBox.SelectedItems cannot be bound, so the selection is handed over here.
+        if (DataContext is EventsViewModel viewModel)
+            viewModel.SelectedEventsObjects = ((ListBox)sender).SelectedItems.Cast<object>().ToArray();
+    }
+
     private void OnTestButtonClick(object sender, RoutedEventArgs e)
     {
         WpfMessageBox.Show("CLICK!", "TEST");

@@ -457,7 +457,7 @@ namespace PLMPerformanceAnalytics.Data.Repositories
                 using var networkRoutesReader = new ObjectDataReader<NetworkRoute>(
                     networkRouteMapping.Values,
                     new(p => p.HashKey) { IsPrimaryKey = true },
-                    new ObjectFieldDefinition<NetworkRoute>(p => p.Route) { IsPrimaryKey = true }
+                    new ObjectFieldDefinition<NetworkRoute>(p => p.Route)
                 );
 
                 routesBulkImporter = new SqlBulkDataImporter<NetworkRoute>(

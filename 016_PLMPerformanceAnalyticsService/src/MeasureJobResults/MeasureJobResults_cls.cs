@@ -23,13 +23,6 @@ public class MeasureJobResults_cls
         return (MeasureJobResults_cls)new XmlSerializer(typeof(MeasureJobResults_cls)).Deserialize(stream)!;
     }
 
-    public byte[] ToXmlBytes()
-    {
-        using var stream = new MemoryStream();
-        new XmlSerializer(typeof(MeasureJobResults_cls)).Serialize(stream, this);
-        return stream.ToArray();
-    }
-
     public MeasureResult_cls AddNewMeasureResult(DateTime metricTimestampUtc, double measuredValue)
     {
         var measureResult = new MeasureResult_cls { MetricTimestampUTC = metricTimestampUtc, MeasuredValue = (float)measuredValue };
@@ -67,12 +60,6 @@ public class MeasureJobResultsAdditionalData_cls
 
     public double GetDouble(string? name, double defaultValue) =>
         double.TryParse(Find(name)?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var value) ? value : defaultValue;
-
-    public void Set(string name, string value)
-    {
-        Values.RemoveAll(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase));
-        Values.Add(new AdditionalValue_cls { Name = name, Value = value });
-    }
 
     private AdditionalValue_cls? Find(string? name) =>
         name == null ? null : Values.FirstOrDefault(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase));

@@ -42,7 +42,7 @@ public class Command : CommandBase
 
     public Command(Action execute, Func<bool> canExecute = null)
     {
-        this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
+        this.execute = execute;
         this.canExecute = canExecute;
     }
 
@@ -72,7 +72,7 @@ public class TaskCommand<TExecuteParameter> : CommandBase
 
     public TaskCommand(Func<TExecuteParameter, Task> execute, Func<TExecuteParameter, bool> canExecute = null)
     {
-        this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
+        this.execute = execute;
         this.canExecute = canExecute;
     }
 
@@ -119,6 +119,5 @@ public class TaskCommand : TaskCommand<object>
     public TaskCommand(Func<Task> execute, Func<bool> canExecute = null)
         : base(_ => execute(), canExecute == null ? null : _ => canExecute())
     {
-        ArgumentNullException.ThrowIfNull(execute);
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Infragistics' drag and drop framework (Infragistics.DragDrop) on top of WPF's drag and drop:
 // DragDropManager attaches a DragSource or a DropTarget to an element. Dragging a draggable source past the system
-// drag distance raises DragStart (whose handler may set Data or cancel) and starts a WPF drag; a drop target shows
+// drag distance raises DragStart (whose handler may set Data) and starts a WPF drag; a drop target shows
 // its DropTargetStyle while the drag is over it, and a drop on it raises the source's Drop with the data, the drop
 // target and the drop position.
 using System.Windows;
@@ -50,7 +50,7 @@ internal interface IDragDropPart
 /// <summary>
 /// What travels with a WPF drag started by a DragSource.
 /// </summary>
-internal sealed record DragInfo(DragSource Source, UIElement SourceElement, object Data);
+internal sealed record DragInfo(DragSource Source, object Data);
 
 public class DragSource : DependencyObject, IDragDropPart
 {
@@ -114,14 +114,10 @@ public class DragSource : DependencyObject, IDragDropPart
         }
 
         pressedAt = null;
-        var args = new DragDropStartEventArgs(element, (element as FrameworkElement)?.DataContext, e.GetPosition);
+        var args = new DragDropStartEventArgs((element as FrameworkElement)?.DataContext, e.GetPosition);
         DragStart?.Invoke(this, args);
-        if (args.Cancel)
-        {
-            return;
-        }
 
-        var dataObject = new DataObject(DragDropManager.DataFormat, new DragInfo(this, element, args.Data));
+        var dataObject = new DataObject(DragDropManager.DataFormat, new DragInfo(this, args.Data));
         System.Windows.DragDrop.DoDragDrop(element, dataObject, DragDropEffects.Move);
     }
 }
@@ -189,7 +185,7 @@ public class DropTarget : DependencyObject, IDragDropPart
         }
 
         var info = (DragInfo)e.Data.GetData(DragDropManager.DataFormat);
-        info.Source.OnDrop(new DropEventArgs(info.SourceElement, (UIElement)sender, info.Data, e.GetPosition));
+        info.Source.OnDrop(new DropEventArgs((UIElement)sender, info.Data, e.GetPosition));
         e.Handled = true;
     }
 
@@ -207,15 +203,12 @@ public class DragDropEventArgs : EventArgs
 {
     private readonly Func<IInputElement, Point> getPosition;
 
-    public DragDropEventArgs(UIElement dragSource, UIElement dropTarget, object data, Func<IInputElement, Point> getPosition)
+    public DragDropEventArgs(UIElement dropTarget, object data, Func<IInputElement, Point> getPosition)
     {
-        DragSource = dragSource;
         DropTarget = dropTarget;
         Data = data;
         this.getPosition = getPosition;
     }
-
-    public UIElement DragSource { get; }
 
     /// <summary>
     /// Null while no drop target is involved.
@@ -227,31 +220,21 @@ public class DragDropEventArgs : EventArgs
     public Point GetPosition(UIElement relativeTo) => getPosition(relativeTo);
 }
 
-public class DragDropCancelEventArgs : DragDropEventArgs
-{
-    public DragDropCancelEventArgs(UIElement dragSource, UIElement dropTarget, object data, Func<IInputElement, Point> getPosition)
-        : base(dragSource, dropTarget, data, getPosition)
-    {
-    }
-
-    public bool Cancel { get; set; }
-}
-
 /// <summary>
-/// Data starts as the source element's DataContext; a handler may replace it or cancel the drag.
+/// Data starts as the source element's DataContext; a handler may replace it.
 /// </summary>
-public class DragDropStartEventArgs : DragDropCancelEventArgs
+public class DragDropStartEventArgs : DragDropEventArgs
 {
-    public DragDropStartEventArgs(UIElement dragSource, object data, Func<IInputElement, Point> getPosition)
-        : base(dragSource, null, data, getPosition)
+    public DragDropStartEventArgs(object data, Func<IInputElement, Point> getPosition)
+        : base(null, data, getPosition)
     {
     }
 }
 
 public class DropEventArgs : DragDropEventArgs
 {
-    public DropEventArgs(UIElement dragSource, UIElement dropTarget, object data, Func<IInputElement, Point> getPosition)
-        : base(dragSource, dropTarget, data, getPosition)
+    public DropEventArgs(UIElement dropTarget, object data, Func<IInputElement, Point> getPosition)
+        : base(dropTarget, data, getPosition)
     {
     }
 }

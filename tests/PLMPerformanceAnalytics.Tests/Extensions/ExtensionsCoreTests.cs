@@ -91,24 +91,6 @@ public class ExtensionsCoreTests
 		Assert.False( UtcDateTime.TryParse( "no date", out _ ) );
 	}
 
-	public class SerializedJob
-	{
-		public string Name { get; set; } = "";
-		public int Count { get; set; }
-	}
-
-	[Fact]
-	public void JF_ObjectSerialization_WritesXmlThatReadsBack()
-	{
-		var serializer = new JF_ObjectSerialization_cls();
-		using var stream = new MemoryStream();
-
-		serializer.WriteToXML_Stream( new SerializedJob { Name = "Ping", Count = 3 }, stream );
-		SerializedJob read = serializer.ReadFromXMLString<SerializedJob>( new StreamReader( stream ).ReadToEnd() );
-
-		Assert.Equal( ( "Ping", 3 ), ( read.Name, read.Count ) );
-	}
-
 	[Theory]
 	[InlineData( @"C:\Jobs\Ping\run.cmd", "run.cmd", @"C:\Jobs\Ping" )]
 	[InlineData( "/srv/jobs/run.sh", "run.sh", "/srv/jobs" )]

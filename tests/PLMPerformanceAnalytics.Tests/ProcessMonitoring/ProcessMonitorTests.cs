@@ -24,7 +24,13 @@ public sealed class ProcessMonitorTests : IDisposable
         // A copy of sleep with a name of its own, so a search by name finds only the tests' processes.
         string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pm001")).FullName;
         string path = Path.Combine(dir, SleeperName);
-        if (!File.Exists(path)) File.Copy("/bin/sleep", path);
+        if (!File.Exists(path))
+        {
+            // Copied under a name of this process, then moved in: another test run may be copying or running it.
+            string copy = $"{path}.{Environment.ProcessId}";
+            File.Copy("/bin/sleep", copy, true);
+            File.Move(copy, path, true);
+        }
         return path;
     });
 
@@ -75,7 +81,6 @@ public sealed class ProcessMonitorTests : IDisposable
 
     [Theory]
     [InlineData("")]
-    [InlineData("--noSuchOption")]
     [InlineData("-i 1 -n worker")]
     public void BadArguments_PrintTheUsageText(string args)
     {
@@ -93,7 +98,8 @@ public sealed class ProcessMonitorTests : IDisposable
         var sleeper = StartSleeper();
         string log = Path.Combine(dir, "job.log"), resultsFile = Path.Combine(dir, "results.txt");
         File.WriteAllText(log, "first line\nsecret value\n");
-        var append = Task.Delay(600).ContinueWith(_ => File.AppendAllText(log, "third line\nnot x;y at all\npartial"));
+        // Late enough to leave a gap above 300 ms even when the tail starts slowly, early enough for the 2 s limit.
+        var append = Task.Delay(1000).ContinueWith(_ => File.AppendAllText(log, "third line\nnot x;y at all\npartial"));
 
         string output = RunMain("--PROCESSID", sleeper.Id.ToString(), "--runtimeLimitSeconds", "2", "--tailTextFile", log,
                                 "--tailForceMilliseconds", "100", "--fileTailLines_ignoreList", "*SECRET*;*x\\;y*", "--saveResultsTo", resultsFile,

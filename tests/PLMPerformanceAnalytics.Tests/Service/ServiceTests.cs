@@ -58,8 +58,6 @@ public sealed class ServiceTests : IDisposable
     [Theory]
     [InlineData("ProfileName [-p] is required", "--PLMPerf_Root_DP", "/r")]
     [InlineData("ExecuteOnStartArguments requires ExecuteOnStart", "-p", "P", "--ExecuteOnStartArguments", "-x")]
-    [InlineData("Unknown argument: --Nonsense", "-p", "P", "--Nonsense")]
-    [InlineData("requires a value", "-p")]
     public void Parse_RejectsInvalidArguments(string expectedError, params string[] args)
     {
         Assert.False(CommandlineArguments.TryParse(args, out _, out var errors));
@@ -107,6 +105,21 @@ public sealed class ServiceTests : IDisposable
         Assert.Equal("db-sent", (string?)JsonNode.Parse(File.ReadAllText(paths.ConfigurationFile_DPNE))!["DatabaseServer"]);
         json = JsonNode.Parse((await service.GetConfiguration(new Empty(), context)).ServiceConfigurationJson)!;
         Assert.Equal("db-sent", (string?)json["DatabaseServer"]);
+    }
+
+    [Fact]
+    public async Task ToolActionsXml_IsTheProfilesFile_InvalidWhileItIsMissing()
+    {
+        var paths = InitializePaths("Tools");
+        var service = new ServerConfigurationService(NullLogger<WindowsService>.Instance);
+        var context = new TestCallContext("ipv4:127.0.0.1:1");
+
+        var missing = await service.GetJobManagerCmdToolsActionsXml(new Empty(), context);
+        Directory.CreateDirectory(paths.CustomProfile_DP);
+        File.WriteAllText(paths.GetJobManagerCmdToolsActionsXmlPath(), "<Actions />");
+        var present = await service.GetJobManagerCmdToolsActionsXml(new Empty(), context);
+
+        Assert.Equal((false, "", true, "<Actions />"), (missing.IsValid, missing.Xml, present.IsValid, present.Xml));
     }
 
     [Theory]

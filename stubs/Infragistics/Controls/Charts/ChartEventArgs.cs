@@ -40,15 +40,6 @@ public class ChartMouseEventArgs : EventArgs
 
 public class RectChangedEventArgs : EventArgs
 {
-    public RectChangedEventArgs(Rect oldRect, Rect newRect)
-    {
-        OldRect = oldRect;
-        NewRect = newRect;
-    }
-
-    public Rect OldRect { get; }
-
-    public Rect NewRect { get; }
 }
 
 /// <summary>

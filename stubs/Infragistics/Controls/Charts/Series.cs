@@ -1,7 +1,7 @@
 // Stand-in for the series of Infragistics' XamDataChart (Infragistics.Controls.Charts): plain controls, nothing
 // is drawn. They hold their data source, member paths, axes, look and trend-line settings as dependency
-// properties (so the client can bind them); category series raise AssigningCategoryStyle through
-// RequestCategoryStyle.
+// properties (so the client can bind them). Without a renderer no category is drawn, so AssigningCategoryStyle is
+// never raised.
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
@@ -146,27 +146,7 @@ public abstract class CategorySeries : MarkerSeries
         set => SetValue(IsCustomCategoryStyleAllowedProperty, value);
     }
 
-    /// <summary>
-    /// Raised only while IsCustomCategoryStyleAllowed is set.
-    /// </summary>
     public event EventHandler<AssigningCategoryStyleEventArgs> AssigningCategoryStyle;
-
-    /// <summary>
-    /// Asks the handlers for the look of the categories startIndex..endIndex of ItemsSource; null when custom
-    /// category styles are not allowed.
-    /// </summary>
-    protected AssigningCategoryStyleEventArgs RequestCategoryStyle(int startIndex, int endIndex)
-    {
-        if (!IsCustomCategoryStyleAllowed)
-        {
-            return null;
-        }
-
-        var items = ItemsSource?.Cast<object>().ToList() ?? new List<object>();
-        var args = new AssigningCategoryStyleEventArgs(items, startIndex, endIndex);
-        AssigningCategoryStyle?.Invoke(this, args);
-        return args;
-    }
 }
 
 /// <summary>

@@ -72,9 +72,9 @@ public class XamPropertyGrid : Control
 
     public event EventHandler<PropertyItemEventArgs> PropertyItemValueChanged;
 
-    internal void OnPropertyItemValueChanged(PropertyGridPropertyItem item)
+    internal void OnPropertyItemValueChanged()
     {
-        PropertyItemValueChanged?.Invoke(this, new PropertyItemEventArgs(item));
+        PropertyItemValueChanged?.Invoke(this, new PropertyItemEventArgs());
     }
 
     private void ReleaseProperties()
@@ -137,12 +137,6 @@ public class PropertyGridEditorDefinition : DependencyObject
 
 public class PropertyItemEventArgs : EventArgs
 {
-    public PropertyItemEventArgs(PropertyGridPropertyItem propertyItem)
-    {
-        PropertyItem = propertyItem;
-    }
-
-    public PropertyGridPropertyItem PropertyItem { get; }
 }
 
 /// <summary>
@@ -205,7 +199,7 @@ public class PropertyGridPropertyItem : INotifyPropertyChanged
             }
 
             descriptor.SetValue(SourceObject, newValue);
-            owner.OnPropertyItemValueChanged(this);
+            owner.OnPropertyItemValueChanged();
         }
     }
 

@@ -114,7 +114,7 @@ public abstract partial class DataPresenterBase : Control
     public event EventHandler<SelectedItemsChangedEventArgs> SelectedItemsChanged;
 
     /// <summary>
-    /// Raised after the user sorted the records (not when SortedFields is changed from code).
+    /// Raised after the user sorted the records by a label; this stand-in shows no labels, so it never raises it.
     /// </summary>
     public event EventHandler<SortedEventArgs> Sorted;
 
@@ -131,7 +131,6 @@ public abstract partial class DataPresenterBase : Control
     protected virtual void OnEditModeStarting(EditModeStartingEventArgs e) => EditModeStarting?.Invoke(this, e);
     protected virtual void OnEditModeEnding(EditModeEndingEventArgs e) => EditModeEnding?.Invoke(this, e);
     protected virtual void OnSelectedItemsChanged(SelectedItemsChangedEventArgs e) => SelectedItemsChanged?.Invoke(this, e);
-    protected virtual void OnSorted(SortedEventArgs e) => Sorted?.Invoke(this, e);
 
     private static void RegisterCommand(RoutedCommand command, Action<DataPresenterBase> execute)
     {
@@ -262,25 +261,6 @@ public abstract partial class DataPresenterBase : Control
         }
 
         Records.Reset(ordered);
-    }
-
-    /// <summary>
-    /// Sorts by the field as the user would by clicking its label: it becomes the only sorted field (ascending,
-    /// or descending when it already was ascending), then Sorted is raised.
-    /// </summary>
-    protected void SortByField(Field field)
-    {
-        var layout = FieldLayouts.FirstOrDefault();
-        if (layout == null)
-        {
-            return;
-        }
-
-        var current = layout.SortedFields.FirstOrDefault(x => x.FieldName == field.Name);
-        var direction = current?.Direction == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending;
-        layout.SortedFields.Clear();
-        layout.SortedFields.Add(new FieldSortDescription(field.Name, direction, false));
-        OnSorted(new SortedEventArgs(layout));
     }
 
     private sealed class CellValueComparer : IComparer<object>

@@ -153,10 +153,4 @@ public class SelectedItemsChangedEventArgs : EventArgs
 
 public class SortedEventArgs : EventArgs
 {
-    public SortedEventArgs(FieldLayout fieldLayout)
-    {
-        FieldLayout = fieldLayout;
-    }
-
-    public FieldLayout FieldLayout { get; }
 }
