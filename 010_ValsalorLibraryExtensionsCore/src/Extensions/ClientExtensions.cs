@@ -82,11 +82,7 @@ public static class ClientObjectExtensions
 	/// <summary>
 	/// The text with every character that is not allowed in a file name replaced by "_".
 	/// </summary>
-	public static string ToValidFileName( this string text )
-	{
-		char[] invalid = Path.GetInvalidFileNameChars();
-		return new string( text.Select( c => invalid.Contains( c ) || c is '<' or '>' or ':' or '"' or '/' or '\\' or '|' or '?' or '*' ? '_' : c ).ToArray() );
-	}
+	public static string ToValidFileName( this string text ) => VALSALOR.Tools.JF_ToolsFile.FileNameRemoveForbiddenChars( text, "_" );
 
 	public static void AddRange<T>( this ICollection<T> collection, IEnumerable<T> items )
 	{
@@ -99,8 +95,6 @@ public static class ClientObjectExtensions
 		foreach ( T item in items.ToList() )
 			collection.Remove( item );
 	}
-
-	public static bool None<T>( this IEnumerable<T> source ) => !source.Any();
 
 	public static bool None<T>( this IEnumerable<T> source, Func<T, bool> predicate ) => !source.Any( predicate );
 }

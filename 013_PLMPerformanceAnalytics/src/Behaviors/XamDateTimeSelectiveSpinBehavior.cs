@@ -21,10 +21,7 @@ public static class XamDateTimeSelectiveSpinBehavior
     public static readonly DependencyProperty WrapAroundProperty = DependencyProperty.RegisterAttached(
         "WrapAround", typeof(bool), typeof(XamDateTimeSelectiveSpinBehavior), new PropertyMetadata(false));
 
-    public static bool GetIsEnabled(DependencyObject d) => (bool)d.GetValue(IsEnabledProperty);
-    public static void SetIsEnabled(DependencyObject d, bool value) => d.SetValue(IsEnabledProperty, value);
-    public static bool GetWrapAround(DependencyObject d) => (bool)d.GetValue(WrapAroundProperty);
-    public static void SetWrapAround(DependencyObject d, bool value) => d.SetValue(WrapAroundProperty, value);
+    private static bool GetWrapAround(DependencyObject d) => (bool)d.GetValue(WrapAroundProperty);
 
     /// <summary>
     /// An editor style for date/time grid fields that turns the selective spinning on.
@@ -76,7 +73,7 @@ public static class XamDateTimeSelectiveSpinBehavior
     /// The format letter (d, M, y, H, m, s) of the part at <paramref name="caretIndex"/> in the text of
     /// <paramref name="value"/>; minutes when the caret is unknown.
     /// </summary>
-    public static char GetPartAt(DateTime value, int caretIndex, CultureInfo culture)
+    private static char GetPartAt(DateTime value, int caretIndex, CultureInfo culture)
     {
         if (caretIndex < 0) return 'm';
         string pattern = culture.DateTimeFormat.ShortDatePattern + " " + culture.DateTimeFormat.ShortTimePattern;
@@ -108,7 +105,7 @@ public static class XamDateTimeSelectiveSpinBehavior
         return lastPart;
     }
 
-    public static DateTime Spin(DateTime value, char part, int steps, bool wrapAround)
+    private static DateTime Spin(DateTime value, char part, int steps, bool wrapAround)
     {
         if (!wrapAround)
         {

@@ -21,8 +21,6 @@ public class ChartInfoStripsBehavior
 
     public InfoStripCollection InfoStrips { get; } = new();
 
-    public XamDataChart? Chart => chart;
-
     internal void Attach(XamDataChart newChart)
     {
         Detach();
@@ -49,7 +47,7 @@ public class ChartInfoStripsBehavior
     /// <summary>
     /// Maps every strip onto the zoom window; strips stay unplaced (NaN) while the chart has no matching axis.
     /// </summary>
-    public void UpdateStripPositions()
+    private void UpdateStripPositions()
     {
         if (chart is null) return;
         Rect window = chart.WindowRect;

@@ -12,8 +12,6 @@ public static class ChartStripBehaviors
         "ChartInfoStrips", typeof(ChartInfoStripsBehavior), typeof(ChartStripBehaviors),
         new PropertyMetadata(null, OnChartInfoStripsChanged));
 
-    public static ChartInfoStripsBehavior? GetChartInfoStrips(XamDataChart chart) => (ChartInfoStripsBehavior?)chart.GetValue(ChartInfoStripsProperty);
-
     public static void SetChartInfoStrips(XamDataChart chart, ChartInfoStripsBehavior? value) => chart.SetValue(ChartInfoStripsProperty, value);
 
     private static void OnChartInfoStripsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

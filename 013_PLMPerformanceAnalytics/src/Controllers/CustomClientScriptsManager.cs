@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows;
 using System.Xml.Serialization;
+using JF.PlmJobManager.JobServer.SubActions;
 using Microsoft.Win32;
 using VALSALOR.Tools;
 
@@ -147,7 +148,7 @@ public static class CustomClientScriptsManager
     /// <summary>
     /// "Name_#Action_#Subaction.xml", forbidden file name characters replaced by "_".
     /// </summary>
-    public static string GetSubActionSettingsFileName(SubActionSettings settings)
+    private static string GetSubActionSettingsFileName(SubActionSettings settings)
         => $"{JF_ToolsFile.FileNameRemoveForbiddenChars(settings.Name, "_")}_#{JF_ToolsFile.FileNameRemoveForbiddenChars(settings.Action, "_")}_#{JF_ToolsFile.FileNameRemoveForbiddenChars(settings.Subaction, "_")}.xml";
 
     private static string GetScriptFilePath(string root, string? scriptPath)

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Xml.Serialization;
 
-namespace PLMPerformanceAnalytics.Controllers;
+namespace JF.PlmJobManager.JobServer.SubActions;
 
 /// <summary>
 /// The settings of one sub-action of the job manager's command-line tools, stored beside a job script as

@@ -86,13 +86,14 @@ public abstract class ConfigurationEntityViewModel : INotifyPropertyChanged
         => GetSupportedEntityType(typeof(TConfigurationEntityViewModel));
 
     /// <summary>
-    /// The entity type the view-model type <paramref name="configurationEntityViewModelType"/> edits.
+    /// The entity type the view-model type <paramref name="viewModelType"/> edits; for a
+    /// <see cref="ConfigurationGridViewModel{TConfigurationEntityViewModel}"/> type, the entity type of its rows.
     /// </summary>
-    public static Type GetSupportedEntityType(Type configurationEntityViewModelType)
+    public static Type GetSupportedEntityType(Type viewModelType)
     {
-        return TryGetEntityType(configurationEntityViewModelType, out Type? entityType)
+        return TryGetEntityType(viewModelType, out Type? entityType)
             ? entityType
-            : throw new ArgumentException($"{configurationEntityViewModelType.Name} is no configuration entity view model.", nameof(configurationEntityViewModelType));
+            : throw new ArgumentException($"{viewModelType.Name} is no configuration entity view model.", nameof(viewModelType));
     }
 
     private static bool TryGetEntityType(Type viewModelType, [System.Diagnostics.CodeAnalysis.NotNullWhen(true)] out Type? entityType)
@@ -104,6 +105,8 @@ public abstract class ConfigurationEntityViewModel : INotifyPropertyChanged
                 entityType = type.GetGenericArguments()[0];
                 return true;
             }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(ConfigurationGridViewModel<>))
+                return TryGetEntityType(type.GetGenericArguments()[0], out entityType);
         }
         entityType = null;
         return false;

@@ -518,7 +518,7 @@ public class ConfigurationExportImportHandler
     try
     {
       var entityType = 
-        ConfigurationEntityViewModel.GetSupportedEntityType(gridViewModel.ConfigurationEntityViewModelType);
+        ConfigurationEntityViewModel.GetSupportedEntityType(gridViewModel.GetType());
       
       var json = Clipboard.GetText();
       var importedConfigEntities = await ImportFromJson(json, entityType, ImportMode.Add);
@@ -542,7 +542,7 @@ public class ConfigurationExportImportHandler
     ConfigurationGridViewModel gridViewModel)
   {
     var entityType = 
-      ConfigurationEntityViewModel.GetSupportedEntityType(gridViewModel.ConfigurationEntityViewModelType);
+      ConfigurationEntityViewModel.GetSupportedEntityType(gridViewModel.GetType());
     
     var json = GenerateJson(
       entityViewModels.Select(x => x.AbstractEntity).ToArray());

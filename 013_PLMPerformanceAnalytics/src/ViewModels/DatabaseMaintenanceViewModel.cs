@@ -35,9 +35,9 @@ public class DatabaseMaintenanceViewModel : ViewModelBase, IDisposable
         };
     }
 
-    public DatabaseMaintenance Maintenance { get; }
+    private DatabaseMaintenance Maintenance { get; }
 
-    public DatabaseMaintenanceStatus Status => Maintenance.Status;
+    private DatabaseMaintenanceStatus Status => Maintenance.Status;
 
     public DatabaseConnectionOptions ConnectionOptions => Maintenance.ConnectionOptions;
 
@@ -112,7 +112,6 @@ public class DatabaseMaintenanceViewModel : ViewModelBase, IDisposable
         {
             infoSys?.Print($"The database {ConnectionOptions.DatabaseName} is up to date.");
         }
-        OnPropertyChanged(nameof(Status));
     }
 
     private void PrintStatus()

@@ -22,7 +22,6 @@ public class ServerStatusViewModel
             return (created, url);
         });
         channel = newChannel;
-        infoSys.Ex.Print($"Service address: {remoteUrl}", false);
         return (new ServerStatus.ServerStatusClient(channel), remoteUrl);
     }
 

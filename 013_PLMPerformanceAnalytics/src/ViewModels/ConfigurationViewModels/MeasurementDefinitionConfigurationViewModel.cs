@@ -7,6 +7,7 @@ using System.Text;
 using System.Windows.Media.Imaging;
 using Catel.MVVM;
 using Infragistics.Windows.DataPresenter;
+using JF.PlmJobManager.JobServer.SubActions;
 using Valsalor.Library.Extensions.Wpf.Commanding;
 using JFPropertyEditor.Wpf;
 using PLMPerformanceAnalytics.Controllers;
