@@ -1,3 +1,4 @@
+using System.Data;
 using Microsoft.Data.SqlClient;
 
 namespace Valsalor.Library.Database.BulkImport;
@@ -13,7 +14,8 @@ public class SqlBulkDataImporter<T>
     private readonly ObjectDataReader<T> reader;
     private readonly string destinationTableName;
 
-    /// <param name="connection">Open connection; a temporary table lives only on this connection.</param>
+    /// <param name="connection">Connection, opened by the first command if closed and left open: a temporary table
+    /// lives only on this connection.</param>
     /// <param name="reader">Reader of the rows to copy.</param>
     /// <param name="destinationTableName">Name of the table to create, fill and drop, used as given.</param>
     public SqlBulkDataImporter(SqlConnection connection, ObjectDataReader<T> reader, string destinationTableName)
@@ -66,6 +68,10 @@ public class SqlBulkDataImporter<T>
 
     private async Task ExecuteAsync(string commandText, SqlTransaction? transaction, CancellationToken cancellationToken)
     {
+        if (connection.State == ConnectionState.Closed)
+        {
+            await connection.OpenAsync(cancellationToken);
+        }
         await using var command = connection.CreateCommand();
         command.Transaction = transaction;
         command.CommandText = commandText;

@@ -170,6 +170,12 @@ internal class JobServerService : BackgroundService
 				continue;
 			}
 
+			// A Stop while already stopped cancels the source made for the resume: renew it. A pending
+			// endpoint change keeps its cancelled source, so the branch below swaps the endpoint.
+			if (cancellationTokenSource.IsCancellationRequested && newEndpoint == null)
+			{
+				cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(stoppingToken);
+			}
 			await ListenAsync(currentEndpoint, cancellationTokenSource.Token);
 
 			if (stoppingToken.IsCancellationRequested)
