@@ -281,6 +281,15 @@ namespace PLMPerformanceAnalytics.Views
             }
         }
 
+        /// <summary>
+        /// Hands the selected rows' items to the view model, whose commands act on them (or, with
+        /// none selected, on the current item the grid keeps on its active record).
+        /// </summary>
+        private void OnSelectedItemsChanged(object sender, SelectedItemsChangedEventArgs e)
+        {
+            ViewModel.SelectedConfigurationEntityViewModelObjects = ConfigurationDataGrid.SelectedItems.Records.OfType<DataRecord>().Select(x => x.DataItem).ToArray();
+        }
+
         private void XamContextMenu_OnOpening(object sender, OpeningEventArgs e)
         {
             if (sender is not XamContextMenu xamContextMenu)

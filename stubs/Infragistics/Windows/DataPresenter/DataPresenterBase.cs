@@ -1,7 +1,8 @@
 // Stand-in for Infragistics' XamDataGrid / DataPresenterBase (Infragistics.Windows.DataPresenter): a plain control
 // (it draws no rows) that builds one DataRecord per item of DataSource, creates the field layout on the first data
 // (raising FieldLayoutInitializing/-Initialized; fields are generated from the item's properties when none were
-// added), keeps the records in the order of the layout's SortedFields, keeps selection and active record/cell, and
+// added), keeps the records in the order of the layout's SortedFields, keeps selection and active record/cell (with
+// IsSynchronizedWithCurrentItem the active record's item becomes the current item of a collection view source), and
 // runs the editing flow: StartEditMode (F2), EndEditModeAndCommitRecord (Enter, and when the active record
 // changes) and DeleteSelectedDataRecords (Delete), raising the edit-mode, record-updating and records-deleting
 // events around it.
@@ -25,6 +26,9 @@ public abstract partial class DataPresenterBase : Control
 
     public static readonly DependencyProperty FieldSettingsProperty = DependencyProperty.Register(
         nameof(FieldSettings), typeof(FieldSettings), typeof(DataPresenterBase));
+
+    public static readonly DependencyProperty IsSynchronizedWithCurrentItemProperty = DependencyProperty.Register(
+        nameof(IsSynchronizedWithCurrentItem), typeof(bool), typeof(DataPresenterBase));
 
     public static readonly DependencyProperty ActiveRecordProperty = DependencyProperty.Register(
         nameof(ActiveRecord), typeof(Record), typeof(DataPresenterBase),
@@ -62,6 +66,12 @@ public abstract partial class DataPresenterBase : Control
     {
         get => (FieldSettings)GetValue(FieldSettingsProperty);
         set => SetValue(FieldSettingsProperty, value);
+    }
+
+    public bool IsSynchronizedWithCurrentItem
+    {
+        get => (bool)GetValue(IsSynchronizedWithCurrentItemProperty);
+        set => SetValue(IsSynchronizedWithCurrentItemProperty, value);
     }
 
     public Record ActiveRecord
@@ -295,6 +305,11 @@ public abstract partial class DataPresenterBase : Control
         if (oldValue is DataRecord { IsDataChanged: true } changedRecord)
         {
             CommitRecord(changedRecord);
+        }
+
+        if (IsSynchronizedWithCurrentItem && DataSource is ICollectionView view)
+        {
+            view.MoveCurrentTo((newValue as DataRecord)?.DataItem);
         }
     }
 
