@@ -90,7 +90,7 @@ namespace PLMPerformanceAnalytics
 
         void OnShowServerStatusClick(object sender, RoutedEventArgs e)
         {
-            new ServerStatusWindow().Show();
+            ServerStatusWindow.ShowAsNewWindow();
         }
 
         void OnSetupClick(object sender, RoutedEventArgs e)
