@@ -16,11 +16,20 @@ public class MetricStatisticsRowViewModel : MetricDataViewModelBase
         : base(visualState, metricSerie, metrics)
     {
         this.getViewTimeZone = getViewTimeZone;
+        visualState.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(VisualStateViewModel.RuntimeSortOrder)) OnPropertyChanged(nameof(RuntimeSortOrder));
+        };
     }
 
     public string DisplayName => MetricSerie.DisplayName;
     public string Color => MetricSerie.Color;
     public string ResultValueSpecificationName => MetricSerie.ResultValueSpecification?.DisplayName ?? "";
+
+    /// <summary>
+    /// The row's place in the grid's run-time order (the field the reorder behaviours sort on).
+    /// </summary>
+    public int RuntimeSortOrder => VisualState.RuntimeSortOrder;
 
     public int Count => statistics.Count;
     public float? MinimumValue => statistics.Minimum;
