@@ -1,4 +1,7 @@
+using System.Diagnostics.CodeAnalysis;
 using PLMPerformanceAnalytics.Data;
+using PLMPerformanceAnalytics.ViewModels;
+using VALSALOR.Tools;
 
 namespace PLMPerformanceAnalytics;
 
@@ -24,6 +27,45 @@ public class ApplicationConfiguration
     {
         get => instance ?? throw new InvalidOperationException("The application configuration was not initialized so far.");
         set => instance = value;
+    }
+
+    /// <summary>
+    /// The login dialog's choice, as <see cref="ApplicationConfigurationSource"/> builds it for the same
+    /// arguments: the configuration of the local or remote application service, or the SQL server and database
+    /// with Windows login (no login name) or SQL login. False with the service's fail reason when it gives none
+    /// (the service look-ups catch their exceptions, so <paramref name="exception"/> stays null).
+    /// </summary>
+    [Obsolete("DO NOT USE", true)]
+    public static bool TryGetFromLoginViewModel(LoginViewModel loginViewModel, [MaybeNullWhen(false)] out ApplicationConfiguration applicationConfiguration,
+        [NotNullWhen(false)] out string? messageBox, out Exception? exception)
+    {
+        applicationConfiguration = null;
+        exception = null;
+        ServiceConfiguration? serviceConfiguration;
+        if (loginViewModel.UseApplicationService)
+        {
+            if (loginViewModel.UseLocalApplicationServiceConnection
+                    ? !ApplicationConfigurationSource.TryGetServiceConfigurationFromLocalApplicationService(out serviceConfiguration, out messageBox)
+                    : !ApplicationConfigurationSource.TryGetServiceConfigurationFromRemoteApplicationService(
+                        $"{loginViewModel.ApplicationServiceHost}:{loginViewModel.ApplicationServicePort}", out serviceConfiguration, out messageBox))
+            {
+                return false;
+            }
+
+            applicationConfiguration = new ApplicationConfiguration(serviceConfiguration!, ServiceConfigurationSource.ApplicationService) { AdminMode = loginViewModel.AdminMode };
+            return true;
+        }
+
+        serviceConfiguration = new ServiceConfiguration
+        {
+            DatabaseServer = loginViewModel.SqlServer,
+            DatabaseName = loginViewModel.DatabaseName,
+            ClientDbLogin = loginViewModel.UseSqlLogon ? loginViewModel.SqlLoginName : "",
+            ClientDbPassword = loginViewModel.UseSqlLogon ? JF_Encryption.EncryptAuto(loginViewModel.SqlLoginPassword) : "",
+        };
+        applicationConfiguration = new ApplicationConfiguration(serviceConfiguration, ServiceConfigurationSource.CommandlineArguments) { AdminMode = loginViewModel.AdminMode };
+        messageBox = null;
+        return true;
     }
 
     public ServiceConfiguration ServiceConfiguration { get; }

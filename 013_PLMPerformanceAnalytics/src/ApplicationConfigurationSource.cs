@@ -261,7 +261,7 @@ public static class ApplicationConfigurationSource
     /// Uses the local service over a named pipe. Any exception becomes false with its message, so
     /// callers never see a throw.
     /// </summary>
-    private static bool TryGetServiceConfigurationFromLocalApplicationService([MaybeNullWhen(false)] out ServiceConfiguration? serviceConfiguration, [NotNullWhen(false)] out string? failReason)
+    internal static bool TryGetServiceConfigurationFromLocalApplicationService([MaybeNullWhen(false)] out ServiceConfiguration? serviceConfiguration, [NotNullWhen(false)] out string? failReason)
     {
         serviceConfiguration = null;
         try
@@ -284,7 +284,7 @@ public static class ApplicationConfigurationSource
     }
 
 
-    private static bool TryGetServiceConfigurationFromRemoteApplicationService(string remoteUrl, [MaybeNullWhen(false)] out ServiceConfiguration? serviceConfiguration, [NotNullWhen(false)] out string? failReason)
+    internal static bool TryGetServiceConfigurationFromRemoteApplicationService(string remoteUrl, [MaybeNullWhen(false)] out ServiceConfiguration? serviceConfiguration, [NotNullWhen(false)] out string? failReason)
     {
         serviceConfiguration = null;
         try
