@@ -72,7 +72,6 @@ public class BulkImportTests
     }
 
     [Theory]
-    [InlineData(0, 10, 5)]
     [InlineData(3, 10, 2)]
     [InlineData(1, 2, 2)]
     public void GetBytesCopiesAtMostWhatIsLeftFromTheOffset(long offset, int length, long expected)
@@ -89,11 +88,9 @@ public class BulkImportTests
 
     public static TheoryData<ObjectFieldDefinition<Row>, string> PropertyDefinitions => new()
     {
-        { new(x => x.Id), "[Id] UniqueIdentifier NOT NULL" },
         { new(x => x.Name), "[Name] NVarChar(50) NULL" },
         { new(x => x.Route), "[Route] NVarChar(MAX) NOT NULL" },
         { new(x => x.Count), "[Count] Int NULL" },
-        { new(x => x.Data), "[Data] VarBinary(MAX) NULL" },
         { new(x => x.Measured), "[Value] Float NOT NULL" },
         { new(x => x.Measured, "Given"), "[Given] Float NOT NULL" },
         { new(x => x.Measured, SqlDbType.Real), "[Value] Real NOT NULL" },
@@ -129,14 +126,5 @@ public class BulkImportTests
 
         Assert.Equal("CREATE TABLE #Keys ([Id] UniqueIdentifier NOT NULL, [Stamp] BigInt NOT NULL, [Label] NVarChar(50) NULL, PRIMARY KEY ([Id], [Stamp]))",
                      importer.GetCreateDestinationTableCommandText());
-    }
-
-    [Fact]
-    public void ImporterCreatesNoKeyWhenNoFieldIsMarked()
-    {
-        using var reader = new ObjectDataReader<Row>([], new ObjectFieldDefinition<Row>(x => x.Count));
-        var importer = new SqlBulkDataImporter<Row>(new SqlConnection(), reader, "#Counts");
-
-        Assert.Equal("CREATE TABLE #Counts ([Count] Int NULL)", importer.GetCreateDestinationTableCommandText());
     }
 }

@@ -46,11 +46,11 @@ public class SchemaScriptsTests
     }
 
     [Theory]
-    [InlineData("PLMPerformanceAnalytics.Data.Schema.README.md")]
-    [InlineData("PLMPerformanceAnalytics.Data.Schema._01_Data.01_Metrics.Table.Drop.sql")]
-    public void AResourceNameThatDoesNotParseThrows(string resourceName)
+    [InlineData("PLMPerformanceAnalytics.Data.Schema.README.md", "Resource did not match pattern: PLMPerformanceAnalytics.Data.Schema.README.md")]
+    [InlineData("PLMPerformanceAnalytics.Data.Schema._01_Data.01_Metrics.Table.Drop.sql", "Failed to parse unknown sql script action \"Drop\".")]
+    public void AResourceNameThatDoesNotParseThrows(string resourceName, string expectedMessage)
     {
-        Assert.ThrowsAny<Exception>(() => Resources.ResourceName.Parse(resourceName));
+        Assert.Equal(expectedMessage, Assert.ThrowsAny<Exception>(() => Resources.ResourceName.Parse(resourceName)).Message);
     }
 
     public static TheoryData<Type> Entities => new()
@@ -160,18 +160,5 @@ public class SchemaScriptsTests
             if (node.MultiPartIdentifier is not null)
                 Columns.Add(node.MultiPartIdentifier.Identifiers[^1].Value);
         }
-    }
-
-    [Theory]
-    [InlineData(null, true, false)]
-    [InlineData(7, true, false)]
-    [InlineData(DatabaseSchemaInformation.RequiredVersion, false, false)]
-    [InlineData(9, false, true)]
-    public void ASchemaVersionMismatchIsReported(int? databaseVersion, bool databaseRequiresSchemaUpdate, bool softwareRequiresUpdate)
-    {
-        var exception = new DatabaseSchemaVersionException(databaseVersion);
-
-        Assert.Equal(databaseRequiresSchemaUpdate, exception.DatabaseRequiresSchemaUpdate);
-        Assert.Equal(softwareRequiresUpdate, exception.SoftwareRequiresUpdate);
     }
 }

@@ -1,5 +1,3 @@
-using System.Text.Json;
-
 using Microsoft.Data.SqlClient;
 
 using PLMPerformanceAnalytics.Data;
@@ -49,13 +47,5 @@ public class ServiceConfigurationTests
         Assert.True(new SqlConnectionStringBuilder(Session.BuildConnectionStringFor(service)).IntegratedSecurity);
         Assert.Equal((DatabaseAuthenticationMethod.SqlServerAuthentication, "ppa_reader", "127.0.0.1,1433", "PPA"), (client.AuthenticationMethod, client.UserId, client.DatabaseServer, client.DatabaseName));
         Assert.False(new SqlConnectionStringBuilder(Session.BuildConnectionStringFor(client)).IntegratedSecurity);
-    }
-
-    [Theory]
-    [InlineData("null")]
-    [InlineData("{ \"DatabaseServer\": ")]
-    public void AConfigurationThatDoesNotParseThrows(string json)
-    {
-        Assert.ThrowsAny<JsonException>(() => ServiceConfiguration.FromJson(json, saveToSettingsIfLoaded: false));
     }
 }

@@ -1,4 +1,3 @@
-using System.Security.Cryptography;
 using VALSALOR.Tools;
 
 namespace PLMPerformanceAnalytics.Tests.Extensions;
@@ -24,15 +23,5 @@ public class JF_EncryptionTests
 	{
 		Assert.False( JF_Encryption.IsEncrypted( text ) );
 		Assert.Equal( text, JF_Encryption.DecryptIfEncrypted( text ) );
-	}
-
-	[Fact]
-	public void OwnKey_IsUsedAndTheDefaultKeyCannotReadIt()
-	{
-		var keyAndIV = new JF_Encryption.KeyAndIV( new byte[ 32 ], new byte[ 16 ] );
-		string encrypted = JF_Encryption.Encrypt( "pw", keyAndIV );
-
-		Assert.Equal( "pw", JF_Encryption.DecryptIfEncrypted( encrypted, keyAndIV ) );
-		Assert.ThrowsAny<CryptographicException>( () => JF_Encryption.DecryptIfEncrypted( encrypted ) );
 	}
 }

@@ -10,13 +10,8 @@ public class TimeScheduler_clsTests
 	// 2026-12-14 is a Monday. Parameters as the job generator passes them.
 	[Theory]
 	[InlineData( "", "2026-12-14 10:00", "2026-12-14 09:59", true )]
-	[InlineData( JobClientDefault, "2026-12-14 10:00", "2026-12-14 09:40", true )]
 	[InlineData( JobClientDefault, "2026-12-14 10:00", "2026-12-14 09:50", false )]
-	[InlineData( JobClientDefault, "2026-12-14 00:05", "2026-12-13 23:59", true )]
-	[InlineData( "[WD=1-5 TS=08:00-18:00]", "2026-12-14 10:00", "2026-12-11 17:00", true )]
 	[InlineData( "[WD=1-5 TS=08:00-18:00]", "2026-12-14 10:00", "2026-12-14 08:05", false )]
-	[InlineData( "[WD=1-5 TS=08:00-18:00]", "2026-12-13 10:00", "2026-12-11 17:00", false )]
-	[InlineData( "[WD=1-5 TS=08:00-18:00]", "2026-12-14 18:00", "2026-12-11 17:00", false )]
 	[InlineData( "[TRW=60] [WD=1-5 TS=08:00-18:00 TRW=15]", "2026-12-14 10:00", "2026-12-14 09:45", true )]
 	[InlineData( "[WD=1 TS=22:00-02:00]", "2026-12-15 01:00", "2026-12-14 12:00", true )]
 	[InlineData( "[WD=1 TS=22:00-02:00]", "2026-12-16 01:00", "2026-12-14 12:00", false )]

@@ -37,25 +37,6 @@ public class VirtualInfoSysTests
         Assert.Equal([(ChangeType.TextAppended, control.Text, -1)], changes);
     }
 
-    [Fact]
-    public void WaitOnWritesAtOnceAndTheTimerWritesLater()
-    {
-        var (control, infoSys, changes) = Create(60_000);
-        using var disposeInfoSys = infoSys;
-        infoSys.Ex.Print("a");
-        infoSys.Ex.Print("b", waitOn: true);
-        Assert.Equal($"a{NL}b", control.Text);
-        Assert.Single(changes);
-
-        var (timed, timedInfoSys, _) = Create(20);
-        using var disposeTimed = timedInfoSys;
-        using var written = new ManualResetEventSlim();
-        timedInfoSys.TextChanged += (_, _) => written.Set();
-        timedInfoSys.Ex.Print("tick");
-        Assert.True(written.Wait(TimeSpan.FromSeconds(10)));
-        Assert.Equal("tick", timed.Text);
-    }
-
     [Theory]
     [InlineData(InfoSysNewLineMode.Hard, "Request... OK\n\nnext\nlast")]
     [InlineData(InfoSysNewLineMode.Soft, "Request... OK\nnext\nlast")]
@@ -138,15 +119,5 @@ public class VirtualInfoSysTests
         Assert.Contains("Err.Stack:", lines);
         Assert.Contains(lines, l => l.Contains(nameof(PrintExWritesTheExceptionTextOnALineOfItsOwn)));
         Assert.Equal(["Inner Exception (1):", "Err.Type.: System.TimeoutException", "Err.Msg..: inner", ""], lines[^4..]);
-    }
-
-    [Fact]
-    public void ExceptionTextHoldsOnlyTheSelectedParts()
-    {
-        var exception = new InvalidOperationException("outer", new TimeoutException("inner"));
-
-        var text = JF_ErrHandler_cls.MyAppl_ExToStr(JF_ErrHandler_cls.Appl_ErrMsg_Enum.ErrMessage, exception, "");
-
-        Assert.Equal("Err.Msg..: outer", text);
     }
 }

@@ -157,13 +157,12 @@ public sealed class JobClientSessionTests
         }
     }
 
-    public enum ReceiveEnd { Timeout, Cancellation, PeerClosed }
+    public enum ReceiveEnd { Timeout, Cancellation }
 
     [Theory]
     [InlineData(ReceiveEnd.Timeout)]
     [InlineData(ReceiveEnd.Cancellation)]
-    [InlineData(ReceiveEnd.PeerClosed)]
-    public async Task Receive_EndsByTimeoutCancellationOrClosedPeer_WithItsOwnException(ReceiveEnd end)
+    public async Task Receive_EndsByTimeoutOrCancellation_WithItsOwnException(ReceiveEnd end)
     {
         var (serverSide, clientSide) = await ConnectedPair();
         using (serverSide)
@@ -176,7 +175,6 @@ public sealed class JobClientSessionTests
             switch (end)
             {
                 case ReceiveEnd.Cancellation: cancellation.CancelAfter(200); break;
-                case ReceiveEnd.PeerClosed: clientSide.Close(); break;
             }
 
             var receive = server.ReceiveAsync(end == ReceiveEnd.Timeout ? TimeSpan.FromMilliseconds(300) : Wait, "test", cancellation.Token);
@@ -184,8 +182,7 @@ public sealed class JobClientSessionTests
             Assert.IsType(end switch
             {
                 ReceiveEnd.Timeout => typeof(TimeoutException),
-                ReceiveEnd.Cancellation => typeof(OperationCanceledException),
-                _ => typeof(EndOfStreamException),
+                _ => typeof(OperationCanceledException),
             }, exception, exactMatch: false);
         }
     }

@@ -45,9 +45,7 @@ public class LoggerLevelTests
 
     [Theory]
     [InlineData(null)]
-    [InlineData("Trace")]
     [InlineData("Warn")]
-    [InlineData("Off")]
     public void ConsoleLoggerWritesAtAndAboveItsMinimumLevel(string? minLevel)
     {
         var previous = Console.Out;

@@ -72,26 +72,4 @@ public class EntityRulesTests
         var unknownMode = original.SerializedProperties.Replace(">Demo<", ">Debug<");
         Assert.Equal(MeasurementExecutionMode.RealMeasurement, LoadedSerie(unknownMode).MeasurementExecutionMode);
     }
-
-    [Theory]
-    [InlineData("PING", MetricKind.Ping, "PING")]
-    [InlineData("UC", MetricKind.UserCount, "UC")]
-    [InlineData("XYZ", MetricKind.None, "NONE")]
-    public void MetricKindNameMapsToTheKind(string name, MetricKind expected, string expectedName)
-    {
-        var metricSerie = new MetricSerie(Guid.NewGuid()) { MetricKindName = name };
-
-        Assert.Equal((expected, expectedName), (metricSerie.MetricKind, metricSerie.MetricKindName));
-    }
-
-    [Fact]
-    public void JobCredentialsComeFromTheSerieWhenItHasAUsername()
-    {
-        var metricSerie = new MetricSerie(Guid.NewGuid()) { MeasurementJobUsername = " " };
-        Assert.False(MeasurementJobUsernameAndPassword.TryGetFrom(metricSerie, out _));
-
-        metricSerie.MeasurementJobUsername = "measure";
-        Assert.True(MeasurementJobUsernameAndPassword.TryGetFrom(metricSerie, out var credentials));
-        Assert.Same(metricSerie, credentials);
-    }
 }

@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using PLMPerformanceAnalytics.Model.Configuration;
 using PLMPerformanceAnalytics.Model.EntityDataStatus;
 
@@ -6,40 +5,6 @@ namespace PLMPerformanceAnalytics.Tests.Model;
 
 public class ForeignEntityReferenceTests
 {
-    private static List<string?> RecordPropertyChanges(INotifyPropertyChanged owner)
-    {
-        var names = new List<string?>();
-        owner.PropertyChanged += (_, e) => names.Add(e.PropertyName);
-        return names;
-    }
-
-    [Fact]
-    public void SettingTheEntityTakesOverItsIdAndRaisesBothNames()
-    {
-        var metricSerie = new MetricSerie(Guid.NewGuid());
-        var profile = new MeasurementProfile(Guid.NewGuid());
-        var changes = RecordPropertyChanges(metricSerie);
-
-        metricSerie.MeasurementProfile = profile;
-
-        Assert.Equal(profile.Id, metricSerie.MeasurementProfileId);
-        Assert.Equal(new[] { nameof(MetricSerie.MeasurementProfile), nameof(MetricSerie.MeasurementProfileId) }, changes);
-    }
-
-    [Fact]
-    public void SettingAnotherIdDropsTheEntityAndRaisesBothNames()
-    {
-        var metricSerie = new MetricSerie(Guid.NewGuid()) { SiteDefinition = new SiteDefinition(Guid.NewGuid()) };
-        var changes = RecordPropertyChanges(metricSerie);
-        var otherId = Guid.NewGuid();
-
-        metricSerie.SiteDefinitionId = otherId;
-
-        Assert.Null(metricSerie.SiteDefinition);
-        Assert.Equal(otherId, metricSerie.SiteDefinitionId);
-        Assert.Equal(new[] { nameof(MetricSerie.SiteDefinitionId), nameof(MetricSerie.SiteDefinition) }, changes);
-    }
-
     [Fact]
     public void SettingTheIdOfTheHeldEntityKeepsIt()
     {

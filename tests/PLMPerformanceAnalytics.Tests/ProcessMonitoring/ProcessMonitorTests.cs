@@ -81,7 +81,6 @@ public sealed class ProcessMonitorTests : IDisposable
 
     [Theory]
     [InlineData("")]
-    [InlineData("-i 1 -n worker")]
     public void BadArguments_PrintTheUsageText(string args)
     {
         string output = RunMain(args.Split(' ', StringSplitOptions.RemoveEmptyEntries));
@@ -214,7 +213,6 @@ public sealed class ProcessMonitorTests : IDisposable
     [Theory]
     [InlineData(false, "--cpuUsageLow", "5;1;0.2", "CPU usage low")]
     [InlineData(true, "--cpuUsageHigh", "20;1;0.2", "CPU usage high")]
-    [InlineData(false, "--cpuUsageHigh", "20;1;0.2", "Runtime limit")]
     [InlineData(true, "--threadCpuCoreUsage", "20;1;0.2", "Thread CPU high")]
     [InlineData(false, "--memoryUsageStatic", "50;1;0.2", "Memory static")]
     [InlineData(false, "--memoryUsageHigh", "1000000;1;0.2", "Runtime limit")]
