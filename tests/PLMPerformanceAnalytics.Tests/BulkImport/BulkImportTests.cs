@@ -127,4 +127,15 @@ public class BulkImportTests
         Assert.Equal("CREATE TABLE #Keys ([Id] UniqueIdentifier NOT NULL, [Stamp] BigInt NOT NULL, [Label] NVarChar(50) NULL, PRIMARY KEY ([Id], [Stamp]))",
                      importer.GetCreateDestinationTableCommandText());
     }
+
+    [Fact]
+    public async Task ImporterOpensAClosedConnectionForItsTable()
+    {
+        using var reader = new ObjectDataReader<Row>([], new ObjectFieldDefinition<Row>(x => x.Count));
+        using var connection = new SqlConnection("Data Source=127.0.0.1,1;Connect Timeout=1;Connect Retry Count=0;Encrypt=false");
+        var importer = new SqlBulkDataImporter<Row>(connection, reader, "#Counts");
+
+        // Opened, which fails here for want of a server, rather than refused as not open.
+        await Assert.ThrowsAsync<SqlException>(() => importer.CreateDestinationTableAsync(null, CancellationToken.None));
+    }
 }

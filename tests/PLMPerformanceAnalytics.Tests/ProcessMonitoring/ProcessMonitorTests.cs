@@ -97,8 +97,14 @@ public sealed class ProcessMonitorTests : IDisposable
         var sleeper = StartSleeper();
         string log = Path.Combine(dir, "job.log"), resultsFile = Path.Combine(dir, "results.txt");
         File.WriteAllText(log, "first line\nsecret value\n");
-        // Late enough to leave a gap above 300 ms even when the tail starts slowly, early enough for the 2 s limit.
-        var append = Task.Delay(1000).ContinueWith(_ => File.AppendAllText(log, "third line\nnot x;y at all\npartial"));
+        // Once the tail has copied the first line, so that a gap above 300 ms comes before the third, within the 2 s limit.
+        var append = Task.Run(async () =>
+        {
+            for (var i = 0; i < 100 && !(File.Exists(log + ".copy") && File.ReadAllText(log + ".copy").Contains("first line")); i++)
+                await Task.Delay(20);
+            await Task.Delay(500);
+            File.AppendAllText(log, "third line\nnot x;y at all\npartial");
+        });
 
         string output = RunMain("--PROCESSID", sleeper.Id.ToString(), "--runtimeLimitSeconds", "2", "--tailTextFile", log,
                                 "--tailForceMilliseconds", "100", "--fileTailLines_ignoreList", "*SECRET*;*x\\;y*", "--saveResultsTo", resultsFile,
