@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using Microsoft.VisualBasic;
 
@@ -475,9 +476,9 @@ namespace VALSALOR.Tools.ProcessMonitoring {
 
         /// <summary>
         /// Returns the 1-based argumentNumber-th ';'-separated part parsed as a double, or
-        /// defaultValue (-1) when the part is missing or unparsable. double.TryParse uses the
-        /// current culture, so on a machine that uses a decimal comma, "2.75" may not parse as
-        /// 2.75. An empty string splits into one empty part, which fails to parse and gives the
+        /// defaultValue (-1) when the part is missing or unparsable. The part is parsed with the
+        /// invariant culture, so "2.75" is read as 2.75 on every machine. An empty string splits
+        /// into one empty part, which fails to parse and gives the
         /// default.
         /// </summary>
         private double ParseDouble(string str, int argumentNumber = 1, double defaultValue = -1d) {
@@ -485,7 +486,7 @@ namespace VALSALOR.Tools.ProcessMonitoring {
             // The non-short-circuit '&' is harmless here because both sides are plain comparisons.
             // Together they keep the index inside the array.
             if ((argumentNumber > 0 & argumentNumber <= arr.Length)) {
-                if (double.TryParse(arr[argumentNumber - 1], out double parsed)) {
+                if (double.TryParse(arr[argumentNumber - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out double parsed)) {
                     return parsed;
                 }
                 else {

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Globalization;
 using VALSALOR.Tools.ProcessMonitoring;
 using VALSALOR.Tools.ProcessMonitoring.AbortConditionMonitoring;
 using VALSALOR.Tools.ProcessMonitoring.FileMonitoring;
@@ -231,6 +232,16 @@ public sealed class ProcessMonitorTests : IDisposable
         Assert.Equal(ProcessMonitoringEndType.ProcessTerminated, results.EndType);
         Assert.StartsWith(expectedReason, results.TerminateReason);
         Assert.True(process.WaitForExit(2000));
+    }
+
+    /// <summary>Option values take a dot as decimal separator, also on a machine whose culture uses a comma.</summary>
+    [Fact]
+    public void UsageRules_ReadADecimalDotInAnyCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { UsageRules_KillWhenTheirConditionHolds(true, "--cpuUsageHigh", "20.5;1;0.2", "CPU usage high"); }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]
