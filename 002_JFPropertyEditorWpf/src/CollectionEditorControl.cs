@@ -66,6 +66,7 @@ public partial class CollectionEditorControl : UserControl
     private static void OnCanXxxPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         var control = (CollectionEditorControl)d;
+        control.actionCommand?.RaiseCanExecuteChanged();
         control.addNewCommand?.RaiseCanExecuteChanged();
         control.duplicateCommand?.RaiseCanExecuteChanged();
         control.removeCommand?.RaiseCanExecuteChanged();
@@ -422,16 +423,19 @@ public partial class CollectionEditorControl : UserControl
         {
             try
             {
-                // An existing file is deleted first. Errors from the delete or from serializing
-                // are swallowed.
+                // The items are written to a temporary file first, and an existing file is only
+                // replaced once that succeeded. Errors are shown to the user.
+                var tempFile = Path.GetTempFileName();
+                SerializeObjectToXmlFile(ItemsSource, ItemsSource.GetType(), tempFile);
                 if (File.Exists(saveFileDialog.FileName))
                 {
                     File.Delete(saveFileDialog.FileName);
                 }
-                SerializeObjectToXmlFile(ItemsSource, ItemsSource.GetType(), saveFileDialog.FileName);
+                File.Move(tempFile, saveFileDialog.FileName);
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "Export failed!");
             }
         }
     }
