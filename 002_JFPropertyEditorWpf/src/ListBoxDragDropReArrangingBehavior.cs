@@ -59,7 +59,7 @@ public class ListBoxDragDropReArrangingBehavior : BehaviorBase<ListBox>, IDropTa
 
         // Dropping an item onto itself would be a no-op, so it is shown as a highlight with no
         // effect instead of an insert marker.
-        if (sourceItem is null || sourceItem == targetItem)
+        if (sourceItem is null || sourceItem == targetItem || dropInfo.DragInfo?.VisualSource != ListBox)
         {
             dropInfo.DropTargetAdorner = DropTargetAdorners.Highlight;
             dropInfo.Effects = DragDropEffects.None;
@@ -78,7 +78,7 @@ public class ListBoxDragDropReArrangingBehavior : BehaviorBase<ListBox>, IDropTa
 
     void IDropTarget.Drop(IDropInfo dropInfo)
     {
-        if (dropInfo.Effects != DragDropEffects.Move)
+        if (dropInfo.Effects != DragDropEffects.Move || dropInfo.DragInfo?.VisualSource != ListBox)
         {
             return;
         }

@@ -175,6 +175,8 @@ public static class DragDrop
 
         public ItemsControl Source { get; }
 
+        public UIElement VisualSource => Source;
+
         public Point StartPosition { get; }
     }
 

@@ -18,6 +18,9 @@ public interface IDragInfo
 {
     /// <summary>Index of the dragged item in its ItemsControl.</summary>
     int SourceIndex { get; }
+
+    /// <summary>The control the drag started from.</summary>
+    UIElement VisualSource { get; }
 }
 
 public interface IDropInfo
