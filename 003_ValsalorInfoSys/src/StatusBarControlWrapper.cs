@@ -52,14 +52,14 @@ namespace Valsalor.InfoSys
             var panelObjects = GetPanel( panelIndex );
             // IsVisible is also false while the status bar itself is hidden or not yet loaded, so
             // this reports effective visibility rather than the Visibility setting.
-            return panelObjects.exists ? panelObjects.item.IsVisible : false;
+            return panelObjects.exists && panelObjects.item is not null ? panelObjects.item.IsVisible : false;
         }
 
         // Show or hide a panel based on its index
         public override void SetPanelIsVisible( int panelIndex, bool isVisible )
         {
             var panelObjects = GetPanel( panelIndex );
-            if ( panelObjects.exists )
+            if ( panelObjects.exists && panelObjects.item is not null )
             {
                 // Collapsed rather than Hidden, so an Auto column shrinks to zero width instead of
                 // leaving a gap.
@@ -127,7 +127,7 @@ namespace Valsalor.InfoSys
         public override void SetPanelBackColor( int panelIndex, System.Drawing.Color newColor )
         {
             var panelObjects = GetPanel( panelIndex );
-            if ( panelObjects.exists )
+            if ( panelObjects.exists && panelObjects.item is not null )
             {
                 panelObjects.item.Background = ColorConversion.ToWpfBrush( newColor );
             }
