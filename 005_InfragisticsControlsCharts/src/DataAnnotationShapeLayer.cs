@@ -1773,8 +1773,8 @@ namespace Infragistics.Controls.Charts
 				}
 
 				Size s = new Size(0, 0);
-				// The position starts as NaN, so the text is not stored in the frame unless it is
-				// rendered and positioned.
+				// The position starts as NaN, so the text is not drawn unless it is rendered and
+				// positioned.
 				Point pt = new Point(double.NaN, double.NaN);
 
 				var evt = new OverlayTextUpdatingEventArgs();
@@ -1834,7 +1834,8 @@ namespace Infragistics.Controls.Charts
 
                 // Done preparing at this point.
 
-				if (pt.IsPlottable())
+				// Every item stores its overlay values, so overlay lists stay index-aligned with
+				// the shape lists. A non-plottable position is skipped at render time.
 				{
                     // Store the prepared values in the frame for each one of the different annotations being displayed.
                     f.OverlayTextBorderThickness.Add(evt.BorderThickness);
@@ -1854,7 +1855,7 @@ namespace Infragistics.Controls.Charts
 					f.OverlayTextPositionX.Add(pt.X);
 					f.OverlayTextPositionY.Add(pt.Y);
 
-				} // end if point is plottable
+				} // end store overlay values
 
 			} // end for each data point
 
@@ -2078,6 +2079,7 @@ namespace Infragistics.Controls.Charts
 								// between gaps draws nothing.
 								pathFigures.Add(shapePathFigure);
 							}
+							shapePathFigure = null;
 						}
 						else if (isTrue)
 						{
@@ -2111,11 +2113,9 @@ namespace Infragistics.Controls.Charts
 					}
 					p.Data = pathGeom;
 
-					// Overlay lists are filled only for items whose text position was plottable,
-					// yet they are read here by shape index i. They line up only when every item
-					// got an overlay entry; otherwise index i can point at another item's text or
-					// past the end of the list.
-					if (f.OverlayTextContent.Count > 0)
+					// Overlay lists hold one entry per shape and are read here by shape index i.
+					// Entries without text or with a non-plottable position are not drawn.
+					if (i < f.OverlayTextContent.Count && !string.IsNullOrEmpty(f.OverlayTextContent[i]) && new Point(f.OverlayTextPositionX[i], f.OverlayTextPositionY[i]).IsPlottable())
 					{
 						OverlayTextInfo evt = new OverlayTextInfo();
 						evt.Background = f.OverlayTextBackground[i];
