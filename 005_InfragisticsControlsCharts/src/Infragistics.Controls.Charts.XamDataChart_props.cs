@@ -808,45 +808,45 @@ namespace Infragistics.Controls.Charts {
                     // Assigning through the property setter, not the field, raises a column
                     // change. That change comes back into this switch under the column name and
                     // marks the annotation dirty, so no separate redraw call is needed here.
-                    this.StartValueXColumn = RegisterDoubleColumn(propertyName);
+                    this.StartValueXColumn = RegisterDoubleColumn((string)newValue);
 					break;
 				case StartValueYMemberPathPropertyName:
                     DeregisterColumn(this.StartValueYColumn);
-                    this.StartValueYColumn = RegisterDoubleColumn(propertyName);
+                    this.StartValueYColumn = RegisterDoubleColumn((string)newValue);
 					break;
 				// Label paths use object columns, not double columns, because a label value is
 				// shown as-is and never placed on an axis.
 				case StartLabelXMemberPathPropertyName:
                     DeregisterColumn(this.StartLabelXColumn);
-                    this.StartLabelXColumn = RegisterObjectColumn(propertyName);
+                    this.StartLabelXColumn = RegisterObjectColumn((string)newValue);
 					break;
 				case StartLabelYMemberPathPropertyName:
                     DeregisterColumn(this.StartLabelYColumn);
-                    this.StartLabelYColumn = RegisterObjectColumn(propertyName);
+                    this.StartLabelYColumn = RegisterObjectColumn((string)newValue);
 					break;
 				case EndValueXMemberPathPropertyName:
                     DeregisterColumn(this.EndValueXColumn);
-                    this.EndValueXColumn = RegisterDoubleColumn(propertyName);
+                    this.EndValueXColumn = RegisterDoubleColumn((string)newValue);
 					break;
 				case EndValueYMemberPathPropertyName:
                     DeregisterColumn(this.EndValueYColumn);
-                    this.EndValueYColumn = RegisterDoubleColumn(propertyName);
+                    this.EndValueYColumn = RegisterDoubleColumn((string)newValue);
 					break;
 				case EndLabelXMemberPathPropertyName:
                     DeregisterColumn(this.EndLabelXColumn);
-                    this.EndLabelXColumn = RegisterObjectColumn(propertyName);
+                    this.EndLabelXColumn = RegisterObjectColumn((string)newValue);
 					break;
 				case EndLabelYMemberPathPropertyName:
                     DeregisterColumn(this.EndLabelYColumn);
-                    this.EndLabelYColumn = RegisterObjectColumn(propertyName);
+                    this.EndLabelYColumn = RegisterObjectColumn((string)newValue);
 					break;
 				case CenterLabelXMemberPathPropertyName:
                     DeregisterColumn(this.CenterLabelXColumn);
-                    this.CenterLabelXColumn = RegisterObjectColumn(propertyName);
+                    this.CenterLabelXColumn = RegisterObjectColumn((string)newValue);
 					break;
 				case CenterLabelYMemberPathPropertyName:
                     DeregisterColumn(this.CenterLabelYColumn);
-                    this.CenterLabelYColumn = RegisterObjectColumn(propertyName);
+                    this.CenterLabelYColumn = RegisterObjectColumn((string)newValue);
 					break;
                 // Reached only through the column setters, and only when the column reference
                 // actually changes. Setting the same column again raises nothing, so it does not
