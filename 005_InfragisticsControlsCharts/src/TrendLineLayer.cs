@@ -201,7 +201,7 @@ namespace Infragistics.Controls.Charts
 
         protected override Series CreateCloneInstance()
         {
-            return new ValueOverlay();
+            return new TrendLineLayer();
         }
 
         public override void OnApplyTemplate()
@@ -332,7 +332,7 @@ namespace Infragistics.Controls.Charts
                 case TrendLineType.ExponentialAverage:
                     return "TrendLineLayer_ExponentialAverage";
                 case TrendLineType.ExponentialFit:
-                    return "TrendLineLayer_ExponentialAverage";
+                    return "TrendLineLayer_ExponentialFit";
                 case TrendLineType.LinearFit:
                     return "TrendLineLayer_LinearFit";
                 case TrendLineType.LogarithmicFit:
@@ -361,9 +361,10 @@ namespace Infragistics.Controls.Charts
         {
             // An explicit TargetSeries wins over the name only if it passes IsSeriesValid.
             // Otherwise the name lookup is tried.
+            Series target = null;
             if (TargetSeries != null && IsSeriesValid(TargetSeries))
             {
-                ActualTargetSeries = TargetSeries;
+                target = TargetSeries;
             }
             else if (TargetSeriesName != null && SeriesViewer != null)
             {
@@ -373,11 +374,12 @@ namespace Infragistics.Controls.Charts
                     if (IsSeriesValid(series) &&
                         TargetSeriesName.Equals(series.Name))
                     {
-                        ActualTargetSeries = series;
+                        target = series;
                         break;
                     }
                 }
             }
+            ActualTargetSeries = target;
         }
 
         private void OnTargetSeriesChanged(Series oldSeries, Series newSeries)
