@@ -38,7 +38,7 @@ namespace Infragistics.Controls.Charts
                 // The writable properties use SetCurrentValue rather than SetValue. This changes
                 // the effective value without replacing a local value or binding the application
                 // has set, so mirroring engine values does not break user bindings.
-                SetCurrentValue(ActualOutlinesProperty, Implementation.ActualOutlines);
+                SetValue(ActualOutlinesPropertyKey, Implementation.ActualOutlines);
                 SetCurrentValue(AlignsGridLinesToPixelsProperty, Implementation.AlignsGridLinesToPixels);
                 SetCurrentValue(AnimateSeriesWhenAxisRangeChangesProperty, Implementation.AnimateSeriesWhenAxisRangeChanges);
                 SetCurrentValue(AreaFillOpacityProperty, Implementation.AreaFillOpacity);
@@ -338,7 +338,7 @@ namespace Infragistics.Controls.Charts
                         SetValue(ActualItemsSourcePropertyKey, Implementation.ActualItemsSource);
                         break;
                     case "ActualOutlines":
-                        SetCurrentValue(ActualOutlinesProperty, Implementation.ActualOutlines);
+                        SetValue(ActualOutlinesPropertyKey, Implementation.ActualOutlines);
                         break;
                     case "AlignsGridLinesToPixels":
                         SetCurrentValue(AlignsGridLinesToPixelsProperty, Implementation.AlignsGridLinesToPixels);
