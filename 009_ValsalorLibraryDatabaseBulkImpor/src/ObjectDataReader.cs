@@ -221,7 +221,7 @@ namespace Valsalor.Library.Database.BulkImport
                 return 0;
             }
 
-            if (fieldOffset < 0 || fieldOffset >= value.Length)
+            if (fieldOffset < 0 || fieldOffset > value.Length)
             {
                 throw new ArgumentOutOfRangeException(nameof(fieldOffset), "Field offset is out of range.");
             }

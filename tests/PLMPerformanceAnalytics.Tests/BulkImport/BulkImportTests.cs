@@ -83,7 +83,8 @@ public class BulkImportTests
         Assert.Equal(5 - offset, reader.GetBytes(0, offset, null, 0, 0));
         Assert.Equal(expected, reader.GetBytes(0, offset, buffer, 0, length));
         Assert.Equal(Enumerable.Range((int)offset + 1, (int)expected).Select(x => (byte)x), buffer.Take((int)expected));
-        Assert.Throws<ArgumentOutOfRangeException>(() => reader.GetBytes(0, 5, buffer, 0, 1));
+        Assert.Equal(0, reader.GetBytes(0, 5, buffer, 0, 1));
+        Assert.Throws<ArgumentOutOfRangeException>(() => reader.GetBytes(0, 6, buffer, 0, 1));
     }
 
     public static TheoryData<ObjectFieldDefinition<Row>, string> PropertyDefinitions => new()
