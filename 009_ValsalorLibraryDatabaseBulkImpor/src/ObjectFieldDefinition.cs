@@ -96,7 +96,7 @@ public record ObjectFieldDefinition<T>
 
         if (TryGetCustomAttribute(propertyInfo, out MaxLengthAttribute? maxLengthAttribute))
         {
-            MaxLength = maxLengthAttribute!.Length;
+            MaxLength = maxLengthAttribute!.Length < 0 ? (int?)null : maxLengthAttribute.Length;
         }
 
         if (TryGetCustomAttribute<KeyAttribute>(propertyInfo, out _))
@@ -294,6 +294,8 @@ public record ObjectFieldDefinition<T>
                 => GetDecimalDbTypeLiteral(Precision, Scale),
             SqlDbType.Time
                 => GetTimeDbTypeLiteral(Scale),
+            SqlDbType.Variant
+                => "sql_variant",
             _ => $"{SqlDbType}",
         };
 
@@ -312,7 +314,12 @@ public record ObjectFieldDefinition<T>
     {
         if (maxLength is null)
         {
-            // Without a MaxLength the column takes the largest size, for example "NVarChar(MAX)".
+            if (sqlDbType is SqlDbType.Char or SqlDbType.NChar or SqlDbType.Binary)
+            {
+                return $"{sqlDbType}";
+            }
+
+            // Without a MaxLength a variable-length column takes the largest size, for example "NVarChar(MAX)".
             return $"{sqlDbType}(MAX)";
         }
 
