@@ -134,9 +134,15 @@ namespace Valsalor.Library.Extensions.Core
 			}
 
 			string fontTableText = fontTableMatch.Groups[ "fonts" ].Value;
-			// Only text after the table is searched, so the table's own entries never count as
-			// uses.
+			// Only text after the table, plus the default font named in the header, is searched,
+			// so the table's own entries never count as uses.
 			string rtfContent = rtf.Substring( fontTableMatch.Index + fontTableMatch.Length );
+			var defaultFontMatch = Regex.Match( rtf.Substring( 0, fontTableMatch.Index ), @"\\deff(\d+)" );
+
+			if ( defaultFontMatch.Success )
+			{
+				rtfContent += "\\f" + defaultFontMatch.Groups[ 1 ].Value + " ";
+			}
 
 			var fontsDef = findFontsRegex.Matches( fontTableText )
 			                             .OfType<Match>()
@@ -420,10 +426,10 @@ namespace Valsalor.Library.Extensions.Core
 				//	Bitmap background color
 				graphics.Clear( Color.White );
 
-				// Ratio of metafile size to bitmap size. It is applied as a transform only when
+				// Ratio of bitmap size to metafile size. It is applied as a transform only when
 				// the two sizes differ.
-				float scaleX = (float)metafileIn.Width / bitmap.Width;
-				float scaleY = (float)metafileIn.Height / bitmap.Height;
+				float scaleX = (float)bitmap.Width / metafileIn.Width;
+				float scaleY = (float)bitmap.Height / metafileIn.Height;
 				int nn = 0;
 
 				if ( ( metafileIn.Width != bitmap.Width ) || ( metafileIn.Height != bitmap.Height ) )
@@ -446,7 +452,7 @@ namespace Valsalor.Library.Extensions.Core
 					debugInfo.AppendLine( $"ScaleTransform scaleX: {scaleX}, scaleY: {scaleY}" );
 				}
 
-				graphics.DrawImage( metafileIn, 0, 0, widthPx + nn, heightPx + nn );
+				graphics.DrawImage( metafileIn, 0, 0, metafileIn.Width + nn, metafileIn.Height + nn );
 				graphics.Flush();
 
 				using ( var jpgStream = new MemoryStream() )
