@@ -28,7 +28,7 @@ namespace Selnerix.TouchControls
         /// </summary>
         private static Tuple<Brush, Brush> initialContentBrushes;
         /// <summary>
-        /// Holds the header and content of the very first call, so later calls passing null reuse
+        /// Holds the dialog's original header and content, so later calls passing null reuse
         /// them.
         /// </summary>
         private static Tuple<string, string> initialHeaderAndContent;
@@ -183,9 +183,9 @@ namespace Selnerix.TouchControls
             }
             if (initialHeaderAndContent == null)
             {
-                // Stores whatever the first call passed, including null, as the fallback header
-                // and content.
-                initialHeaderAndContent = new Tuple<string, string>(header, content);
+                // Stores the dialog's own header and content, before any call changes them, as
+                // the fallback header and content.
+                initialHeaderAndContent = new Tuple<string, string>(messageDialog.Header as string, messageDialog.Content as string);
             }
             if (initialDefaultButtons == null)
             {
