@@ -258,7 +258,7 @@ public class ApplicationPaths : ApplicationPathsBase<ApplicationPaths>
     public static bool TryGetBinPublicExePath(string exeFileNE, [MaybeNullWhen(false)] out string exeFilePath, [MaybeNullWhen(false)] out string searchRootDP)
     {
         (bool success, exeFilePath, searchRootDP) = TryGetBinPublicExePathAsync(exeFileNE, false).Result;
-        return success;
+        return success && !string.IsNullOrEmpty(exeFilePath) && File.Exists(exeFilePath);
     }
 
 
