@@ -84,7 +84,9 @@ public abstract class DataContextProxyBehavior<TDataContext> : BehaviorBase<Fram
 
         FrameworkElement dataContextSource = null;
         {
-            DependencyObject parent = AssociatedObject.Parent;
+            DependencyObject parent = AssociatedObject.Parent ??
+                AssociatedObject.GetVisualParent() ??
+                AssociatedObject.GetLogicalParent();
             while (parent is not null)
             {
                 if (parent.GetType().IsImplementationOf(DataContextSourceAncestorType))
@@ -123,7 +125,12 @@ public abstract class DataContextProxyBehavior<TDataContext> : BehaviorBase<Fram
     {
         OnDetaching();
 
-        DataContextSource.DataContextChanged -= DataContextSourceOnDataContextChanged;
+        AssociatedObject.Loaded -= AssociatedObjectOnLoaded;
+
+        if (DataContextSource != null)
+        {
+            DataContextSource.DataContextChanged -= DataContextSourceOnDataContextChanged;
+        }
 
         if (AssociatedObject.Resources.Contains(ProxyResourceKey))
         {
