@@ -51,6 +51,7 @@ public class InteractivityItems : FrameworkElement
     private static void OnTemplateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         var template = (InteractivityTemplate)e.NewValue;
+        if (template == null) return;
 
         template.Seal();
 
