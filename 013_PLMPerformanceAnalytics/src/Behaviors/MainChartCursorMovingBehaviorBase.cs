@@ -137,7 +137,13 @@ namespace PLMPerformanceAnalytics.Behaviors
             long longTickValue = Convert.ToInt64(timeAxis.GetUnscaledValue(e.PlotAreaPosition.X, timeScaler));
             // The axis value is read as wall-clock time in the view zone, so a DateTime with
             // unspecified kind is built from the ticks and converted back to UTC with that zone.
-            DateTime utcTimestamp = TimeZoneInfo.ConvertTimeToUtc(new DateTime(longTickValue), ViewTimeZoneInfo);
+            // A null zone falls back to Local, and a wall-clock time inside the zone's gap keeps the
+            // previous cursor timestamp.
+            TimeZoneInfo viewTimeZoneInfo = ViewTimeZoneInfo ?? TimeZoneInfo.Local;
+            var viewTimestamp = new DateTime(longTickValue);
+            if (viewTimeZoneInfo.IsInvalidTime(viewTimestamp))
+                return;
+            DateTime utcTimestamp = TimeZoneInfo.ConvertTimeToUtc(viewTimestamp, viewTimeZoneInfo);
 
             CursorUtcTimestamp = utcTimestamp;
         }
