@@ -60,10 +60,10 @@ namespace PLMPerformanceAnalytics.Behaviors
                 new PropertyMetadata(false, ShowPingStandardDeviationRangeAreaPropertyChangedCallback));
 
         /// <summary>
-        /// Static, so each value pair is built once and reused by every later call with an equal
-        /// pair.
+        /// Per instance, so each value pair is built once and reused by every later call on this
+        /// behavior with an equal pair.
         /// </summary>
-        private static readonly ConcurrentDictionary<(object ShowMetricsValue, object HideMetricsValue), MultiBinding> TrendLineShowWithoutMetricsBindingCache = new ConcurrentDictionary<(object ShowMetricsValue, object HideMetricsValue), MultiBinding>();
+        private readonly ConcurrentDictionary<(object ShowMetricsValue, object HideMetricsValue), MultiBinding> TrendLineShowWithoutMetricsBindingCache = new ConcurrentDictionary<(object ShowMetricsValue, object HideMetricsValue), MultiBinding>();
 
         private readonly List<DataSeriesViewModel> currentViewModels = new List<DataSeriesViewModel>();
 
@@ -86,6 +86,12 @@ namespace PLMPerformanceAnalytics.Behaviors
         protected override void Initialize()
         {
             AddAllViewModels();
+
+            if (SeriesViewModels != null)
+            {
+                SeriesViewModels.CollectionChanged -= SeriesViewModelsOnCollectionChanged;
+                SeriesViewModels.CollectionChanged += SeriesViewModelsOnCollectionChanged;
+            }
         }
 
         protected override void Uninitialize()
@@ -566,7 +572,7 @@ namespace PLMPerformanceAnalytics.Behaviors
         }
 
         /// <summary>
-        /// The MultiBinding comes from a static cache keyed by the pair of values. A null value is
+        /// The MultiBinding comes from this behavior's cache keyed by the pair of values. A null value is
         /// replaced by a fresh object, so such a key never matches an earlier one and always builds
         /// a new binding.
         /// </summary>
