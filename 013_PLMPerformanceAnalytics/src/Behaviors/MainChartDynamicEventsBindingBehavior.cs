@@ -66,8 +66,8 @@ namespace PLMPerformanceAnalytics.Behaviors
             set => SetValue(EventsCollectionViewProperty, value);
         }
         /// <summary>
-        /// Only subscribes and unsubscribes. Strips already shown are not rebuilt when the view
-        /// instance changes.
+        /// Moves the subscription to the new view and rebuilds the strips from its current items
+        /// when the view instance changes.
         /// </summary>
         private void EventsCollectionViewPropertyChanged(ICollectionView oldValue, ICollectionView newValue)
         {
@@ -79,6 +79,8 @@ namespace PLMPerformanceAnalytics.Behaviors
             {
                 newValue.CollectionChanged += EventsCollectionChanged;
             }
+            ClearEventStrips();
+            AddEventStrips(Events);
         }
 
         /// <summary>
