@@ -80,8 +80,10 @@ namespace PLMPerformanceAnalytics.Behaviors
                     AssociatedObject.Cursor = ActionRunningCursorOverride;
                 }
 
-                var handled = await OnKeyDownAction();
-                e.Handled = handled;
+                // Routing is decided synchronously, so an action still running counts as handled.
+                var actionTask = OnKeyDownAction();
+                e.Handled = !actionTask.IsCompleted || actionTask.Result;
+                await actionTask;
             }
             catch
             {
