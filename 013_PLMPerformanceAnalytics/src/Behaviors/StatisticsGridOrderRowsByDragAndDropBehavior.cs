@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -27,6 +28,7 @@ namespace PLMPerformanceAnalytics.Behaviors
         public DataTemplate DragTemplate { get => (DataTemplate) GetValue(DragTemplateProperty); set => SetValue(DragTemplateProperty, value); }
         private static readonly Brush DragOverBrush;
         private static readonly Style DragOverStyle;
+        private static readonly ConditionalWeakTable<object, object> AttachedGrids = new();
 
         static StatisticsGridOrderRowsByDragAndDropBehavior()
         {
@@ -52,6 +54,11 @@ namespace PLMPerformanceAnalytics.Behaviors
 
             DragOverStyle = new Style(typeof(DataRecordPresenter));
             DragOverStyle.Setters.Add(new Setter(Control.BackgroundProperty, DragOverBrush));
+
+            // A class handler runs before the grid's own handling of the press. It is registered
+            // once and fires for every XamDataGrid in the application, which is why the handler
+            // looks the sender up among the grids this behavior is attached to.
+            EventManager.RegisterClassHandler(typeof(XamDataGrid), UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(XamDataGrid_MouseLeftButtonDown));
         }
 
         protected override void OnAttached()
@@ -60,9 +67,8 @@ namespace PLMPerformanceAnalytics.Behaviors
 
             dataGrid = AssociatedObject;
 
-            // A class handler fires for every XamDataGrid in the application, which is why the
-            // handler compares the sender with this grid.
-            EventManager.RegisterClassHandler(typeof(XamDataGrid), UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(XamDataGrid_MouseLeftButtonDown));
+            // Held weakly, so the grid and this behavior go with their view.
+            AttachedGrids.AddOrUpdate(AssociatedObject, this);
 
             // This implicit style, keyed by type, wires drag and drop into each record presenter
             // as it loads. It replaces any implicit DataRecordPresenter style from further up the
@@ -177,9 +183,9 @@ namespace PLMPerformanceAnalytics.Behaviors
             mainViewModel.ContentViewModel.MetricDataSeriesNotificationSource.OnSortOrderChanged();
         }
 
-        private void XamDataGrid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private static void XamDataGrid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (((object) DataGrid).Equals(sender))
+            if (AttachedGrids.TryGetValue(sender, out _))
             {
                 DataRecordPresenter recordPresenter = Utilities.GetAncestorFromType(e.OriginalSource as DependencyObject, typeof(DataRecordPresenter), true) as DataRecordPresenter;
                 // Consuming the press on an already selected row stops the grid from collapsing a
