@@ -101,7 +101,8 @@ namespace PLMPerformanceAnalytics
             log.Trace("Creating new {0}...", nameof(GrpcChannel));
             var channel = GrpcChannel.ForAddress("http://localhost", new GrpcChannelOptions
             {
-                HttpHandler = socketsHandler
+                HttpHandler = socketsHandler,
+                DisposeHttpClient = true
             });
             remoteUrl = $"pipe://{pipeName}";
             log.Trace("Returning channel to remoteUrl: {0}", remoteUrl);
@@ -125,7 +126,7 @@ namespace PLMPerformanceAnalytics
             var socketsHandler = new SocketsHttpHandler
             {
                 UseProxy = false,
-                ConnectTimeout = TimeSpan.FromSeconds(10),
+                ConnectTimeout = timeout,
                 AutomaticDecompression = DecompressionMethods.None,
             };
             log.Trace("Creating new {0}...", nameof(HttpClient));
@@ -137,6 +138,7 @@ namespace PLMPerformanceAnalytics
             var channel = GrpcChannel.ForAddress(remoteUrl, new GrpcChannelOptions
             {
                 HttpClient = httpClient,
+                DisposeHttpClient = true,
             });
             usedRemoteUrl = remoteUrl;
             log.Trace("Returning channel to remoteUrl: {0}", usedRemoteUrl);
