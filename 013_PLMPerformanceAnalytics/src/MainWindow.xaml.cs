@@ -49,8 +49,17 @@ namespace PLMPerformanceAnalytics
         {
             // Shutdown is sent before the channel is disposed, because the call needs the open
             // channel.
-            serverStatusClient.Shutdown(new Empty());
-            channel.Dispose();
+            try
+            {
+                serverStatusClient.Shutdown(new Empty());
+            }
+            catch (RpcException)
+            {
+            }
+            finally
+            {
+                channel.Dispose();
+            }
         }
 
         void WindowLoadedHandler(object? sender, EventArgs e)
@@ -82,10 +91,11 @@ namespace PLMPerformanceAnalytics
 
         async void OnResumeClick(object sender, RoutedEventArgs e)
         {
-            await serverStatusClient.SetStatusAsync(new SetStatusRequest
+            SetStatusRequest setResumeRequest = new()
             {
                 NewStatus = Status.ReceiveAndSend
-            });
+            };
+            _ = await TryRequestAsync(() => serverStatusClient.SetStatusAsync(setResumeRequest, RpcExtensions.GetTimeoutCallOptions()), requestMessage: "Requesting service resume...", successMessage: $"Service resume requested.");
         }
 
         void OnShowServerStatusClick(object sender, RoutedEventArgs e)
@@ -130,7 +140,15 @@ namespace PLMPerformanceAnalytics
                     };
                     // The settings are sent as JSON in one blocking call before the window closes;
                     // the reply is discarded.
-                    _ = serverConfigurationClient.UpdateConfiguration(serializedConfiguration);
+                    try
+                    {
+                        _ = serverConfigurationClient.UpdateConfiguration(serializedConfiguration);
+                    }
+                    catch (RpcException ex)
+                    {
+                        _ = WpfMessageBox.Show(window, $"Saving the settings failed: {ex.Status.Detail}", caption, MessageBoxButton.OK);
+                        e.Cancel = true;
+                    }
                     break;
                 default:
                     break;
