@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Windows;
 using System.Windows.Data;
 using Infragistics.Controls.Charts;
 
@@ -21,6 +22,9 @@ public class TrendLineShowWithoutMetricsToValueMultiConverter : IMultiValueConve
         if(values.Length != 2)
             throw new ArgumentException(invalidValuesMessage, nameof(values));
         
+        if(values[0] == DependencyProperty.UnsetValue || values[1] == DependencyProperty.UnsetValue)
+            return DependencyProperty.UnsetValue;
+
         // A wrong count or wrong value types throw instead of returning UnsetValue.
         if(values[0] is TrendLineType trendLineType == false)
             throw new ArgumentException(invalidValuesMessage, nameof(values));
