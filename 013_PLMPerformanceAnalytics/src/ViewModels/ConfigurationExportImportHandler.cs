@@ -317,6 +317,7 @@ public class ConfigurationExportImportHandler
       await using var transaction = await importTransaction;
       
       // Transaction, start
+      var committed = false;
       try
       {
         var dbAccessOptions = DatabaseAccessOptions.Async().With(transaction);
@@ -351,6 +352,7 @@ public class ConfigurationExportImportHandler
         // Aggregates are rebuilt only after the commit, since the batch import skips aggregation.
         // This step runs outside the transaction.
         await transaction.CommitAsync();
+        committed = true;
 
         await MetricAggregation.UpdateAggregatedMetrics(
           metricSerie, null, CancellationToken.None);
@@ -364,19 +366,24 @@ public class ConfigurationExportImportHandler
       }
       catch (Exception exception)
       {
-        // Handle exceptions and rollback the transaction
-        await transaction.RollbackAsync(CancellationToken.None);
+        // Handle exceptions and rollback the transaction if it was not committed yet
+        if (!committed)
+        {
+          await transaction.RollbackAsync(CancellationToken.None);
+        }
         
         WpfMessageBox.Show(
           Dialogs.GetMainWindow(), 
-          $"Failed to import {exportModel.Metrics.Count} metric values into " +
+          $"{(committed ? "Imported" : "Failed to import")} {exportModel.Metrics.Count} metric values into " +
           $"{metricSerie.DisplayName}.\r\n" +
           $"{exception.Message}\r\n\r\n" +
-          $"All database changes were rolled back.", 
+          (committed
+            ? "The imported metric values were stored, but a later step failed."
+            : "All database changes were rolled back."), 
           $"Import failed", MessageBoxButton.OK, MessageBoxImage.Warning,
           exception: exception);
         
-        return -1;
+        return committed ? exportModel.Metrics.Count : -1;
       }
     }
     finally
