@@ -57,11 +57,13 @@ namespace PLMPerformanceAnalytics.ViewModels.ConfigurationViewModels
         }
 
         /// <summary>
-        /// Re-raises the change under this view model's ViewTimeZone name.
+        /// Re-raises the change under this view model's ViewTimeZone name and for the converted timestamps.
         /// </summary>
         private void MainViewModelPropertyChangedHandler(object sender, PropertyChangedEventArgs e)
         {
             OnPropertyChanged(nameof(ViewTimeZone));
+            OnPropertyChanged(nameof(BeginTimestamp));
+            OnPropertyChanged(nameof(EndTimestamp));
         }
 
         #endregion
