@@ -35,6 +35,7 @@ namespace PLMPerformanceAnalytics.ViewModels
                 // Re-raised under the same name, so bindings to this view model's
                 // SelectedResultValueSpecificationForAveragesChartData and its dependents re-read.
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(e.PropertyName));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(AveragesChartDataCollectionView)));
             }
         }
 
