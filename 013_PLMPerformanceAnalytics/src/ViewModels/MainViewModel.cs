@@ -467,7 +467,7 @@ public class MainViewModel : ViewModelBase
             PeriodOfTimeDefinition.OneWeekForward => (from, to.AddWeeks(1)),
             PeriodOfTimeDefinition.OneMonthBack => (from.AddMonths(-1), to),
             
-            PeriodOfTimeDefinition.LastMonth => (viewTimeZoneToday.FirstDayOfMonth().AddMonths(-1), viewTimeZoneToday.LastDayOfMonth().AddMonths(-1).AsEndOfDayDateTime()),
+            PeriodOfTimeDefinition.LastMonth => (viewTimeZoneToday.FirstDayOfMonth().AddMonths(-1), viewTimeZoneToday.FirstDayOfMonth().AddDays(-1).AsEndOfDayDateTime()),
             PeriodOfTimeDefinition.ThisMonth => (viewTimeZoneToday.FirstDayOfMonth(), viewTimeZoneToday.LastDayOfMonth().AsEndOfDayDateTime()),
             
             PeriodOfTimeDefinition.OneMonthForward => (from, to.AddMonths(1)),
