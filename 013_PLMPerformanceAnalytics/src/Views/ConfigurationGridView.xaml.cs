@@ -38,6 +38,11 @@ namespace PLMPerformanceAnalytics.Views
         {
             // Each DataContext change subscribes on the current view model so its change flag is
             // pushed onto the matching grid record.
+            if (ViewModel == null)
+            {
+                return;
+            }
+
             ViewModel.RequestDataGridSetIsDataChanged += (s, e) =>
             {
                 var dataRecord = ConfigurationDataGrid.Records.OfType<DataRecord>().FirstOrDefault(x => x.DataItem == e.DataItem);
