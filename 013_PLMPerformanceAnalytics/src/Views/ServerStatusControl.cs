@@ -77,6 +77,7 @@ namespace PLMPerformanceAnalytics.Views {
 
     private async Task StartAsync(string remoteUrl) {
       log.Trace("StartAsync");
+      if (infoSys is null) return;
       InfoSys.Ex.SetStatus2("disconnected", backColor: System.Drawing.Color.LightGray);
       streamLogsCancellationTokenSource = new CancellationTokenSource();
       CancellationToken cancellationToken = streamLogsCancellationTokenSource.Token;
@@ -119,6 +120,7 @@ namespace PLMPerformanceAnalytics.Views {
       if (streamLogsCancellationTokenSource is not null) {
         await streamLogsCancellationTokenSource.CancelAsync();
         streamLogsCancellationTokenSource.Dispose();
+        streamLogsCancellationTokenSource = null;
         await Task.Delay(100);
       }
 
