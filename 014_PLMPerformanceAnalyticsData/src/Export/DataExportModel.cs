@@ -22,9 +22,9 @@ namespace PLMPerformanceAnalytics.Data.Export
 
 		public static DataExportModel? FromJson(string json)
 		{
-			// Uses default options, unlike ReadJson, so named floating literals such as NaN
-			// written by WriteJson are rejected here.
-			return JsonSerializer.Deserialize<DataExportModel>(json);
+			// Uses the same options as ReadJson, so named floating literals such as NaN
+			// written by WriteJson are accepted here.
+			return JsonSerializer.Deserialize<DataExportModel>(json, SerializerOptions);
 		}
 
 		public async Task<string> ToJson()
