@@ -287,13 +287,13 @@ public string[] IpAddresses
     [JsonIgnore]
     public short? PingMaximumRoundTripMilliseconds => GetPingShortValue(3);
     /// <summary>
-    /// Stored in thousandths of a millisecond, e.g. 12.345 ms is kept as 12345. The -1 sentinel is
-    /// not filtered here and reads as -0.001.
+    /// Stored in thousandths of a millisecond, e.g. 12.345 ms is kept as 12345. The -1 sentinel
+    /// reads as null.
     /// </summary>
     [JsonIgnore]
-    public float? PingAverageRoundTripMilliseconds => PingResults?[4] / 1000f;
+    public float? PingAverageRoundTripMilliseconds => GetPingIntValue(4) / 1000f;
     [JsonIgnore]
-    public float? PingStandardDeviationMilliseconds => PingResults?[5] / 1000f;
+    public float? PingStandardDeviationMilliseconds => GetPingIntValue(5) / 1000f;
     [JsonIgnore]
     public int? PingPayloadSizeBytes => GetPingIntValue(6);
     [JsonIgnore]

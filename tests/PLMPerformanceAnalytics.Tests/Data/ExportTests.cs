@@ -29,6 +29,8 @@ public class ExportTests
             [
                 ExportTypes.ExportMetric.FromMetricWithPingResult(new Metric(serieId, timestampId, 0, 12.5f, jobClientId), pingResult, exportJobClient, 0),
                 ExportTypes.ExportMetric.FromMetricWithPingResult(new Metric(serieId, timestampId + 1000, 0, 7f, Guid.Empty), null!, null!, -1),
+                ExportTypes.ExportMetric.FromMetricWithPingResult(new Metric(serieId, timestampId + 2000, 0, 9f, jobClientId),
+                    new PingResult(serieId, timestampId + 2000) { SentCount = 4, SourceIpAddressString = "10.0.0.1", DestinationIpAddressString = "127.0.0.1" }, exportJobClient, 0),
             ],
         };
         model.ExportHeader.MetricsCount = 2;
@@ -56,6 +58,8 @@ public class ExportTests
         Assert.Equal((timestampId + 1000, 7f, -1), (withoutPing.MeasureTimestampId, withoutPing.MetricResultValue, withoutPing.MetricExportJobClientIndex));
         Assert.Null(withoutPing.PingSentCount);
         Assert.Null(withoutPing.PingSourceIpAddressBytes);
+        // A ping without round trips keeps them missing, not negative.
+        Assert.Equal(((float?)null, (float?)null), (imported.Metrics[2].PingAverageRoundTripMilliseconds, imported.Metrics[2].PingStandardDeviationMilliseconds));
     }
 
     [Fact]
