@@ -209,13 +209,13 @@ namespace PLMPerformanceAnalytics.Data
                 return false;
             }
 
-            // Both fully qualified lookups here throw when no domain is available, and that
-            // exception reaches the caller.
+            // A fully qualified lookup that throws because no domain is available is left out
+            // of the list.
             string[] checkHostNames =
             [
                 Environment.MachineName,
-                GetFullQualifiedHostNameByIpProperties(),
-                GetFullQualifiedHostNameByDns()
+                .. GetHostNameOrNone(GetFullQualifiedHostNameByIpProperties),
+                .. GetHostNameOrNone(GetFullQualifiedHostNameByDns)
             ];
 
             if (hostName.EqualsAnyOfIgnoringCase(checkHostNames))
@@ -234,6 +234,18 @@ namespace PLMPerformanceAnalytics.Data
             var localIpAddressList = GetAllLocalIpv4Addresses().ToList();
             // Local when any resolved IPv4 address also belongs to this machine.
             return hostIpAddressList.Intersect(localIpAddressList).Any();
+        }
+
+        private static string[] GetHostNameOrNone(Func<string> getHostName)
+        {
+            try
+            {
+                return [getHostName()];
+            }
+            catch (Exception)
+            {
+                return [];
+            }
         }
 
         /// <summary>
