@@ -205,12 +205,18 @@ WHERE NOT EXISTS (
 
             using Context context = Session.GetContext();
 
-            if (context.DbConnection is not SqlConnection connection)
+            // A passed SqlTransaction carries its own connection, which the command must use.
+            SqlConnection? connection = (transaction as SqlTransaction)?.Connection;
+            if (connection == null)
             {
-                throw new Exception("The context does not provide a SqlConnection instance.");
-            }
+                if (context.DbConnection is not SqlConnection contextConnection)
+                {
+                    throw new Exception("The context does not provide a SqlConnection instance.");
+                }
 
-            await connection.OpenAsync();
+                connection = contextConnection;
+                await connection.OpenAsync();
+            }
 
             await using var command = connection.CreateCommand();
 
