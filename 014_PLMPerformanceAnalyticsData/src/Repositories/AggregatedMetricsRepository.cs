@@ -44,7 +44,7 @@ WHERE MetricSerieId = @metricSerieId AND AggregationTimeZoneIndex = @aggregation
          if (periodOfTime is not null)
          {
             //Note that simply using .Date gets you a date that has the correct date for the applicable time zone. But the date still has the kind unspecified.
-            DateTime fromDate = TimeZoneInfo.ConvertTimeFromUtc(periodOfTime.Value.BeginUtc, aggregationTimeZoneInfo);
+            DateTime fromDate = TimeZoneInfo.ConvertTimeFromUtc(periodOfTime.Value.BeginUtc, aggregationTimeZoneInfo).Date;
             DateTime toDate = TimeZoneInfo.ConvertTimeFromUtc(periodOfTime.Value.EndUtc, aggregationTimeZoneInfo);
             sql = SelectSqlWithPeriodOfTime;
             sqlParameter = new { metricSerieId = metricSerie.Id, aggregationTimeZoneIndex= TimeZoneInfoSource.FindTimeZoneIndex(aggregationTimeZoneInfo), fromDate, toDate };
