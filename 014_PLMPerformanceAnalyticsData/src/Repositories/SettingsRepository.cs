@@ -93,8 +93,8 @@ WHERE SettingName = @settingName AND InstanceName = @instanceName AND Measuremen
             EnsureDbConnectionOpen();
 
         String? result = settingsOptions.DatabaseAccessOptions.SpecifiesAsyncExecutionMode()
-                            ? await dbConnection.QueryFirstOrDefaultAsync<String>(sql, parameters)
-                            : dbConnection.QueryFirstOrDefault<String>(sql, parameters);
+                            ? await dbConnection.QueryFirstOrDefaultAsync<String>(sql, parameters, transaction: settingsOptions.DatabaseAccessOptions.Transaction)
+                            : dbConnection.QueryFirstOrDefault<String>(sql, parameters, transaction: settingsOptions.DatabaseAccessOptions.Transaction);
 
         // A stored SQL NULL and a missing row both return defaultResult.
         return result ?? defaultResult;
@@ -124,11 +124,11 @@ WHERE SettingName = @settingName AND MeasurementProfileId = @measurementProfileI
         else
             EnsureDbConnectionOpen();
 
-        // These queries pass no transaction, unlike Save and Delete, so they do not see
-        // uncommitted writes made under DatabaseAccessOptions.Transaction.
+        // These queries pass DatabaseAccessOptions.Transaction, like Save and Delete, so they see
+        // uncommitted writes made under it.
         IEnumerable<InstancedSetting> records = settingsOptions.DatabaseAccessOptions.SpecifiesAsyncExecutionMode()
-                                                   ? await dbConnection.QueryAsync<InstancedSetting>(sql, parameters)
-                                                   : dbConnection.Query<InstancedSetting>(sql, parameters, buffered: true);
+                                                   ? await dbConnection.QueryAsync<InstancedSetting>(sql, parameters, transaction: settingsOptions.DatabaseAccessOptions.Transaction)
+                                                   : dbConnection.Query<InstancedSetting>(sql, parameters, transaction: settingsOptions.DatabaseAccessOptions.Transaction, buffered: true);
         
         // Duplicate instance names make ToDictionary throw.
         return records.ToDictionary(x => x.InstanceName, x => x.SerializedSetting);
@@ -244,8 +244,8 @@ WHERE SettingName = @settingName AND InstanceName = @instanceName AND Measuremen
             EnsureDbConnectionOpen();
 
         ICollection<String> instanceNames = settingsOptions.DatabaseAccessOptions.SpecifiesAsyncExecutionMode()
-                                                 ? [.. await this.dbConnection.QueryAsync<String>(sql, param)]
-                                                 : [.. this.dbConnection.Query<String>(sql, param)];
+                                                 ? [.. await this.dbConnection.QueryAsync<String>(sql, param, transaction: settingsOptions.DatabaseAccessOptions.Transaction)]
+                                                 : [.. this.dbConnection.Query<String>(sql, param, transaction: settingsOptions.DatabaseAccessOptions.Transaction)];
 
         return instanceNames;
     }
