@@ -235,7 +235,9 @@ public abstract class Repository<TEntity> : Repository, IRepository
             }
         }
 
-        var dbEntities = await DatabaseAccess.GetAll<TEntity>(databaseAccessOptions);
+        var dbEntities = (await DatabaseAccess.GetAll<TEntity>(databaseAccessOptions)).ToList();
+        var dbIds = dbEntities.Select(x => x.Id).ToHashSet();
+        cachedEntities = cachedEntities.Where(x => dbIds.Contains(x.Id)).ToArray();
         var result = await GetFinalizedAndOptionallyCachedResult(dbEntities, cachedEntities, databaseAccessOptions);
         
         AllCacheAdd(result);
@@ -255,7 +257,7 @@ public abstract class Repository<TEntity> : Repository, IRepository
         await FinalizeLoadedEntities(newCachedEntities, databaseAccessOptions);
         // Entries from the cache were finalized when first loaded, and only the new ones are
         // finalized here.
-        return [..cachedEntities, ..newCachedEntities];
+        return [..cachedEntities.Where(x => !newCachedEntities.Contains(x)), ..newCachedEntities];
     }
 
     public async Task Store(TEntity entity, bool ignoreGeneration = false, DatabaseAccessOptions? databaseAccessOptions = null)
