@@ -24,6 +24,8 @@ namespace PLMPerformanceAnalytics.Data
 
         static string connectionString;
 
+        static bool schemaVersionChecked;
+
         /// <summary>
         /// Registers the time zone index source
         /// </summary>
@@ -100,8 +102,8 @@ namespace PLMPerformanceAnalytics.Data
             string oldConnectionString = connectionString;
             string newConnectionString = BuildConnectionStringFor(connectionOptions);
             // Comparing whole connection strings makes a repeat call with equivalent options a
-            // no-op, so the schema check runs only when something changed.
-            if (string.Equals(newConnectionString, oldConnectionString))
+            // no-op once the schema check has passed for that connection.
+            if (string.Equals(newConnectionString, oldConnectionString) && schemaVersionChecked)
                 return;
 
             // Else update the connection string
@@ -111,7 +113,9 @@ namespace PLMPerformanceAnalytics.Data
             // Runs after the new connection string is stored, so when this throws, the session
             // already points at the new database. It is skipped when server or name is empty or
             // the connection fails, and only a version mismatch stops startup.
+            schemaVersionChecked = false;
             ThrowOnDatabaseSchemaVersionIssue(connectionOptions);
+            schemaVersionChecked = true;
         }
 
         private static void ThrowOnDatabaseSchemaVersionIssue(DatabaseConnectionOptions connectionOptions)
