@@ -73,12 +73,12 @@ public class Event : ConfigurationEntity, IDataStatusEntity
 		{
 			if (propertyName == nameof(RelatedToMeasurementProfileId))
 			{
-				if (RelatedToMetricSerie.MeasurementProfileId != RelatedToMeasurementProfileId)
+				if (RelatedToMetricSerie.MeasurementProfileId != relatedToMeasurementProfileReference.Id)
 					RelatedToMetricSerieId = null;
 			}
 			if (propertyName == nameof(RelatedToMeasurementProfile))
 			{
-				if (RelatedToMetricSerie.MeasurementProfile != RelatedToMeasurementProfile)
+				if (RelatedToMetricSerie.MeasurementProfile != relatedToMeasurementProfileReference.Entity)
 					RelatedToMetricSerieId = null;
 			}
 		}
