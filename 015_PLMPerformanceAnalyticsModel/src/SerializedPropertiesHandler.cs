@@ -85,7 +85,7 @@ namespace PLMPerformanceAnalytics.Model
 								SupportedType.NullableFloat => float.TryParse(valueString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float floatValue) ? floatValue : null,
 								SupportedType.Guid => Guid.TryParse(valueString, out Guid guidValue) ? guidValue : Guid.Empty,
 								SupportedType.NullableGuid => Guid.TryParse(valueString, out Guid guidValue) ? guidValue : null,
-								SupportedType.TimeSpan => TimeSpan.TryParse(valueString, out TimeSpan timeSpanValue) ? timeSpanValue : TimeSpan.Zero,
+								SupportedType.TimeSpan => ParseTimeSpan(valueString),
 								SupportedType.UtcDateTime => UtcDateTime.TryParse(valueString, out UtcDateTime value) ? value : UtcDateTime.MinValue,
 								SupportedType.NullableUtcDateTime => UtcDateTime.TryParse(valueString, out UtcDateTime value) ? value : null,
 								_ => throw new NotSupportedException($"The property type {mappingDetails.PropertyInfo.PropertyType.FullName} mapped to property {mappingDetails.PropertyInfo.Name} on entity {entity!.GetType().Name} is not supported for xml serialization."),
@@ -105,6 +105,12 @@ namespace PLMPerformanceAnalytics.Model
 				// keep their new values.
 				if (System.Diagnostics.Debugger.IsAttached) { throw; }
 			}
+		}
+
+		private static TimeSpan ParseTimeSpan(string valueString)
+		{
+			if (TimeSpan.TryParse(valueString, out TimeSpan timeSpanValue)) { return timeSpanValue; }
+			try { return XmlConvert.ToTimeSpan(valueString); } catch (Exception ex) when (ex is FormatException or OverflowException) { return TimeSpan.Zero; }
 		}
 
 		private static TypeConfiguration GetTypeConfiguration()
