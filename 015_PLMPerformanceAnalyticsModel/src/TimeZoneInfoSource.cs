@@ -36,12 +36,12 @@ namespace PLMPerformanceAnalytics.Model
 		}
 
 		/// <summary>
-		/// Entries are cached by id, so repeated lookups return the same instance. The second check
-		/// inside the lock stops concurrent callers from storing different instances.
+		/// Entries are cached by id, so repeated lookups return the same instance. The check and the
+		/// insert share one lock, so concurrent callers neither race nor store different instances.
 		/// </summary>
 		public static TimeZoneInfo FindSystemTimeZoneById(string timeZoneId)
 		{
-			if (Cache.TryGetValue(timeZoneId, out TimeZoneInfo? timeZoneInfo)) { return timeZoneInfo!; }
+			TimeZoneInfo? timeZoneInfo;
 			lock (CacheLock) {
 				if (Cache.TryGetValue(timeZoneId, out timeZoneInfo)) { return timeZoneInfo!; }
 				timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(timeZoneId);
