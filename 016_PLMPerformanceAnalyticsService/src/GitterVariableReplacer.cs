@@ -184,7 +184,7 @@ public partial class GitterVariableReplacer
 		{
 			// SQL doubles single quotes, so O'Brien becomes 'O''Brien'.
 			value = value.Replace("'", "''");
-			return $"DECLARE @{name} = '{value}'";
+			return $"DECLARE @{name} NVARCHAR(MAX) = N'{value}'";
 		}
 
 		if (fileNE.IsLikeWildcard("*.ksh") || fileNE.IsLikeWildcard("*.sh"))

@@ -42,7 +42,7 @@ public sealed class JobPackageTests : IDisposable
     [Theory]
     [InlineData("RunJob.cmd", "set JobMgr_Debug=ON|set JobMgr_IsDebugMode=YES|set JobMgr_Test=ON|set JobMgr_IsTestMode=YES")]
     [InlineData("RunJob.ps1", "${JobMgr_Debug} = \"ON\" |${JobMgr_IsDebugMode} = \"YES\" |${JobMgr_Test} = \"ON\" |${JobMgr_IsTestMode} = \"YES\" ")]
-    [InlineData("query.SQL", "DECLARE @JobMgr_Debug = 'ON'|DECLARE @JobMgr_IsDebugMode = 'YES'|DECLARE @JobMgr_Test = 'ON'|DECLARE @JobMgr_IsTestMode = 'YES'")]
+    [InlineData("query.SQL", "DECLARE @JobMgr_Debug NVARCHAR(MAX) = N'ON'|DECLARE @JobMgr_IsDebugMode NVARCHAR(MAX) = N'YES'|DECLARE @JobMgr_Test NVARCHAR(MAX) = N'ON'|DECLARE @JobMgr_IsTestMode NVARCHAR(MAX) = N'YES'")]
     [InlineData("run.sh", "export JobMgr_Debug=ON|export JobMgr_IsDebugMode=YES|export JobMgr_Test=ON|export JobMgr_IsTestMode=YES")]
     [InlineData("notes.txt", "")]
     public void ScriptParameters_AreExtendedByTheModeVariablesInTheScriptsSyntax(string fileNE, string modeLines)
