@@ -20,6 +20,8 @@ public class InfoSysLoggingFormatter : ConsoleFormatter
     public override void Write<TState>(in LogEntry<TState> logEntry, IExternalScopeProvider? scopeProvider, TextWriter textWriter)
     {
         var message = logEntry.Formatter.Invoke(logEntry.State, logEntry.Exception);
+        if (logEntry.Exception != null)
+            message += Environment.NewLine + logEntry.Exception;
 
         if (logEntry.LogLevel >= LogLevel.Error)
             infoSys.Ex.Print($"{logEntry.LogLevel} :: ".ToUpper(), true);
