@@ -103,9 +103,9 @@ internal class JobClientConnectionHandler
                     var (fetchSuccessful, receivedPackets, lastPacketReceived) = await this.TryFetchAndProcessJobResults(jobClient, cancellationToken);
                     // A failed fetch still lets the loop go on to the next job when the causing
                     // packet was a JobResult; any other packet type, including the null causing
-                    // packet returned on cancellation, ends job sending. The null case would fault
-                    // on the PaketType read.
-                    if (!fetchSuccessful && lastPacketReceived.PaketType != PaketTyp.JobResult)
+                    // packet returned on cancellation, ends job sending. The null case is handled
+                    // before the PaketType read.
+                    if (!fetchSuccessful && lastPacketReceived?.PaketType != PaketTyp.JobResult)
                     {
                         this.logger.LogInformation("{MessagePrefix}FetchNextJobResultFromJobClient failed, breaking off...", this.MessagePrefix);
                         break;
