@@ -250,7 +250,7 @@ internal class JobGenerator
       return null;
     }
 
-    var primaryMetricSerie = serialExecutionGroupInfo.PrimaryMetricSerie;
+    var primaryMetricSerie = serialExecutionGroupInfo.IsSerialExecutionGroup ? serialExecutionGroupInfo.PrimaryMetricSerie : metricSerie;
     // The settings instance is keyed by the primary serie, so the whole group shares one
     // last-start timestamp.
     var settingsOptions = PLMPerformanceAnalytics.Data.SettingsOptions.Async()
@@ -262,7 +262,7 @@ internal class JobGenerator
         defaultResult: VALSALOR.Tools.JF_ToolsFile.JF_DateReset
         );
 
-    if (serialExecutionGroupInfo.IsSecondaryMetricSerie(metricSerie) && !string.IsNullOrWhiteSpace(metricSerie.MeasurementJobSchedule))
+    if (serialExecutionGroupInfo.IsSerialExecutionGroup && serialExecutionGroupInfo.IsSecondaryMetricSerie(metricSerie) && !string.IsNullOrWhiteSpace(metricSerie.MeasurementJobSchedule))
     {
       _logger.LogWarning("{MessagePrefix}The metric serie is not the primary within the execution group, but has a schedule defined. The schedule will be ignored. [{MetricSerieDisplayName}]",
           MessagePrefix,
@@ -270,7 +270,7 @@ internal class JobGenerator
     }
 
     // Compute, if job execution matches schedule (for all secondary jobs of a exection group, they will be used from the TimeStamp of the primary job)
-    if (serialExecutionGroupInfo.ExecutionGroupIsValidBySchedule == null)
+    if (!serialExecutionGroupInfo.IsSerialExecutionGroup || serialExecutionGroupInfo.ExecutionGroupIsValidBySchedule == null)
     {
       _logger.LogDebug("");
 
@@ -684,8 +684,8 @@ internal class JobGenerator
 
     // load demo job zip
     var demoJobZip1 = new FileInfo(@"V:\JobManager\ProgEntw\Ver03\02-VB.NET\PLMPerformanceAnalytics\TestJobs\PingJob\PingJob.zip");
-    // FileInfo.CopyTo without overwrite throws if a file with this job name already exists.
-    var jobPackageZipTempFile = demoJobZip1.CopyTo(@"V:\JobManager\ProgEntw\Ver03\02-VB.NET\PLMPerformanceAnalytics\TestJobs\PingJob\" + jobName + ".zip");
+    // FileInfo.CopyTo with overwrite replaces a file with this job name if it already exists.
+    var jobPackageZipTempFile = demoJobZip1.CopyTo(@"V:\JobManager\ProgEntw\Ver03\02-VB.NET\PLMPerformanceAnalytics\TestJobs\PingJob\" + jobName + ".zip", true);
 
     var jobPaket = new TransportPaket_cls(jobToExecute, jobPackageZipTempFile);
     await Task.Delay(10);
