@@ -556,6 +556,9 @@ namespace PLMPerformanceAnalytics.Service
             var doubleValue = data.GetDouble(valueName, 0);
             // Midpoints round away from zero, so 12.5 becomes 13 and -12.5 becomes -13.
             var rounded = Math.Round(doubleValue, MidpointRounding.AwayFromZero);
+            // NaN, infinite and out-of-range values become null.
+            if (Double.IsNaN(rounded) || rounded < Int16.MinValue || rounded > Int16.MaxValue)
+                return null;
             var result = Convert.ToInt16(rounded);
             return result;
         }
