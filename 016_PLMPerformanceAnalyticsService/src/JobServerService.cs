@@ -200,6 +200,12 @@ internal class JobServerService : BackgroundService
 				currentEndpoint = newEndpoint;
 				newEndpoint = null;
 			}
+			else if (cancellationTokenSource.IsCancellationRequested)
+			{
+				// A cancelled source left over from an earlier Stop request must be replaced
+				// before listening again.
+				cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(stoppingToken);
+			}
 			else
 			{
 				logger.LogWarning("ListenAsync exited for unknown reason. Restarting listener in 60 seconds...");

@@ -14,7 +14,7 @@ namespace PLMPerformanceAnalytics.Tests.JobServer;
 public sealed class JobServerStatusTests
 {
     [Fact]
-    public async Task PausedTwice_ResumeListensAgain()
+    public async Task PausedTwiceOrResumedAtOnce_ListensAgain()
     {
         using var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -34,6 +34,12 @@ public sealed class JobServerStatusTests
                 await Task.Delay(50);
             JobServerService.SetStatus(Status.Pause);
             JobServerService.SetStatus(Status.ReceiveAndSend);
+            Assert.True(await Accepts(port));
+
+            // A resume right after a pause, while the listener is still closing.
+            JobServerService.SetStatus(Status.Pause);
+            JobServerService.SetStatus(Status.ReceiveAndSend);
+            await Task.Delay(1000);
             Assert.True(await Accepts(port));
         }
         finally
