@@ -62,6 +62,7 @@ public class ServerConfigurationService : ServerConfiguration.ServerConfiguratio
         catch (Exception ex)
         {
             tw.LogWarning(ex, "Failed to update the configuration.");
+            throw new RpcException(new Status(StatusCode.Internal, "Failed to update the configuration."));
         }
 
 
