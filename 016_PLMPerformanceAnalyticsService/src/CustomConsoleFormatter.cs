@@ -24,6 +24,8 @@ public class CustomConsoleFormatter : ConsoleFormatter
     public override void Write<TState>(in LogEntry<TState> logEntry, IExternalScopeProvider? scopeProvider, TextWriter textWriter)
     {
         var message = logEntry.Formatter.Invoke(logEntry.State, logEntry.Exception);
+        if (logEntry.Exception != null)
+            message += Environment.NewLine + logEntry.Exception;
 
         // Drops the host's startup line reporting the content root path.
         if (message.StartsWith("Content root path:"))
