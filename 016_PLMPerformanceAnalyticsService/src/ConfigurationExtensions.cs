@@ -12,11 +12,11 @@ namespace PLMPerformanceAnalytics.Service
             {
 				// For a non-nullable value type, a missing key yields default(T), which is never
 				// null. In that case the method returns true with that default.
-				var dValue = configuration.GetValue<T>(key);
-				if (dValue is null)
+				var configuredValue = configuration.GetValue<T>(key);
+				if (configuredValue is null)
 					throw new Exception($"Configuration.GetValue<{typeof(T)}>(\"{key}\") returned null.");
 
-				value = dValue!;
+				value = configuredValue!;
 				return true;
             }
 			catch (Exception ex)

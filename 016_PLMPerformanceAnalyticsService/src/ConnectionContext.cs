@@ -29,8 +29,8 @@ namespace PLMPerformanceAnalytics.Service
 			if (indentionLevel == 1)
 				return $"   [C:{Number}] ";
 
-			var i = new string(' ', indentionLevel * 3);
-			return $"{i}[C:{Number}] ";
+			var indent = new string(' ', indentionLevel * 3);
+			return $"{indent}[C:{Number}] ";
 		}
 
 		public static ConnectionContext GetNext()

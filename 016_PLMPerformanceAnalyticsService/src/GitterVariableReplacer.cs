@@ -51,8 +51,7 @@ public partial class GitterVariableReplacer
 	public string ReplaceVariables(string fileNE, string inputText)
 	{
 		ReplaceVariables(fileNE, inputText, out var sb);
-		var res = sb.ToString();
-		return res;
+		return sb.ToString();
 	}
 
 	public void ReplaceVariables(string fileNE, string inputText, out StringBuilder outputStringBuilder)

@@ -75,14 +75,12 @@ internal class JobGenerator
 
     public bool IsPrimaryMetricSerie(MetricSerie metricSerie)
     {
-      var ret = metricSerie.Id == this.PrimaryMetricSerie.Id;
-      return ret;
+      return metricSerie.Id == this.PrimaryMetricSerie.Id;
     }
 
     public bool IsSecondaryMetricSerie(MetricSerie metricSerie)
     {
-      var ret = !IsPrimaryMetricSerie(metricSerie) && this.AllMetricSeriesInExecutionOrder.Any(x => x.Id == metricSerie.Id);
-      return ret;
+      return !IsPrimaryMetricSerie(metricSerie) && this.AllMetricSeriesInExecutionOrder.Any(x => x.Id == metricSerie.Id);
     }
 
     public SerialExecutionGroupInfo(IGrouping<string, MetricSerie> metricSeriesGroup)
@@ -277,8 +275,8 @@ internal class JobGenerator
       // Schedules are evaluated in the job client's time zone, not the server's.
       var jobClientLocalDateTimeNow = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, _hostInfo.JobClientTimeZoneInfo);
 
-      var ts = new TimeScheduler_cls("PPA_JobGenerator");
-      var timeScheduleIsValid = ts.ScheduleString_Valid_by_Time(
+      var timeScheduler = new TimeScheduler_cls("PPA_JobGenerator");
+      var timeScheduleIsValid = timeScheduler.ScheduleString_Valid_by_Time(
           tp_C: jobClientLocalDateTimeNow,
           tp_P: lastJobExecutionStartTimestamp,
           ScheduleString: primaryMetricSerie.MeasurementJobSchedule,
@@ -390,37 +388,37 @@ internal class JobGenerator
   /// </summary>
   private bool IsExecutionModeValid(MeasurementExecutionMode measurementExecutionMode)
   {
-    var ret = true;
+    var isValid = true;
     switch (_hostInfo.JobClientMode)
     {
       case HostInfo_cls.ClientMode.LIVE:
         if (measurementExecutionMode != MeasurementExecutionMode.RealMeasurement)
         {
-          ret = false;
+          isValid = false;
         }
         break;
       case HostInfo_cls.ClientMode.LOCAL_TEST:
         if (!(measurementExecutionMode == MeasurementExecutionMode.LocalTest || measurementExecutionMode == MeasurementExecutionMode.RealMeasurement))
         {
-          ret = false;
+          isValid = false;
         }
         break;
       case HostInfo_cls.ClientMode.DEMO:
         if (!(measurementExecutionMode == MeasurementExecutionMode.Demo || measurementExecutionMode == MeasurementExecutionMode.RealMeasurement))
         {
-          ret = false;
+          isValid = false;
         }
         break;
       case HostInfo_cls.ClientMode.RANDOM_WAIT:
         if (!(measurementExecutionMode == MeasurementExecutionMode.TimeJitter || measurementExecutionMode == MeasurementExecutionMode.RealMeasurement))
         {
-          ret = false;
+          isValid = false;
         }
         break;
       case HostInfo_cls.ClientMode.TEST_WAIT:
         break;
     }
-    return ret;
+    return isValid;
   }
 
   /// <summary>
@@ -444,13 +442,13 @@ internal class JobGenerator
     {
       if (nextJobNumbers == null)
       {
-        var dict = _context.Settings.GetAllInstances("LastJobNumber", SettingsOptions.Synchronously()).WaitAndUnwrapException();
+        var storedJobNumberTexts = _context.Settings.GetAllInstances("LastJobNumber", SettingsOptions.Synchronously()).WaitAndUnwrapException();
 
-        var eIntDict = dict
+        var storedJobNumbers = storedJobNumberTexts
             .Where(x => int.TryParse(x.Value, out var _))
             .Select(x => new KeyValuePair<string, int>(x.Key, int.Parse(x.Value)));
 
-        nextJobNumbers = new(eIntDict);
+        nextJobNumbers = new(storedJobNumbers);
       }
     }
 
@@ -467,14 +465,13 @@ internal class JobGenerator
   {
     // Compression is synchronous, so it runs on the thread pool. The token only stops it from
     // starting.
-    var task = Task.Run(() => PackJobZip(
+    return await Task.Run(() => PackJobZip(
         jobToExecute,
         metricSerie,
         jobSourceDP,
         jobScriptNE,
         variableReplacer,
         cancellationToken), cancellationToken);
-    return await task;
   }
 
   private FileInfo PackJobZip(JobToExecute_cls jobToExecute, MetricSerie metricSerie, string jobSourceDP, string jobScriptNE, GitterVariableReplacer variableReplacer, CancellationToken cancellationToken)
@@ -496,13 +493,13 @@ internal class JobGenerator
     string jobScriptDPNE = Path.Combine(jobSourceDP, jobScriptNE);
     // This text is only scanned for include lines. The script file itself enters the archive
     // through the source folder.
-    var jobScriptContentRepaired = System.IO.File.ReadAllText(jobScriptDPNE);
+    var jobScriptContent = System.IO.File.ReadAllText(jobScriptDPNE);
 
     // Disposed only after CompressStreamDictionary returns, so the streams stay open for the whole
     // compression.
-    using var jobZipContent = this.GetJobZipContent(jobToExecute, metricSerie, jobSourceDP, jobScriptContentRepaired, variableReplacer);
-    var streamsDictonary = jobZipContent.ToStreamsDictionary();
-    compressor.CompressStreamDictionary(streamsDictonary, archiveFileDPNE, "");
+    using var jobZipContent = this.GetJobZipContent(jobToExecute, metricSerie, jobSourceDP, jobScriptContent, variableReplacer);
+    var streamsDictionary = jobZipContent.ToStreamsDictionary();
+    compressor.CompressStreamDictionary(streamsDictionary, archiveFileDPNE, "");
 
     return new FileInfo(archiveFileDPNE);
   }
@@ -533,7 +530,7 @@ internal class JobGenerator
     }
 
     // add all include job scripts into the custom jobscripts folder
-    var jobScriptContentIsUnix = jobScriptContent
+    var jobScriptContentWithUnixNewlines = jobScriptContent
         .Replace("\r\n", "\n")
         .Replace('\r', '\n');
 
@@ -541,7 +538,7 @@ internal class JobGenerator
     // case-insensitive. For example, set PLMPerf_10-JobScriptsInc_A = "lib\x.cmd" yields
     // lib\x.cmd. Without a closing quote, the rest of the line is taken, quote included.
     var jobScriptRegexMatches = Regex.Matches(
-        jobScriptContentIsUnix,
+        jobScriptContentWithUnixNewlines,
         @"(PLMPerf|JobMgr)_10-JobScriptsInc.*?=\s*(""(?<inc>.*)""|(?<inc>.*))",
         RegexOptions.Multiline | RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture
         );
@@ -632,8 +629,7 @@ internal class JobGenerator
   {
     try
     {
-      var xDocument = XDocument.Parse(xml);
-      return xDocument;
+      return XDocument.Parse(xml);
     }
     catch (Exception ex)
     {

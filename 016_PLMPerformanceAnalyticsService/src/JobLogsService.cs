@@ -39,19 +39,17 @@ public class JobLogsService : JobLogs.JobLogsBase
     {
         try
         {
-            var response = await this.GetJobLogImpl(request);
-            return response;
+            return await this.GetJobLogImpl(request);
         }
         catch (Exception ex)
         {
-            var response = new GetJobLogResponse()
-                           {
-                               MetricSerieId = new(request.MetricSerieId),
-                               MeasureTimestampId = request.MeasureTimestampId,
-                               Success = false,
-                               FailReason = ex.Message
-                           };
-            return response;
+            return new GetJobLogResponse()
+                   {
+                       MetricSerieId = new(request.MetricSerieId),
+                       MeasureTimestampId = request.MeasureTimestampId,
+                       Success = false,
+                       FailReason = ex.Message
+                   };
         }
     }
 
@@ -81,20 +79,19 @@ public class JobLogsService : JobLogs.JobLogsBase
 
         // FileShare.Read lets other readers open the archive while it is copied, but blocks
         // writers.
-        await using FileStream jogLogFile = File.Open(jobLogFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+        await using FileStream jobLogFile = File.Open(jobLogFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
         // The whole archive is read into memory, so the reply size grows with the file.
-        var byteString = await Google.Protobuf.ByteString.FromStreamAsync(jogLogFile);
+        var byteString = await Google.Protobuf.ByteString.FromStreamAsync(jobLogFile);
 
-        var response = new GetJobLogResponse()
-                       {
-                           MetricSerieId = new(request.MetricSerieId),
-                           MeasureTimestampId = request.MeasureTimestampId,
-                           JobLogArchiveFilePath = jobLogFilePath,
-                           JobLogArchiveData = byteString,
-                           Success = true,
-                           FailReason = ""
-                       };
-        return response;
+        return new GetJobLogResponse()
+               {
+                   MetricSerieId = new(request.MetricSerieId),
+                   MeasureTimestampId = request.MeasureTimestampId,
+                   JobLogArchiveFilePath = jobLogFilePath,
+                   JobLogArchiveData = byteString,
+                   Success = true,
+                   FailReason = ""
+               };
     }
 
     /// <summary>

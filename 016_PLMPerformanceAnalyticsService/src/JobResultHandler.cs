@@ -277,7 +277,7 @@ namespace PLMPerformanceAnalytics.Service
         /// </summary>
         private async Task<IReadOnlyCollection<(MeasureResult_cls, MetricSerie)>> StoreMetrics(MetricSerie defaultMetricSerie, MeasureJobResults_cls measureJobResults)
         {
-            var res = new List<(MeasureResult_cls, MetricSerie)>();
+            var storedMetrics = new List<(MeasureResult_cls, MetricSerie)>();
             (string SourceAddress, string DestinationAddress, int PayloadSize, int HopCount, string Traceroute)? pingHeaderCache = null;
             foreach (var measureResult in measureJobResults.MeasureResults)
             {
@@ -293,7 +293,7 @@ namespace PLMPerformanceAnalytics.Service
                 var metric = new Metric(metricSerie, measureResult.MetricTimestampUTC, jobClient.TimeZoneInfo ?? TimeZoneInfo.Local, measureResult.MeasuredValue, jobClient);
                 await context.Metrics.Store(metric);
 
-                res.Add((MeasureResult: measureResult, metricSerie));
+                storedMetrics.Add((MeasureResult: measureResult, metricSerie));
 
                 // The Metric is stored for every result. A PingResult is added only for Ping
                 // series that report one of the sent-count names.
@@ -352,7 +352,7 @@ namespace PLMPerformanceAnalytics.Service
                     }
                 }
             }
-            return res;
+            return storedMetrics;
         }
 
 
@@ -401,15 +401,13 @@ namespace PLMPerformanceAnalytics.Service
         {
             // The first listed name present in the data wins, so the argument order sets the
             // priority. Returns null if none is present.
-            var additionalDataValueName = namesToCheck.FirstOrDefault(oneNameToCheck => measureResult.AdditionalData.HasValue(oneNameToCheck));
-            return additionalDataValueName;
+            return namesToCheck.FirstOrDefault(oneNameToCheck => measureResult.AdditionalData.HasValue(oneNameToCheck));
         }
 
 
         private string GetAdditionalDataValueName(MeasureJobResults_cls measureJobResults, params string[] namesToCheck)
         {
-            var additionalDataValueName = namesToCheck.FirstOrDefault(oneNameToCheck => measureJobResults.AdditionalData.HasValue(oneNameToCheck));
-            return additionalDataValueName;
+            return namesToCheck.FirstOrDefault(oneNameToCheck => measureJobResults.AdditionalData.HasValue(oneNameToCheck));
         }
 
 
@@ -481,21 +479,21 @@ namespace PLMPerformanceAnalytics.Service
             // UTC time at receipt rather than from the job's own timestamps.
             var jobLogPPath = Path.Combine(defaultMetricSerie.MeasurementJobName, DateTime.UtcNow.ToString("yyyy"), DateTime.UtcNow.ToString("MM-dd"));
             var jobLogPNE = Path.Combine(jobLogPPath, resultsFileInformation.File_NE);
-            var jobLogPNELocal = Path.Combine(logsLocalBasePath, jobLogPPath);
-            var jobLogFNELocal = Path.Combine(jobLogPNELocal, resultsFileInformation.File_NE);
+            var jobLogDPLocal = Path.Combine(logsLocalBasePath, jobLogPPath);
+            var jobLogFNELocal = Path.Combine(jobLogDPLocal, resultsFileInformation.File_NE);
 
             // This rejects file names such as rooted paths or ones containing "..", which would
             // resolve outside the day folder.
-            if (!IsInsideFolder(jobLogPNELocal, jobLogFNELocal))
+            if (!IsInsideFolder(jobLogDPLocal, jobLogFNELocal))
             {
                 var msg = $"Job result file name \"{resultsFileInformation.File_NE}\" does not denote a file inside the job log folder.";
                 logger.LogWarning("{MessagePrefix}{message}", MessagePrefix, msg);
                 throw new InvalidJobResultException(msg);
             }
 
-            if (!Directory.Exists(jobLogPNELocal))
+            if (!Directory.Exists(jobLogDPLocal))
             {
-                Directory.CreateDirectory(jobLogPNELocal);
+                Directory.CreateDirectory(jobLogDPLocal);
             }
 
             var fileContent = resultsFileInformation.FileContent ?? Array.Empty<byte>();
@@ -559,8 +557,7 @@ namespace PLMPerformanceAnalytics.Service
             // NaN, infinite and out-of-range values become null.
             if (Double.IsNaN(rounded) || rounded < Int16.MinValue || rounded > Int16.MaxValue)
                 return null;
-            var result = Convert.ToInt16(rounded);
-            return result;
+            return Convert.ToInt16(rounded);
         }
 
 

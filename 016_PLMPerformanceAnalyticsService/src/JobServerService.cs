@@ -66,25 +66,24 @@ internal class JobServerService : BackgroundService
 		var clientInfos = Instance.LatestJobClientHostInfos.Values;
 		// Clients that have not reported within the last 30 minutes count as stale, and their jobs
 		// are reported separately instead of as running or waiting.
-		var hostInfos = clientInfos.Where(x => x.tstamp > DateTime.Now.Subtract(TimeSpan.FromMinutes(30))).ToList();
-		var activeClientIds = hostInfos.Select(x => x.jobClient.Id).ToList();
+		var activeJobClientHostInfos = clientInfos.Where(x => x.tstamp > DateTime.Now.Subtract(TimeSpan.FromMinutes(30))).ToList();
+		var activeClientIds = activeJobClientHostInfos.Select(x => x.jobClient.Id).ToList();
 		var staleJobClientHostInfos = clientInfos.Where(x => !activeClientIds.Contains(x.jobClient.Id)).ToList();
 
-		var runningJobsCount = hostInfos.Sum(x => x.hostInfo.ExecutingJobsCurrent.Length);
-		var waitingJobsCount = hostInfos.Sum(x => x.hostInfo.WaitingForExecutionJobsCurrent.Length);
+		var runningJobsCount = activeJobClientHostInfos.Sum(x => x.hostInfo.ExecutingJobsCurrent.Length);
+		var waitingJobsCount = activeJobClientHostInfos.Sum(x => x.hostInfo.WaitingForExecutionJobsCurrent.Length);
 		var staleJobsCount = staleJobClientHostInfos.Sum(x => x.hostInfo.ExecutingJobsCurrent.Length + x.hostInfo.WaitingForExecutionJobsCurrent.Length);
 
-		var getStatusResponse = new Rpc.ServerStatusService.GetStatusResponse
+		return new Rpc.ServerStatusService.GetStatusResponse
 		{
 			RequestedStatus = Instance.RequestedStatus,
 			CurrentStatus = Instance.CurrentStatus,
-			ActiveJobClientsCount = hostInfos.Count,
+			ActiveJobClientsCount = activeJobClientHostInfos.Count,
 			StaleJobClientsCount = staleJobClientHostInfos.Count,
 			RunningJobsCount = runningJobsCount,
 			WaitingForExecutionJobsCount = waitingJobsCount,
 			StaleJobsCount = staleJobsCount
 		};
-		return getStatusResponse;
 	}
 
 	public static void SetStatus(Status newStatus)
@@ -284,8 +283,8 @@ internal class JobServerService : BackgroundService
 				// Each connection gets its own DI scope, so scoped services are not shared between
 				// clients.
 				using var scope = serviceProvider.CreateScope();
-				var createInstance = scope.ServiceProvider.CreateInstance<JobClientConnectionHandler>(sendAndReceive, remoteEndPoint!, connectionContext);
-				await createInstance.HandleConnection(CurrentStatus, cancellationToken);
+				var connectionHandler = scope.ServiceProvider.CreateInstance<JobClientConnectionHandler>(sendAndReceive, remoteEndPoint!, connectionContext);
+				await connectionHandler.HandleConnection(CurrentStatus, cancellationToken);
 			}
 			finally
 			{

@@ -49,8 +49,8 @@ public partial class JobZipContent : IDisposable
 		var sourceFilesFullname = Directory.EnumerateFiles(sourceFolder, "*", searchOption);
 		foreach (var sourceFileFullname in sourceFilesFullname)
 		{
-			var fileNE = GetRelativePath(sourceFileFullname, sourceFolder);
-			AddFile(sourceFileFullname, fileNE, replaceExisting, wildcardsToIgnore);
+			var archiveFilePNE = GetRelativePath(sourceFileFullname, sourceFolder);
+			AddFile(sourceFileFullname, archiveFilePNE, replaceExisting, wildcardsToIgnore);
 		}
 	}
 
@@ -85,8 +85,7 @@ public partial class JobZipContent : IDisposable
 		{
 			throw new ArgumentException($"Cannot create {nameof(JobZipContentFile)}: {nameof(fullPath)} [{fullPath}] must begin with {nameof(startPath)} [{startPath}]");
 		}
-		var fileNE = match.Groups["pne"].Value;
-		return fileNE;
+		return match.Groups["pne"].Value;
 	}
 
 	public void Dispose()

@@ -69,8 +69,8 @@ internal class Program
         // from it.
         if (!arguments.PlmPerfRootDirExists())
         {
-            string sub = arguments.PlmPerfRootDir != null ? $"not found at \"{arguments.PlmPerfRootDir.FullName}\"" : "was not specified";
-            throw new Exception($"Cannot start application. PLMPerf_Root_DP {sub}.\nSet environment variable %PLMPerf_Root_DP% or specify path using --PLMPerf_Root_DP argument.");
+            string rootDirProblem = arguments.PlmPerfRootDir != null ? $"not found at \"{arguments.PlmPerfRootDir.FullName}\"" : "was not specified";
+            throw new Exception($"Cannot start application. PLMPerf_Root_DP {rootDirProblem}.\nSet environment variable %PLMPerf_Root_DP% or specify path using --PLMPerf_Root_DP argument.");
         }
 
         var version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
@@ -181,7 +181,7 @@ internal class Program
         {
             // gRPC needs HTTP/2, so the pipe endpoint accepts nothing else; HTTP/1.1 clients
             // cannot talk to it, including requests to the "/" text endpoint.
-            serverOptions.ListenNamedPipe("PLMPerformanceAnalytics.Service", options => options.Protocols = HttpProtocols.Http2);
+            serverOptions.ListenNamedPipe(PLMPerformanceAnalytics.Model.Constants.GrpcNamedPipesChannelName, options => options.Protocols = HttpProtocols.Http2);
         });
 
         await Console.Out.WriteAsync("windows service... ");
@@ -216,7 +216,7 @@ internal class Program
             loggingBuilder.ClearProviders();
             loggingBuilder.AddConsole((options) =>
                 {
-                    options.FormatterName = "custom";
+                    options.FormatterName = CustomConsoleFormatter.FormatterName;
                 })
                 .AddConsoleFormatter<CustomConsoleFormatter, Microsoft.Extensions.Logging.Console.ConsoleFormatterOptions>();
         });

@@ -9,13 +9,13 @@ namespace PLMPerformanceAnalytics.Service;
 
 public class ServerConfigurationService : ServerConfiguration.ServerConfigurationBase
 {
-    private readonly ILogger<WindowsService> tw;
+    private readonly ILogger<WindowsService> logger;
 
     #region Construction and Destruction
 
     public ServerConfigurationService(ILogger<WindowsService> logger)
     {
-        tw = logger;
+        this.logger = logger;
     }
 
     #endregion
@@ -57,11 +57,11 @@ public class ServerConfigurationService : ServerConfiguration.ServerConfiguratio
 
             File.WriteAllText(ApplicationPaths.Current.ConfigurationFile, json);
 
-            tw.LogDebug("Updated the configuration file with data sent from client.");
+            logger.LogDebug("Updated the configuration file with data sent from client.");
         }
         catch (Exception ex)
         {
-            tw.LogWarning(ex, "Failed to update the configuration.");
+            logger.LogWarning(ex, "Failed to update the configuration.");
             throw new RpcException(new Status(StatusCode.Internal, "Failed to update the configuration."));
         }
 
@@ -79,16 +79,12 @@ public class ServerConfigurationService : ServerConfiguration.ServerConfiguratio
 
         if (File.Exists(xmlPath))
         {
-            var xml = await File.ReadAllTextAsync(xmlPath);
-
-            jobManagerCmdToolsActionsXml = xml;
+            jobManagerCmdToolsActionsXml = await File.ReadAllTextAsync(xmlPath);
         }
 
 
-        var result = new JobManagerCmdToolsActions
+        return new JobManagerCmdToolsActions
              { IsValid = !string.IsNullOrEmpty(jobManagerCmdToolsActionsXml), Xml = jobManagerCmdToolsActionsXml };
-
-        return result;
     }
 
     /// <remarks>
@@ -142,9 +138,7 @@ public class ServerConfigurationService : ServerConfiguration.ServerConfiguratio
         var source = Path.TrimEndingDirectorySeparator(ApplicationPaths.Current.PLMPerf_Root_DP);
         var uncSource = Path.TrimEndingDirectorySeparator(ApplicationPaths.Current.PLMPerf_Root_DP_UNC);
 
-        var uncPath = path.Replace(source, uncSource);
-
-        return uncPath;
+        return path.Replace(source, uncSource);
     }
 
     #endregion

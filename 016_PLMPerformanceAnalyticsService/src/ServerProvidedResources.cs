@@ -7,12 +7,12 @@ namespace PLMPerformanceAnalytics.Service;
 
 public class ServerProvidedResources : IServerProvidedResources
 {
-    private readonly ILogger<ServerProvidedResources> tw;
+    private readonly ILogger<ServerProvidedResources> logger;
     private readonly IInfoSys _infoSys;
 
     public ServerProvidedResources(ILogger<ServerProvidedResources> logger, IInfoSys infoSys)
     {
-        tw = logger;
+        this.logger = logger;
         _infoSys = infoSys;
     }
 
@@ -22,15 +22,15 @@ public class ServerProvidedResources : IServerProvidedResources
     /// </summary>
     public async Task<(bool ArchiveExists, FileInfo? FileInfo, DateTime VersionTimestamp)> Get(string messagePrefix)
     {
-        tw.LogTrace("TID={ManagedThreadId}, Enter ServerProvidedResources.Get()", Thread.CurrentThread.ManagedThreadId);
+        logger.LogTrace("TID={ManagedThreadId}, Enter ServerProvidedResources.Get()", Thread.CurrentThread.ManagedThreadId);
 
         using (await AsyncLock.Single())
         {
-            tw.LogTrace("TID={ManagedThreadId}, Calling ServerProvidedResources.GetImpl()", Thread.CurrentThread.ManagedThreadId);
+            logger.LogTrace("TID={ManagedThreadId}, Calling ServerProvidedResources.GetImpl()", Thread.CurrentThread.ManagedThreadId);
 
             var result = await GetImpl(messagePrefix);
 
-            tw.LogTrace("TID={ManagedThreadId}, Exit ServerProvidedResources.Get()", Thread.CurrentThread.ManagedThreadId);
+            logger.LogTrace("TID={ManagedThreadId}, Exit ServerProvidedResources.Get()", Thread.CurrentThread.ManagedThreadId);
 
             return result;
         }
@@ -88,7 +88,7 @@ public class ServerProvidedResources : IServerProvidedResources
 
             if (customResourcesArchiveFileInfo.Exists)
             {
-                tw.LogInformation("{messagePrefix}Existing server provided resources archive is up to date.",
+                logger.LogInformation("{messagePrefix}Existing server provided resources archive is up to date.",
                     messagePrefix);
 
 
@@ -97,7 +97,7 @@ public class ServerProvidedResources : IServerProvidedResources
 
 
             // The custom resources archive does not yet exist, so go create it.
-            tw.LogInformation("{messagePrefix}Creating new server provided resources archive... ", messagePrefix);
+            logger.LogInformation("{messagePrefix}Creating new server provided resources archive... ", messagePrefix);
 
 
             await CreateArchive(customResourcesFolderPath, customResourcesArchivePath, commonResourcesFolderPath);
@@ -109,7 +109,7 @@ public class ServerProvidedResources : IServerProvidedResources
         }
         catch (Exception ex)
         {
-            tw.LogWarning(ex, "{messagePrefix}Failed to create the server provided resources archive.", messagePrefix);
+            logger.LogWarning(ex, "{messagePrefix}Failed to create the server provided resources archive.", messagePrefix);
 
             return (false, null, DateTime.MinValue);
         }
@@ -131,19 +131,17 @@ public class ServerProvidedResources : IServerProvidedResources
     /// </summary>
     public DateTime GetVersionTimestamp(DateTime? dateTime)
     {
-        var now = dateTime ?? DateTime.MinValue;
+        var timestamp = dateTime ?? DateTime.MinValue;
 
-        var result = now.Date.Add(new TimeSpan(now.Hour, now.Minute, now.Second));
-
-        return result;
+        return timestamp.Date.Add(new TimeSpan(timestamp.Hour, timestamp.Minute, timestamp.Second));
     }
 
-    private async Task CreateArchive(string resourcesFolderPath, string customResourcesArchivePath,
+    private async Task CreateArchive(string resourcesFolderPath, string archivePath,
         string? commonResourcesFolderPath = null)
     {
-        if (File.Exists(customResourcesArchivePath))
+        if (File.Exists(archivePath))
         {
-            File.Delete(customResourcesArchivePath);
+            File.Delete(archivePath);
         }
 
 
@@ -189,7 +187,7 @@ public class ServerProvidedResources : IServerProvidedResources
                     commonStreams.Remove(relativePath);
                 }
 
-                compressor.CompressStreamDictionary(customStreams, customResourcesArchivePath, "");
+                compressor.CompressStreamDictionary(customStreams, archivePath, "");
             }
             finally
             {

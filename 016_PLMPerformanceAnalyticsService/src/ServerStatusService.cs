@@ -12,12 +12,12 @@ namespace PLMPerformanceAnalytics.Service;
 public class ServerStatusService : ServerStatus.ServerStatusBase
 {
     private readonly IHostApplicationLifetime hostApplicationLifetime;
-    private readonly ILogger<WindowsService> tw;
+    private readonly ILogger<WindowsService> logger;
 
     public ServerStatusService(IHostApplicationLifetime hostApplicationLifetime, ILogger<WindowsService> logger)
     {
         this.hostApplicationLifetime = hostApplicationLifetime;
-        tw = logger;
+        this.logger = logger;
     }
 
     public override Task<GetStatusResponse> GetStatus(GetStatusRequest request, ServerCallContext context)
@@ -54,7 +54,7 @@ public class ServerStatusService : ServerStatus.ServerStatusBase
         }
         catch (OperationCanceledException)
         {
-            tw.LogDebug("InfoSys stream to {peer} ended.", context.Peer);
+            logger.LogDebug("InfoSys stream to {peer} ended.", context.Peer);
         }
         finally
         {
@@ -64,7 +64,7 @@ public class ServerStatusService : ServerStatus.ServerStatusBase
 
     public override Task<Empty> Shutdown(Empty request, ServerCallContext context)
     {
-        tw.LogInformation("Shutdown requested by {peer}.", context.Peer);
+        logger.LogInformation("Shutdown requested by {peer}.", context.Peer);
         hostApplicationLifetime.StopApplication();
         return Task.FromResult(new Empty());
     }
