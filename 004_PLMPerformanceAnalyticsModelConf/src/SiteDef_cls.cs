@@ -410,7 +410,7 @@ namespace PLMPerformanceAnalytics.Model.Configuration
             get
             {
                 bool result;
-                if (DateTime.Compare(this.ImportIrLastModDateBegin, new DateTime(1900, 1, 1)) == 0)
+                if (DateTime.Compare(this.ImportIrLastModDateBegin, JF_ToolsFile.JF_DateReset) == 0)
                 {
                     result = false;
                 }
@@ -443,7 +443,7 @@ namespace PLMPerformanceAnalytics.Model.Configuration
             get
             {
                 bool result;
-                if (DateTime.Compare(this.ImportIrLastModDateEnd, new DateTime(1900, 1, 1)) == 0)
+                if (DateTime.Compare(this.ImportIrLastModDateEnd, JF_ToolsFile.JF_DateReset) == 0)
                 {
                     result = false;
                 }
@@ -475,7 +475,7 @@ namespace PLMPerformanceAnalytics.Model.Configuration
             get
             {
                 bool result;
-                if (DateTime.Compare(this.ImportIrLastReleaseDateBegin, new DateTime(1900, 1, 1)) == 0)
+                if (DateTime.Compare(this.ImportIrLastReleaseDateBegin, JF_ToolsFile.JF_DateReset) == 0)
                 {
                     result = false;
                 }
@@ -508,7 +508,7 @@ namespace PLMPerformanceAnalytics.Model.Configuration
             get
             {
                 bool result;
-                if (Nullable.Equals<DateTime>(this.ImportDsLastModDateBegin, new DateTime(1900, 1, 1)))
+                if (Nullable.Equals<DateTime>(this.ImportDsLastModDateBegin, JF_ToolsFile.JF_DateReset))
                 {
                     result = false;
                 }

@@ -35,7 +35,7 @@ namespace PLMPerformanceAnalytics.Data
         private PingResultsRepository? pingResults;
         private AggregatedMetricsRepository? aggregatedMetrics;
         private EventsRepository? events;
-        private MeasureJobResultsRepository? scheduledJobResults;
+        private MeasureJobResultsRepository? measureJobResults;
         private JobLogsRepository? jobLogs;
 
         public IDatabaseAccess Database => databaseAccess;
@@ -194,7 +194,7 @@ namespace PLMPerformanceAnalytics.Data
 
         public EventsRepository Events => events ??= new EventsRepository(databaseAccess, this);
 
-        public MeasureJobResultsRepository MeasureJobResults => scheduledJobResults ??= new MeasureJobResultsRepository(databaseAccess);
+        public MeasureJobResultsRepository MeasureJobResults => measureJobResults ??= new MeasureJobResultsRepository(databaseAccess);
 
         public JobLogsRepository JobLogs => jobLogs ??= new JobLogsRepository(databaseAccess);
 
@@ -245,7 +245,7 @@ namespace PLMPerformanceAnalytics.Data
                 foreach (var contextToDispose in separateContexts)
                 {
                     // Do not dispose the original DataContext
-                    if ((object)contextToDispose != this)
+                    if (contextToDispose != this)
                     {
                         contextToDispose.Dispose();
                     }

@@ -99,11 +99,9 @@ namespace PLMPerformanceAnalytics.Data
             // Null options run asynchronously because the check falls back to Default, and the
             // null-conditional access then passes no transaction. Returns default(T) when no row
             // matches.
-            T result = databaseAccessOptions.SpecifiesAsyncExecutionMode()
+            return databaseAccessOptions.SpecifiesAsyncExecutionMode()
                 ? await connection.QueryFirstOrDefaultAsync<T>(sql, new { id }, transaction: databaseAccessOptions?.Transaction)
                 : connection.QueryFirstOrDefault<T>(sql, new { id }, transaction: databaseAccessOptions?.Transaction);
-
-            return result;
         }
         
         /// <summary>
@@ -116,9 +114,9 @@ namespace PLMPerformanceAnalytics.Data
             if (string.IsNullOrEmpty(connection.ConnectionString))
             {
                 // Hack to debug bug
-                var _hash                 = connection.GetHashCode();
-                var _initialHash          = initialConnectionHash;
-                var _connectionStringHash = connection.ConnectionString.Equals(initialConnectionString);
+                var _hash                      = connection.GetHashCode();
+                var _initialHash               = initialConnectionHash;
+                var _connectionStringUnchanged = connection.ConnectionString.Equals(initialConnectionString);
                 
                 System.Diagnostics.Debugger.Break();
             }
@@ -144,11 +142,9 @@ namespace PLMPerformanceAnalytics.Data
         {
             // Uses the same mode rule as the other methods and returns the affected-row count
             // reported by the database.
-            var result = databaseAccessOptions.SpecifiesAsyncExecutionMode()
+            return databaseAccessOptions.SpecifiesAsyncExecutionMode()
                 ? await connection.ExecuteAsync(sql, param, transaction: databaseAccessOptions?.Transaction)
                 : connection.Execute(sql, param, transaction: databaseAccessOptions?.Transaction);
-
-            return result;
         }
         
         /// <summary>
@@ -178,10 +174,9 @@ namespace PLMPerformanceAnalytics.Data
         /// <returns>The first result found, or a default value if no result is found.</returns>
         public async Task<T> QueryFirstOrDefault<T>(string sql, object param, DatabaseAccessOptions databaseAccessOptions = default)
         {
-            var result = databaseAccessOptions.SpecifiesAsyncExecutionMode()
+            return databaseAccessOptions.SpecifiesAsyncExecutionMode()
                 ? await connection.QueryFirstOrDefaultAsync<T>(sql, param, transaction: databaseAccessOptions?.Transaction)
                 : connection.QueryFirstOrDefault<T>(sql, param, transaction: databaseAccessOptions?.Transaction);
-            return result;
         }
 
         /// <summary>
@@ -223,11 +218,9 @@ namespace PLMPerformanceAnalytics.Data
             // The async path needs a SqlCommand; for any other command type the call runs
             // synchronously even when async mode is requested. No cancellation token is passed.
             var sqlCommand = command as SqlCommand;
-            int result = sqlCommand is not null && databaseAccessOptions.SpecifiesAsyncExecutionMode()
+            return sqlCommand is not null && databaseAccessOptions.SpecifiesAsyncExecutionMode()
                 ? await sqlCommand.ExecuteNonQueryAsync()
                 : command.ExecuteNonQuery();
-            
-            return result;
         }
 
         /// <summary>
@@ -247,18 +240,16 @@ namespace PLMPerformanceAnalytics.Data
 
             // Column names are bracketed and parameters use property names. For keys Id and
             // Version mapped to ID and VER, this gives "[ID] = @Id AND [VER] = @Version".
-            var     strings           = entityMappingInfo.KeyPropertyMappingInfos.Select(x => $"[{x.ColumnName}] = @{x.PropertyInfo.Name}");
-            string  whereClauseString = string.Join(" AND ", strings);
+            var     keyConditions     = entityMappingInfo.KeyPropertyMappingInfos.Select(x => $"[{x.ColumnName}] = @{x.PropertyInfo.Name}");
+            string  whereClauseString = string.Join(" AND ", keyConditions);
             // Key values are read from the entity by reflection when the call is made, under the
             // same "@"-prefixed names used in the WHERE clause.
             var     param             = new DynamicParameters(entityMappingInfo.KeyPropertyMappingInfos.ToDictionary(x => "@" + x.PropertyInfo.Name, x => x.PropertyInfo.GetValue(entity)));
             string  sql               = "DELETE FROM " + entityMappingInfo.SchemaTableName + " WHERE " + whereClauseString;
 
-            var result = databaseAccessOptions.SpecifiesAsyncExecutionMode()
+            return databaseAccessOptions.SpecifiesAsyncExecutionMode()
                 ? await connection.ExecuteAsync(sql, param, transaction: databaseAccessOptions?.Transaction)
                 : connection.Execute(sql, param, transaction: databaseAccessOptions?.Transaction);
-
-            return result;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace PLMPerformanceAnalytics.Data
         /// This is one shared instance, created on first use. Because Transaction is settable and
         /// With mutates, a transaction set on Default is seen by every caller that omits options.
         /// </summary>
-        private static DatabaseAccessOptions defaultExecutionParameters;
+        private static DatabaseAccessOptions defaultOptions;
         
         /// <summary>
         /// Gets a value indicating the execution mode to use.
@@ -38,7 +38,7 @@ namespace PLMPerformanceAnalytics.Data
             this.ExecutionMode = executionMode;
         }
 
-        public static DatabaseAccessOptions Default => defaultExecutionParameters ??= new DatabaseAccessOptions(null, ExecutionMode.Async);
+        public static DatabaseAccessOptions Default => defaultOptions ??= new DatabaseAccessOptions(null, ExecutionMode.Async);
 
         public static DatabaseAccessOptions Async()
         {

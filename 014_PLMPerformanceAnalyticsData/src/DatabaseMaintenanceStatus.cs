@@ -216,7 +216,7 @@ namespace PLMPerformanceAnalytics.Data {
 		/// Any database that is not PPA gives false. The threshold 8 matches
 		/// DatabaseSchemaVersionException and must stay equal to it.
 		/// </summary>
-		public bool RequiresSchemaUpdate => IsPpaDatabase && (PpaDatabaseVersion == null || PpaDatabaseVersion < 8);
+		public bool RequiresSchemaUpdate => IsPpaDatabase && (PpaDatabaseVersion == null || PpaDatabaseVersion < DatabaseSchemaInformation.RequiredVersion);
 
 		private bool canMigrateLegacyPpaDatabase = false;
 		public bool CanMigrateLegacyPpaDatabase {

@@ -11,11 +11,11 @@ public class DatabaseSchemaVersionException(int? currentDatabaseVersion) : Excep
 
 	public bool SoftwareRequiresUpdate => GetSoftwareRequiresUpdate(this.currentDatabaseVersion);
 
-	private static bool GetDatabaseRequiresSchemaUpdate(int? currentDatabaseVersion) => currentDatabaseVersion == null || currentDatabaseVersion < 8;
+	private static bool GetDatabaseRequiresSchemaUpdate(int? currentDatabaseVersion) => currentDatabaseVersion == null || currentDatabaseVersion < DatabaseSchemaInformation.RequiredVersion;
 
 	/// <summary>
 	/// A lifted comparison "null &gt; 8" is false, so a missing version never asks for a software
 	/// update.
 	/// </summary>
-	private static bool GetSoftwareRequiresUpdate(int? currentDatabaseVersion) => currentDatabaseVersion > 8;
+	private static bool GetSoftwareRequiresUpdate(int? currentDatabaseVersion) => currentDatabaseVersion > DatabaseSchemaInformation.RequiredVersion;
 }

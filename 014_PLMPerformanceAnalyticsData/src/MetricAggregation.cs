@@ -232,7 +232,7 @@ WHERE NOT EXISTS (
             command.Parameters.AddWithValue("@aggregationTimeZoneId", aggregationTimeZoneInfo.Id);
 
             // Add the aggregated metrics as a table-valued parameter.
-            var aggregatedMetricsTable = CrateSqlDataRecords(aggregatedMetricsByAggregationDates);
+            var aggregatedMetricsTable = CreateSqlDataRecords(aggregatedMetricsByAggregationDates);
 
             // The record enumerator is streamed lazily while the command executes.
             var aggregatedMetricsParameter = command.Parameters.AddWithValue("@aggregatedMetrics", aggregatedMetricsTable);
@@ -246,7 +246,7 @@ WHERE NOT EXISTS (
             await command.ExecuteNonQueryAsync();
         }
 
-        private static IEnumerable<SqlDataRecord> CrateSqlDataRecords(IEnumerable<AggregatedMetrics> aggregatedMetricsByAggregationDates)
+        private static IEnumerable<SqlDataRecord> CreateSqlDataRecords(IEnumerable<AggregatedMetrics> aggregatedMetricsByAggregationDates)
         {
             SqlMetaData[] sqlMetadata =
             [
@@ -480,7 +480,7 @@ WHERE MetricSerieId = @metricSerieId";
             var metricValues = new List<float>();
 
             DateTime earliestMetricTimestamp = DateTime.MaxValue;
-            TimeZoneInfo? eralistMetricTimeZoneInfo = null;
+            TimeZoneInfo? earliestMetricTimeZoneInfo = null;
 
             DateTime latestMetricTimestamp = DateTime.MinValue;
             TimeZoneInfo? latestMetricTimeZoneInfo = null;
@@ -501,7 +501,7 @@ WHERE MetricSerieId = @metricSerieId";
                     earliestMetricTimestamp = metric.MeasureTimestampUtc;
                     // The index must be a valid key of TimeZoneInfosByIndex, otherwise the lookup
                     // throws.
-                    eralistMetricTimeZoneInfo = TimeZoneInfoSource.TimeZoneInfosByIndex[metric.MeasureTimeZoneIndex];
+                    earliestMetricTimeZoneInfo = TimeZoneInfoSource.TimeZoneInfosByIndex[metric.MeasureTimeZoneIndex];
                 }
                 if (metric.MeasureTimestampUtc > latestMetricTimestamp)
                 {
@@ -517,7 +517,7 @@ WHERE MetricSerieId = @metricSerieId";
 
             // The UTC value is used only if no zone was resolved. That cannot happen for a
             // non-empty group.
-            var earliestMetricTimestampAtMeasureTimeZone = eralistMetricTimeZoneInfo != null ? TimeZoneInfo.ConvertTimeFromUtc(earliestMetricTimestamp, eralistMetricTimeZoneInfo) : earliestMetricTimestamp;
+            var earliestMetricTimestampAtMeasureTimeZone = earliestMetricTimeZoneInfo != null ? TimeZoneInfo.ConvertTimeFromUtc(earliestMetricTimestamp, earliestMetricTimeZoneInfo) : earliestMetricTimestamp;
             var latestMetricTimestampAtMeasureTimeZone = latestMetricTimeZoneInfo != null ? TimeZoneInfo.ConvertTimeFromUtc(latestMetricTimestamp, latestMetricTimeZoneInfo) : latestMetricTimestamp;
             
             (float minMetricValue, float maxMetricValue) = metricValues.MinMax();

@@ -39,9 +39,9 @@ public abstract class Repository<TEntity> : Repository, IRepository
         AllCache?.TryAddRange(entitiesToAdd.OfType<IDataStatusEntity>());
     }
 
-    private static void AllCacheRemove(IEnumerable<Entity> entitiesToAdd)
+    private static void AllCacheRemove(IEnumerable<Entity> entitiesToRemove)
     {
-        AllCache?.TryRemoveRange(entitiesToAdd.OfType<IDataStatusEntity>());
+        AllCache?.TryRemoveRange(entitiesToRemove.OfType<IDataStatusEntity>());
     }
 
 
@@ -126,14 +126,14 @@ public abstract class Repository<TEntity> : Repository, IRepository
             if (currentRefId == null) continue;
             
             var currentRef = getRefEntity(entity);
-            var invalidRef = refEntities.Concat(selfReferencedEntities).FirstOrDefault(x => x.Id == currentRefId);
+            var loadedRef = refEntities.Concat(selfReferencedEntities).FirstOrDefault(x => x.Id == currentRefId);
             
             // A reference that already holds the same instance is left untouched, which avoids
             // needless setter calls.
-            if (ReferenceEquals(currentRef, invalidRef)) continue;
+            if (ReferenceEquals(currentRef, loadedRef)) continue;
             // Ids that could not be loaded leave the existing reference as it is.
-            if (invalidRef == null) continue;
-            setRefEntity(entity, invalidRef);
+            if (loadedRef == null) continue;
+            setRefEntity(entity, loadedRef);
         }
     }
 
@@ -180,7 +180,7 @@ public abstract class Repository<TEntity> : Repository, IRepository
     public async Task<TEntity?> GetById(Guid id, DatabaseAccessOptions? databaseAccessOptions = null)
     {
         var (found, cachedEntity) = await GetCachedEntityIfNotOutdatedByDatabaseGeneration(id, databaseAccessOptions);
-        if (found) return (TEntity) cachedEntity!;
+        if (found) return cachedEntity!;
 
         var dbEntity = await DatabaseAccess.GetById<TEntity>(id, databaseAccessOptions);
         if (dbEntity == null) return null;

@@ -35,10 +35,10 @@ namespace PLMPerformanceAnalytics.Data
             // Initialize has not run and StaticConnectionOptions is null.
             TimeZoneInfoSource.TimeZoneInfosByIndexSource = () =>
             {
-                using Context wContext = GetContext();
+                using Context context = GetContext();
                 // With no connection, an empty list is returned instead of throwing.
-                return wContext.DbConnection is null ? Array.Empty<(short index, string name)>() :
-                    wContext.DbConnection.Query<(short index, string name)>("SELECT [Index], CurrentName FROM Configuration.TimeZoneIndexes ORDER BY [Index]").ToList();
+                return context.DbConnection is null ? Array.Empty<(short index, string name)>() :
+                    context.DbConnection.Query<(short index, string name)>("SELECT [Index], CurrentName FROM Configuration.TimeZoneIndexes ORDER BY [Index]").ToList();
             };
         }
 

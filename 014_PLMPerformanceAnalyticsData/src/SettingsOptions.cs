@@ -20,7 +20,7 @@ namespace PLMPerformanceAnalytics.Data
 
       public Guid MeasurementProfileId { get; private set; } = Guid.Empty;
 
-      private static SettingsOptions? defaultExecutionParameters;
+      private static SettingsOptions? defaultOptions;
 
       public DatabaseAccessOptions DatabaseAccessOptions { get; }
 
@@ -33,7 +33,7 @@ namespace PLMPerformanceAnalytics.Data
       /// One lazily created shared instance, so With calls on Default change the settings seen by
       /// every later user of Default.
       /// </summary>
-      public static SettingsOptions Default => defaultExecutionParameters ??= new SettingsOptions(transaction: null, ExecutionMode.Async);
+      public static SettingsOptions Default => defaultOptions ??= new SettingsOptions(transaction: null, ExecutionMode.Async);
 
       /// <summary>
       /// Each call returns a fresh instance, so chained With calls stay local to the caller.

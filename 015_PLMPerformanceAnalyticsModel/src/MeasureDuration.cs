@@ -34,14 +34,14 @@ namespace PLMPerformanceAnalytics.Model
 		public void Dispose()
 		{
 			sw.Stop();
-			string itemCount = "";
+			string itemCountText = "";
 			// Per-item time is printed only when ItemCount is set; e.g. 2 ms over 1000 items
 			// prints 2000.00 ns/item.
 			if (ItemCount != 0) {
 				double nsPerItem = sw.Elapsed.TotalNanoseconds/ItemCount;
-				itemCount = $" ({ItemCount} items in {nsPerItem:0.00} ns/item)";
+				itemCountText = $" ({ItemCount} items in {nsPerItem:0.00} ns/item)";
 			}
-			Console.WriteLine($"MeasureResult: {sw.Elapsed}{itemCount}: {testName}");
+			Console.WriteLine($"MeasureResult: {sw.Elapsed}{itemCountText}: {testName}");
 		}
 	}
 }

@@ -69,12 +69,12 @@ namespace PLMPerformanceAnalytics.Model
 					if (mappedProperties.TryGetValue(valueElement.Name.LocalName, out MappingDetails mappingDetails)) {
 						string valueString = valueElement.Value ?? "";
 						object? convertValue = null;
-						Type enumTypeOrNullable = mappingDetails.PropertyInfo.PropertyType;
+						Type propertyType = mappingDetails.PropertyInfo.PropertyType;
 						// Enum properties are Unsupported in the switch below, so they must be
 						// resolved here. A case-insensitive name or number is accepted; otherwise
 						// the first value from Enum.GetValues is used.
-						if (enumTypeOrNullable.IsEnum && !Enum.TryParse(enumTypeOrNullable, valueString, true, out convertValue)) {
-							convertValue = Enum.GetValues(enumTypeOrNullable).Cast<object>().FirstOrDefault();
+						if (propertyType.IsEnum && !Enum.TryParse(propertyType, valueString, true, out convertValue)) {
+							convertValue = Enum.GetValues(propertyType).Cast<object>().FirstOrDefault();
 						}
 						if (convertValue == null) {
 							convertValue = mappingDetails.SupportedType switch {

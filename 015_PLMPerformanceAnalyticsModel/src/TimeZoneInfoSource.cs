@@ -64,16 +64,16 @@ namespace PLMPerformanceAnalytics.Model
 		private static TimeZoneInfo[] LoadTimeZoneInfosByIndex()
 		{
 			if (TimeZoneInfosByIndexSource == null) { throw new InvalidOperationException($"Cannot get {nameof(TimeZoneInfosByIndex)} because factory delegate {nameof(TimeZoneInfosByIndexSource)} was not set before."); }
-			var refs = TimeZoneInfosByIndexSource();
-			if (refs.Count == 0) { throw new InvalidOperationException($"The {nameof(TimeZoneInfosByIndex)} factory delegate returned an empty collection."); }
+			var indexedTimeZoneIds = TimeZoneInfosByIndexSource();
+			if (indexedTimeZoneIds.Count == 0) { throw new InvalidOperationException($"The {nameof(TimeZoneInfosByIndex)} factory delegate returned an empty collection."); }
 			// Indexes need not be contiguous. Refs with indexes 0, 2 and 5 give an array of 6,
 			// with slots 1, 3 and 4 set to Unspecified.
-			int timeZoneIndexArraySize = refs.Max(x => x.Index) + 1;
+			int timeZoneIndexArraySize = indexedTimeZoneIds.Max(x => x.Index) + 1;
 			TimeZoneInfo[] timeZoneInfosByIndex = new TimeZoneInfo[timeZoneIndexArraySize];
 			for (int i = 0; i < timeZoneIndexArraySize; i++) {
 				timeZoneInfosByIndex[i] = UnspecifiedTimeZoneInfo;
 			}
-			foreach ((short index, string id) in refs) {
+			foreach ((short index, string id) in indexedTimeZoneIds) {
 				try {
 					// An id unknown on this machine keeps its slot as Unspecified, so other
 					// indexes do not shift.

@@ -41,8 +41,7 @@ namespace PLMPerformanceAnalytics.Data.Export
 
 		public static async Task<DataExportModel?> ReadJson(Stream stream)
 		{
-			var json = await JsonSerializer.DeserializeAsync<DataExportModel>(stream, SerializerOptions);
-			return json;
+			return await JsonSerializer.DeserializeAsync<DataExportModel>(stream, SerializerOptions);
 		}
 
 		public async Task WriteJson(Stream stream)

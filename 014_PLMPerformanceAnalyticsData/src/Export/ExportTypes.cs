@@ -150,19 +150,19 @@ public class ExportTypes
         {
             get
             {
-                var ticks = Base62Converter.LongFromBase62String(Timestamp);
+                var milliseconds = Base62Converter.LongFromBase62String(Timestamp);
 
                 // Values above this threshold are read as milliseconds since DateTime.MinValue,
                 // lower ones as Unix milliseconds, so both encodings stay readable.
-                if (ticks > 31525372800000L)
+                if (milliseconds > 31525372800000L)
                 {
                     // Already milliseconds since DateTime.MinValue
-                    return ticks;
+                    return milliseconds;
                 }
                 else
                 {
                     // Unix milliseconds - convert to milliseconds since DateTime.MinValue
-                    return DateTimeOffset.FromUnixTimeMilliseconds(ticks).UtcDateTime.ToFullMillisecondsSinceMinDateTime();
+                    return DateTimeOffset.FromUnixTimeMilliseconds(milliseconds).UtcDateTime.ToFullMillisecondsSinceMinDateTime();
                 }
             }
             set => Timestamp = Base62Converter.ToBase62String(value);

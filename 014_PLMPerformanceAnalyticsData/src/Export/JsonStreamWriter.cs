@@ -9,7 +9,7 @@ namespace PLMPerformanceAnalytics.Data.Export;
 /// </summary>
 class JsonStreamWriter(Stream stream) : StreamWriter(stream, Encoding.UTF8)
 {
-    private int indention = 0;
+    private int indentation = 0;
     /// <summary>
     /// 100 spaces allow at most 50 levels; deeper indentation asks WriteAsync for more characters
     /// than the array holds.
@@ -25,20 +25,20 @@ class JsonStreamWriter(Stream stream) : StreamWriter(stream, Encoding.UTF8)
         await WriteLineAsync();
         if (increased)
         {
-            indention++;
+            indentation++;
         }
 
-        if (decreased && indention > 0)
+        if (decreased && indentation > 0)
         {
-            indention--;
+            indentation--;
         }
 
-        if (indention == 0)
+        if (indentation == 0)
         {
             return;
         }
 
-        await WriteAsync(spaces, 0, indention * 2);
+        await WriteAsync(spaces, 0, indentation * 2);
     }
 
     public async Task WriteObjectName(string objectName)

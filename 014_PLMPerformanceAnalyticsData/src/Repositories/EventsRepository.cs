@@ -83,36 +83,36 @@ WHERE [{endTimestampColumnName}] > @fromDateTimeUtc AND [{beginTimestampColumnNa
          getByPeriodOfTimeOnlySql = queryByConditionSql + " 1 = 1";
       }
 
-      var whereConditionSql = string.Empty;
+      var sql = string.Empty;
       var sqlParameter = new DynamicParameters();
       sqlParameter.Add("fromDateTimeUtc", fromDateTimeUtc, DbType.DateTime2);
       sqlParameter.Add("toDateTimeUtc", toDateTimeUtc, DbType.DateTime2);
 
       if (isVisible != null && measurementProfileId != null)
       {
-         whereConditionSql = conditions.IncludeMeasurementProfileIndependentEvents ? getByIsVisibleAndMeasurementProfileOrUnboundSql! : getByIsVisibleAndMeasurementProfileSql!;
+         sql = conditions.IncludeMeasurementProfileIndependentEvents ? getByIsVisibleAndMeasurementProfileOrUnboundSql! : getByIsVisibleAndMeasurementProfileSql!;
          sqlParameter.Add("isVisible", isVisible, DbType.Boolean);
          sqlParameter.Add("measurementProfileId", measurementProfileId, DbType.Guid);
       }
       else if (isVisible != null)
       {
-         whereConditionSql = getByIsVisibleSql!;
+         sql = getByIsVisibleSql!;
          sqlParameter.Add("isVisible", isVisible, DbType.Boolean);
 
       }
       else if (measurementProfileId != null)
       {
-         whereConditionSql = conditions.IncludeMeasurementProfileIndependentEvents ? getByMeasurementProfileOrUnboundSql! : getByMeasurementProfileSql!;
+         sql = conditions.IncludeMeasurementProfileIndependentEvents ? getByMeasurementProfileOrUnboundSql! : getByMeasurementProfileSql!;
          sqlParameter.Add("measurementProfileId", measurementProfileId, DbType.Guid);
       }
       else
       {
-         whereConditionSql = getByPeriodOfTimeOnlySql!;
+         sql = getByPeriodOfTimeOnlySql!;
       }
 
       // Only ids are queried here; full entities are loaded through GetByIds, which can use the
       // entity cache.
-      ICollection<Guid> ids = await DatabaseAccess.Query<Guid>(whereConditionSql, sqlParameter, databaseAccessOptions);
+      ICollection<Guid> ids = await DatabaseAccess.Query<Guid>(sql, sqlParameter, databaseAccessOptions);
 
       return await GetByIds(ids, databaseAccessOptions);
    }

@@ -30,9 +30,7 @@ WHERE MetricSerieId = @metricSerieId AND MeasureTimestampUtc = @measureTimestamp
       // MeasureTimestampUtc.
       sqlParameter.Add("measureTimestampUtc", measureTimestampId.ToDateTime(DateTimeKind.Utc), DbType.DateTime2);
 
-      JobLog? jobLog = await databaseAccess.QueryFirstOrDefault<JobLog>(sql, sqlParameter);
-
-      return jobLog;
+      return await databaseAccess.QueryFirstOrDefault<JobLog>(sql, sqlParameter);
    }
 
    public async Task Store(JobLog jobLog)

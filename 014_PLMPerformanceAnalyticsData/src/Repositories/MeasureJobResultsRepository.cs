@@ -35,11 +35,11 @@ namespace PLMPerformanceAnalytics.Data.Repositories
         public async Task<MeasureJobResult> GetLatestByMetricSerie(MetricSerie metricSerie)
         {
             var mappingType = typeof(MeasureJobResult);
-            var storeInfo = EntityMappingInfo.GetFor(mappingType);
+            var mappingInfo = EntityMappingInfo.GetFor(mappingType);
             // The latest result is chosen by generation time here, not by MeasureTimestampId as in
             // the multi-series query. Null is returned when the series has no results.
-            var cmdSql = $"SELECT TOP 1 {storeInfo.SelectColumnNames}" +
-                         $"\r\nFROM {storeInfo.SchemaTableName}" +
+            var cmdSql = $"SELECT TOP 1 {mappingInfo.SelectColumnNames}" +
+                         $"\r\nFROM {mappingInfo.SchemaTableName}" +
                          $"\r\nWHERE {nameof(MetricSerie)}Id = @metricSerieId" +
                          $"\r\nORDER BY {nameof(MeasureJobResult.JobGenerationTimestampUtc)} DESC";
             return await databaseAccess.QueryFirstOrDefault<MeasureJobResult>(cmdSql,
@@ -84,14 +84,14 @@ namespace PLMPerformanceAnalytics.Data.Repositories
             if (getLatestOfMetricSeriesSqlWithIdList != null && getLatestOfMetricSeriesSqlWithoutIdList != null)
                 return withIdList ? getLatestOfMetricSeriesSqlWithIdList : getLatestOfMetricSeriesSqlWithoutIdList;
 
-            var storeInfo = EntityMappingInfo.GetFor(typeof(MeasureJobResult));
-            var jobGenerationTimestampUtcColumnName = storeInfo.GetColumnName(nameof(MeasureJobResult.JobGenerationTimestampUtc));
-            var resultValueColumnName = storeInfo.GetColumnName(nameof(MeasureJobResult.ResultValue));
-            var timestampIdColumnName = storeInfo.GetColumnName(nameof(MeasureJobResult.MeasureTimestampId));
+            var mappingInfo = EntityMappingInfo.GetFor(typeof(MeasureJobResult));
+            var jobGenerationTimestampUtcColumnName = mappingInfo.GetColumnName(nameof(MeasureJobResult.JobGenerationTimestampUtc));
+            var resultValueColumnName = mappingInfo.GetColumnName(nameof(MeasureJobResult.ResultValue));
+            var timestampIdColumnName = mappingInfo.GetColumnName(nameof(MeasureJobResult.MeasureTimestampId));
             // Every mapped column is read from the RES row; the two replacements below then swap
             // the value and timestamp columns for COALESCE expressions, so the result keeps one
             // column per mapped property.
-            var select = storeInfo.GetFormattedColumnPropertyNames("[RES].[{ColumnName}] AS [{PropertyName}]", ", ", EntityMappingInfo.MappingInfoSet.AllMappedProperties);
+            var select = mappingInfo.GetFormattedColumnPropertyNames("[RES].[{ColumnName}] AS [{PropertyName}]", ", ", EntityMappingInfo.MappingInfoSet.AllMappedProperties);
             
             // replace `RES_VAL.ResultValue` with a COALESCE for `RES_VAL` or `RES` depending on wheter `RES_VAL` has been used by an OUTER JOIN 
             select = select.Replace("[RES].[" + resultValueColumnName + "]", $"COALESCE([RES_VAL].[{resultValueColumnName}], [RES].[{resultValueColumnName}])");
@@ -124,7 +124,7 @@ namespace PLMPerformanceAnalytics.Data.Repositories
                       ") Q\r\n" +
                       "\r\n" +
                       "-- Load result data (may be DNF)\r\n" +
-                      $"JOIN {storeInfo.SchemaTableName} RES \r\n" +
+                      $"JOIN {mappingInfo.SchemaTableName} RES \r\n" +
                       $"  ON RES.MetricSerieId = Q.MetricSerieId AND RES.{jobGenerationTimestampUtcColumnName} = Q.{jobGenerationTimestampUtcColumnName}\r\n" +
                       "\r\n" +
                       "-- Query latest valid result value and TimestampId by MetricSerieId\r\n" +
@@ -158,8 +158,8 @@ namespace PLMPerformanceAnalytics.Data.Repositories
 
         public async Task Store(MeasureJobResult measureJobResult)
         {
-            var entityStore = EntityMappingInfo.GetFor(typeof(MeasureJobResult));
-            var jobGenerationTimestampUtcColumnName = entityStore.GetColumnName(nameof(MeasureJobResult.JobGenerationTimestampUtc));
+            var mappingInfo = EntityMappingInfo.GetFor(typeof(MeasureJobResult));
+            var jobGenerationTimestampUtcColumnName = mappingInfo.GetColumnName(nameof(MeasureJobResult.JobGenerationTimestampUtc));
 
             try
             {
@@ -185,7 +185,7 @@ namespace PLMPerformanceAnalytics.Data.Repositories
                                     "FROM (\r\n" +
                                     "  -- ...get n newest Timestamps by MetricSerieId\r\n" +
                                     $"  SELECT TOP (@keepLatestN) { jobGenerationTimestampUtcColumnName }\r\n" +
-                                    $"  FROM { entityStore.SchemaTableName }\r\n" +
+                                    $"  FROM { mappingInfo.SchemaTableName }\r\n" +
                                     "  WHERE MetricSerieId = @metricSerieId AND ResultValue #ResultValueNull#\r\n" +
                                     $"  ORDER BY { jobGenerationTimestampUtcColumnName } DESC\r\n" +
                                     ") AS x;\r\n" +
@@ -195,7 +195,7 @@ namespace PLMPerformanceAnalytics.Data.Repositories
                                     "\r\n" +
                                     "    -- Delete all results older than the cutoff timestamp\r\n" +
                                     "    DELETE t\r\n" +
-                                    $"    FROM { entityStore.SchemaTableName } AS t\r\n" +
+                                    $"    FROM { mappingInfo.SchemaTableName } AS t\r\n" +
                                     "    WHERE t.MetricSerieId = @metricSerieId AND t.ResultValue #ResultValueNull#\r\n" +
                                     $"      AND t.{ jobGenerationTimestampUtcColumnName } < @cut;\r\n" +
                                     "  \r\n" +

@@ -31,10 +31,10 @@ namespace PLMPerformanceAnalytics.Data.Repositories
             // through GetByIds and its cache.
             getByMetricSerieSelectId ??= $"SELECT Id FROM [{entityInfo.SchemaName}].[{entityInfo.TableName}] WHERE MetricSerieId = @metricSerieId";
 
-            var medIds = (await DatabaseAccess.Query<Guid>(getByMetricSerieSelectId,
+            var metricSerieStepIds = (await DatabaseAccess.Query<Guid>(getByMetricSerieSelectId,
                 new { metricSerieId = metricSerie.Id }, databaseAccessOptions)).ToList();
 
-            return await GetByIds(medIds, databaseAccessOptions);
+            return await GetByIds(metricSerieStepIds, databaseAccessOptions);
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace PLMPerformanceAnalytics.Data.Repositories
 
         #region Measure By Job Client
 
-        private string getByHostNameSelectIds;
+        private string getByJobClientSelectIds;
 
         public async Task<ICollection<MetricSerie>> GetByJobClient(JobClient measureByJobClient, DatabaseAccessOptions databaseAccessOptions = null)
         {
@@ -33,14 +33,14 @@ namespace PLMPerformanceAnalytics.Data.Repositories
             var jobClientIdColumnName = entityMappingInfo.GetColumnName(nameof(MetricSerie.MeasureByJobClientId));
             // The query text is built once per repository instance and reused, since the mapping
             // it reads from does not change.
-            getByHostNameSelectIds ??= $"SELECT Id FROM [{entityMappingInfo.SchemaName}].[{entityMappingInfo.TableName}] WHERE [{jobClientIdColumnName}] = @MeasureByJobClientId";
+            getByJobClientSelectIds ??= $"SELECT Id FROM [{entityMappingInfo.SchemaName}].[{entityMappingInfo.TableName}] WHERE [{jobClientIdColumnName}] = @MeasureByJobClientId";
 
-            var medIds = await DatabaseAccess.Query<Guid>(getByHostNameSelectIds,
+            var metricSerieIds = await DatabaseAccess.Query<Guid>(getByJobClientSelectIds,
                 new { MeasureByJobClientId = measureByJobClient.Id }, databaseAccessOptions);
 
             // Only ids are selected here; GetByIds does the full load, including caching and
             // FinalizeLoadedEntities.
-            return await GetByIds(medIds, databaseAccessOptions);
+            return await GetByIds(metricSerieIds, databaseAccessOptions);
         }
 
         #endregion

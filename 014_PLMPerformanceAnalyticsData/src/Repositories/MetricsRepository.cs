@@ -209,10 +209,10 @@ namespace PLMPerformanceAnalytics.Data.Repositories
                 return (PeriodOfTime.Zero, 0);
             // One parameter per serie, e.g. three series give "@ms0, @ms1, @ms2"; the ids are
             // passed as parameters, never inlined into the SQL text.
-            var metricSerieCollection = metricSeries
+            var metricSerieIdParameters = metricSeries
                 .Select((x, i) => ($"@ms{i}", x.Id))
                 .ToList();
-            var metricSerieIdParamsList = string.Join(", ", metricSerieCollection.Select(x => x.Item1));
+            var metricSerieIdParamsList = string.Join(", ", metricSerieIdParameters.Select(x => x.Item1));
             var dapperParameters = new DynamicParameters();
             // Only the UTC aggregation rows are read, so each serie's metrics are counted once
             // rather than once per aggregation time zone.
@@ -222,9 +222,9 @@ namespace PLMPerformanceAnalytics.Data.Repositories
                 DbType.Int16,
                 ParameterDirection.Input
             );
-            foreach (var metricSerie in metricSerieCollection)
+            foreach (var metricSerieIdParameter in metricSerieIdParameters)
             {
-                dapperParameters.Add(metricSerie.Item1, metricSerie.Item2, DbType.Guid, ParameterDirection.Input);
+                dapperParameters.Add(metricSerieIdParameter.Item1, metricSerieIdParameter.Item2, DbType.Guid, ParameterDirection.Input);
             }
 
             var sql =
