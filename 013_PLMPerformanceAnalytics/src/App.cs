@@ -12,7 +12,7 @@ namespace PLMPerformanceAnalytics;
 /// </summary>
 public class App : Application
 {
-    private const string Caption = "PLM Performance Analytics";
+    private const string Caption = Model.Constants.ApplicationDisplayName;
 
     [STAThread]
     public static int Main(string[] args)

@@ -26,7 +26,7 @@ public class ApplicationPaths : ApplicationPathsBase<ApplicationPaths>
     #region Public properties
 
     /// <inheritdoc/>
-    public override string ApplicationName => "PLMPerformanceAnalytics";
+    public override string ApplicationName => Constants.ApplicationName;
     
 
     #endregion Public properties

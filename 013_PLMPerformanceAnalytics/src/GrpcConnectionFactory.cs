@@ -80,12 +80,12 @@ namespace PLMPerformanceAnalytics
             else if (!string.IsNullOrEmpty(host))
                 return CreateGrpcIpChannel(host, port, timeout, out remoteUrl);
             else 
-                return CreateGrpcNamedPipesChannel("PLMPerformanceAnalytics.Service", out remoteUrl);
+                return CreateGrpcNamedPipesChannel(Model.Constants.GrpcNamedPipesChannelName, out remoteUrl);
         }
 
         public static GrpcChannel CreateGrpcNamedPipesChannel(out string remoteUrl)
         {
-            return CreateGrpcNamedPipesChannel("PLMPerformanceAnalytics.Service", out remoteUrl);
+            return CreateGrpcNamedPipesChannel(Model.Constants.GrpcNamedPipesChannelName, out remoteUrl);
         }
 
         public static GrpcChannel CreateGrpcNamedPipesChannel(string pipeName, out string remoteUrl)
@@ -191,7 +191,7 @@ namespace PLMPerformanceAnalytics
             try
             {
                 log.Trace("Creating new named pipes channel to detect if connection is possible...");
-                using var channel = CreateGrpcNamedPipesChannel("PLMPerformanceAnalytics.Service", out _);
+                using var channel = CreateGrpcNamedPipesChannel(Model.Constants.GrpcNamedPipesChannelName, out _);
                 log.Trace("Checking if connection through the named pipe channel is possible...");
                 (bool, Exception) result = await CheckGrpcChannelCanConnectAsync(channel, useAsync);
                 log.Debug("Checked connection using named pipe channel: {0}", result);

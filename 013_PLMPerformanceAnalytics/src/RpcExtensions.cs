@@ -85,10 +85,10 @@ public static class RpcExtensions
         var cacheKey   = (type: typeof(TClient), methodName);
         // The cache is keyed per client type and method name. A failed lookup is cached as null,
         // so a wrong name throws on every call without being looked up again.
-        var getMethod = MethodInfoCache.GetOrAdd(cacheKey, key => key.type.GetMethod(key.methodName,
+        var rpcMethod = MethodInfoCache.GetOrAdd(cacheKey, key => key.type.GetMethod(key.methodName,
             BindingFlags.Public | BindingFlags.Instance, [typeof(TArg), typeof(CallOptions)]));
 
-        if (getMethod is null)
+        if (rpcMethod is null)
             throw new ArgumentException($"Cannot find a matching method named {methodName} on type {typeof(TClient).Name}.",
                 nameof(methodSelector));
 
@@ -109,7 +109,7 @@ public static class RpcExtensions
             var argument = new object?[] { parameter, GetTimeoutCallOptions() };
             // Reflection wraps exceptions thrown by the method in TargetInvocationException, so
             // they reach the general catch, not the RpcException handlers.
-            return getMethod.Invoke(client, argument) as AsyncUnaryCall<TRes>;
+            return rpcMethod.Invoke(client, argument) as AsyncUnaryCall<TRes>;
         }
     }
 

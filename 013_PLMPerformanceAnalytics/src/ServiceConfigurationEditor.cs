@@ -157,11 +157,11 @@ public static class ServiceConfigurationEditor
 
     private static bool TrySaveConfigToService(ApplicationConfiguration applicationConfiguration)
     {
-        var fileContent = applicationConfiguration.ServiceConfiguration.ToJson();
+        var configurationJson = applicationConfiguration.ServiceConfiguration.ToJson();
 
         var request = new Rpc.ServerConfigurationService.SerializedConfiguration
         {
-            ServiceConfigurationJson = fileContent
+            ServiceConfigurationJson = configurationJson
         };
 
         try

@@ -34,8 +34,7 @@ public class CategorySeriesDynamicCategoryStyleBehavior : BehaviorBase<CategoryS
         // category. If the range has no such row, the series keeps its default style.
         foreach (var row in rows.OfType<MetricStatisticsRowViewModel>())
         {
-            var c = converter.Convert(row.MetricSerie.Color);
-            args.Fill = c;
+            args.Fill = converter.Convert(row.MetricSerie.Color);
             // The outline shows the status of the average value. Any status other than Ok, Warn or
             // Error throws.
             args.Stroke = row.KeyPerformanceIndexStatusOfAverageValue switch

@@ -90,11 +90,11 @@ public class GridSplitterPersistentPositionBehavior : BehaviorBase<GridSplitter>
 
     private GridSplitterPanelStoredSize GetCurrentGridSplitterPanelStoredSize()
     {
-        var isOpen = AffectedPanelGridSize;
-        var lastOpenSize = isOpen.LimitedToMin(MinimumInitialSize);
+        var currentSize = AffectedPanelGridSize;
+        var lastOpenSize = currentSize.LimitedToMin(MinimumInitialSize);
 
         // Any positive size counts as open, and only 0 or less counts as collapsed.
-        return new GridSplitterPanelStoredSize { IsOpen = isOpen > double.Epsilon, LastOpenSize = lastOpenSize };
+        return new GridSplitterPanelStoredSize { IsOpen = currentSize > double.Epsilon, LastOpenSize = lastOpenSize };
     }
 
     private void SaveSize(GridSplitterPanelStoredSize panelStoredSize)

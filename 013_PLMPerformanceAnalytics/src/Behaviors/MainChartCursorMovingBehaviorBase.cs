@@ -14,7 +14,7 @@ namespace PLMPerformanceAnalytics.Behaviors
     {
         protected const bool Debug = false;
 
-        protected MainViewModel GetMainViewModel() => (MainViewModel)((FrameworkElement)AssociatedObject).DataContext;
+        protected MainViewModel GetMainViewModel() => (MainViewModel)AssociatedObject.DataContext;
 
         public static readonly DependencyProperty ViewTimeZoneInfoProperty = DependencyProperty.Register("ViewTimeZoneInfo", typeof(TimeZoneInfo), typeof(MainChartCursorMovingBehaviorBase),
             new PropertyMetadata(TimeZoneInfo.Local, (o, args) => ((MainChartCursorMovingBehaviorBase)o).TimeZoneInfoPropertyChangedHandler((TimeZoneInfo)args.OldValue, (TimeZoneInfo)args.NewValue)));

@@ -270,7 +270,7 @@ namespace PLMPerformanceAnalytics.Behaviors
         /// </summary>
         private void AddMissingStandardDeviationRangeAreaSeries(MetricKind metricKind)
         {
-            var chartSeriesEntriesOfMetricKind = Chart.GetAllSeriesWithInfos();
+            var allChartSeriesEntries = Chart.GetAllSeriesWithInfos();
 
             var valueChartSeriesKind = metricKind switch
             {
@@ -279,12 +279,12 @@ namespace PLMPerformanceAnalytics.Behaviors
                 _ => throw new ArgumentOutOfRangeException(nameof(metricKind), metricKind, null)
             };
 
-            var existingAreaSeries = chartSeriesEntriesOfMetricKind
+            var existingAreaSeries = allChartSeriesEntries
                 .Where(x => x.MetricKind == metricKind)
                 .Where(x => x.ChartSeriesKind == ChartSeriesKind.AggregationStandardDeviationRange)
                 .ToList();
 
-            var candidates = chartSeriesEntriesOfMetricKind
+            var candidates = allChartSeriesEntries
                 .Where(x => x.MetricKind == metricKind)
                 .Where(x => x.ChartSeriesKind == valueChartSeriesKind)
                 .ToList();

@@ -198,7 +198,7 @@ namespace PLMPerformanceAnalytics.Behaviors
         /// </summary>
         private static string jobLogsRootDpCache = null;
         private static string jobLogsRootDpCacheFailReason = null;
-        private async Task<(bool Success, string JobLogPath, string FailReason)> TryGetJobLogsRootPath()
+        private async Task<(bool Success, string JobLogsRootPath, string FailReason)> TryGetJobLogsRootPath()
         {
             if (jobLogsRootDpCache != null)
             {
@@ -236,7 +236,7 @@ namespace PLMPerformanceAnalytics.Behaviors
 
             return (
                         Success: jobLogsRootDpCache != null,
-                        JobLogPath: jobLogsRootDpCache,
+                        JobLogsRootPath: jobLogsRootDpCache,
                         FailReason: jobLogsRootDpCacheFailReason
                    );
         }

@@ -115,20 +115,20 @@ namespace PLMPerformanceAnalytics.Behaviors
         {
             var draggedItems = new ArrayList();
             SelectedRecordCollection selectedRecords = DataGrid.SelectedItems.Records;
-            DataRecord text = null;
+            DataRecord lastDataRecord = null;
 
             foreach (Record record in selectedRecords)
             {
                 if (!(record is DataRecord dataRecord))
                     continue;
 
-                text = dataRecord;
+                lastDataRecord = dataRecord;
                 draggedItems.Add(dataRecord.DataItem);
             }
 
             var draggingData = new DraggingData {Items = draggedItems};
-            if (text?.ParentRecord != null)
-                draggingData.SourceProperty = text.RecordManager.Field.Name;
+            if (lastDataRecord?.ParentRecord != null)
+                draggingData.SourceProperty = lastDataRecord.RecordManager.Field.Name;
 
             e.Data = draggingData;
         }
@@ -144,7 +144,7 @@ namespace PLMPerformanceAnalytics.Behaviors
             MetricStatisticsRowViewModel dropTargetViewModel = (MetricStatisticsRowViewModel)recordPresenter.DataRecord.DataItem;
             dropTargetViewModel.GetType();
 
-            var draggingData = (DraggingData)((DragDropEventArgs)dragInfo).Data;
+            var draggingData = (DraggingData)dragInfo.Data;
 
             var draggedViewModels = draggingData.Items.OfType<MetricStatisticsRowViewModel>().ToList();
 

@@ -43,8 +43,7 @@ namespace PLMPerformanceAnalytics.ValueConverters
             try
             {
                 // Any parse exception becomes null, so the System.Drawing fallback can still run.
-                Color? result = (Color)ColorConverter.ConvertFromString(value);
-                return result;
+                return (Color)ColorConverter.ConvertFromString(value);
             }
             catch (Exception)
             {

@@ -75,8 +75,7 @@ namespace PLMPerformanceAnalytics.ValueConverters
             // white gives Y = 1.
             double yf = GammaChannelToLinear(rf) * 0.2126 + GammaChannelToLinear(gf) * 0.7152 + GammaChannelToLinear(bf) * 0.0722;
 
-            double lightness = YtoLStar(yf);
-            return lightness;
+            return YtoLStar(yf);
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace PLMPerformanceAnalytics.ValueConverters
         protected override System.Windows.Media.Color ConvertImpl(System.Windows.Media.Color value, Type targetType, object parameter)
         {
             var sourceColor = value;
-            double lightness = this.GetLightnessDelta(parameter);
+            double lightnessDelta = this.GetLightnessDelta(parameter);
             
             var hlsArray = ColorUtil.GetAHSL(sourceColor);
             var alpha = hlsArray[0];
@@ -36,9 +36,9 @@ namespace PLMPerformanceAnalytics.ValueConverters
             
             // Dark colours are lightened and light ones darkened, always towards the middle. A
             // delta of 0.2 takes 0.3 to 0.5 and 0.7 to 0.5.
-            double num2 = luminance < 0.5 ? luminance + lightness : luminance - lightness;
+            double newLuminance = luminance < 0.5 ? luminance + lightnessDelta : luminance - lightnessDelta;
 
-            return ColorUtil.FromAHSL(alpha, hue, saturation, num2);
+            return ColorUtil.FromAHSL(alpha, hue, saturation, newLuminance);
         }
 
         protected override (System.Windows.Media.Color value, double parameter) GetCacheKey(System.Windows.Media.Color value, Type targetType, object parameter)

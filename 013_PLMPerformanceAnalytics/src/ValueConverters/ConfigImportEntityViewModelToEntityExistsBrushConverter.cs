@@ -24,9 +24,8 @@ internal class ConfigImportEntityViewModelToEntityExistsBrushConverter : IMultiV
         if (values.Length != 2)
             throw new ArgumentOutOfRangeException("Need two arguments.");
 
-        var value1 = values[0];
         // Wrong value types give UnsetValue, so the binding falls back instead of throwing.
-        if (value1 is not ConfigImportEntityViewModel configEntity)
+        if (values[0] is not ConfigImportEntityViewModel configEntity)
             return DependencyProperty.UnsetValue;
 
         if (values[1] is not string name)

@@ -49,9 +49,9 @@ internal class NestedEntityExistsOrWillBeImportedToBrushConverter : IMultiValueC
         
         // Green when an existing entity of the same runtime type has the nested entity's
         // DisplayName (case-sensitive), or when the flag is true.
-        var isExistingOrImportedBrush = items.Select(x => x.DisplayName).Contains(nestedConfigEntity.DisplayName) || isAlreadyAvailable;
+        var isExistingOrImported = items.Select(x => x.DisplayName).Contains(nestedConfigEntity.DisplayName) || isAlreadyAvailable;
         
-        if (isExistingOrImportedBrush)
+        if (isExistingOrImported)
             return this.GetBrush(this.IsExistingOrImportedColor, ref this.IsExistingOrImportedBrush);
         
         return this.GetBrush(this.IsMissingColor, ref this.IsMissingBrush);

@@ -216,12 +216,12 @@ public class ConfigurationExportImportHandler
   public async Task<int> ImportDataToCurrentMetricSerieFromFile(
     MetricSerie metricSerie)
   {
-    string saveToFilePath;
+    string importFilePath;
     
     var settingsDir = GetSettingsDir([]);
 
     var filePathSelected = GetFilePathByDialog(
-      FileDialogType.Open, settingsDir, "", out saveToFilePath, 
+      FileDialogType.Open, settingsDir, "", out importFilePath, 
       PLMPerfData_E);
     if (!filePathSelected)
     {
@@ -232,14 +232,14 @@ public class ConfigurationExportImportHandler
     DataExportModel exportModel = null;
     try
     {
-      await using var fileStream = new FileStream(saveToFilePath,
+      await using var fileStream = new FileStream(importFilePath,
         FileMode.Open, FileAccess.Read, FileShare.Read, 
         bufferSize: 16348, FileOptions.Asynchronous);
       
       // Wrap with GZip compression if file extension is .gz
       await using var gzipStream = new GZipStream(fileStream, CompressionMode.Decompress);
       
-      var inputStream = saveToFilePath.EndsWith(".gz")
+      var inputStream = importFilePath.EndsWith(".gz")
         ? gzipStream 
         : (Stream)fileStream;
       
@@ -255,7 +255,7 @@ public class ConfigurationExportImportHandler
     {
       WpfMessageBox.Show(
         Dialogs.GetMainWindow(), 
-        $"Failed to load import file '{saveToFilePath}'\n" +
+        $"Failed to load import file '{importFilePath}'\n" +
         $"{e.Message}", $"Import metric data", MessageBoxButton.OK,
         MessageBoxImage.Error, exception: e);
       return -1;
@@ -629,11 +629,11 @@ public class ConfigurationExportImportHandler
     var fileBaseName = entityTypeCurr.Name;
     
     // Check if we want to export a collection for multiple/all Configurations
-    var scriptPathDelim = ParsePath_N(ParsePath_DP(baseDir));
+    var scriptFolderName = ParsePath_N(ParsePath_DP(baseDir));
     // Any segment other than "10-JobScripts" is prefixed, giving "<segment>_<type name>".
-    if (scriptPathDelim != "10-JobScripts")
+    if (scriptFolderName != "10-JobScripts")
     {
-      fileBaseName = scriptPathDelim + "_" + entityTypeCurr.Name;
+      fileBaseName = scriptFolderName + "_" + entityTypeCurr.Name;
     }
 
     return fileBaseName;
@@ -697,8 +697,7 @@ public class ConfigurationExportImportHandler
 
     foreach (var entity in configEntities)
     {
-      var objectEntity = (object)entity;
-      var type = objectEntity.GetType();
+      var type = entity.GetType();
       var typeName = type.Name;
 
       if (!entitiesByType.ContainsKey(typeName))
@@ -707,15 +706,14 @@ public class ConfigurationExportImportHandler
       }
 
       var json =
-        JsonSerializer.Serialize(objectEntity, type);
+        JsonSerializer.Serialize(entity, type);
       
       // Add to the corresponding list
       entitiesByType[typeName].Add(json);
     }
 
     // Start JSON construction
-    string exportString =
-      $$"""
+    return $$"""
         {
             "Exported at": "{{DateTimeForFileExtend(DateTime.Now, DateTimeFormat_enum.YYYY_MM_DD_HH_MM_SS)}}",
             "Exported by": "{{Environment.UserName}}",
@@ -743,8 +741,6 @@ public class ConfigurationExportImportHandler
             ]
         }
         """;
-
-    return exportString;
   }
 
   /// <summary>
@@ -995,13 +991,13 @@ public class ConfigurationExportImportHandler
     ConfigurationEntity entity, string json, string jsonPropertyName, 
     Action<Guid?> setIdAction)
   {
-    if (TryGetJsonId(json, jsonPropertyName, out var jobClientId))
+    if (TryGetJsonId(json, jsonPropertyName, out var id))
     {
       // Update entity with the ID to assign it in the next step
-      entity?.SetId(jobClientId);
+      entity?.SetId(id);
   
       // Update reference to ID
-      setIdAction(jobClientId);
+      setIdAction(id);
     }
   }
   #endregion
@@ -1364,13 +1360,13 @@ public class ConfigurationExportImportHandler
     try
     {
       var fileSelectedForImport = 
-        GetFilePathByDialog(FileDialogType.Open, baseDir, "", out var saveToFilePath);
+        GetFilePathByDialog(FileDialogType.Open, baseDir, "", out var filePath);
       if (!fileSelectedForImport)
       {
         return string.Empty;
       }
 
-      return File.ReadAllText(saveToFilePath);
+      return File.ReadAllText(filePath);
     }
     catch (IOException ex)
     {
@@ -1461,7 +1457,7 @@ public class ConfigurationExportImportHandler
 
   private bool GetFilePathByDialog(
     FileDialogType dialogType, string baseDir, string fileBaseName, 
-    out string saveToFilePath, string defaultExtension = PLMPerfSettings_E)
+    out string filePath, string defaultExtension = PLMPerfSettings_E)
   {
     try
     {
@@ -1526,7 +1522,7 @@ public class ConfigurationExportImportHandler
 
       var result = dialog.ShowDialog();
 
-      saveToFilePath = dialog.FileName;
+      filePath = dialog.FileName;
 
       return result == true;
     }
@@ -1537,7 +1533,7 @@ public class ConfigurationExportImportHandler
       WpfMessageBox.Show(e.Message,
         "Failed to show save file dialog", MessageBoxButton.OK,
         MessageBoxImage.Warning, null, e);
-      saveToFilePath = "";
+      filePath = "";
       return false;
     }
   }

@@ -308,14 +308,14 @@ namespace PLMPerformanceAnalytics.ViewModels
             try
             {
                 // Delete associated entities first
-                foreach (var variantViewModel in toDeleteCollection)
+                foreach (var viewModelToDelete in toDeleteCollection)
                 {
                     // This is set before each record's deletes and cleared after they succeed, so
                     // on failure it names the record that threw. It stays null if the failure
                     // comes from the status/cache loop or from Commit, and the dialog title then
                     // ends without a name.
-                    exceptionCausingViewModel = variantViewModel;
-                    var metricSerie = variantViewModel.AbstractEntity as MetricSerie;
+                    exceptionCausingViewModel = viewModelToDelete;
+                    var metricSerie = viewModelToDelete.AbstractEntity as MetricSerie;
 
                     // The graph's metrics are deleted first, in the same transaction as the graph,
                     // so a failure on either rolls back both.
@@ -324,8 +324,8 @@ namespace PLMPerformanceAnalytics.ViewModels
                         DeleteAssociatedMetrics(metricSerie, deleteOptions);
                     }
 
-                    Repository.Delete(variantViewModel.AbstractEntity, true, deleteOptions);
-                    deletedConfigurationEntities.Add(variantViewModel.AbstractEntity);
+                    Repository.Delete(viewModelToDelete.AbstractEntity, true, deleteOptions);
+                    deletedConfigurationEntities.Add(viewModelToDelete.AbstractEntity);
                     exceptionCausingViewModel = null;
                 }
                 // This runs only once every delete in the transaction has succeeded. Status and

@@ -129,10 +129,10 @@ namespace PLMPerformanceAnalytics.ViewModels
         return utcPeriodOfTimeToAdd;
       }
 
-      var utcBeginToAdd = new[] { CurrentUtcPeriodOfTime.BeginUtc, utcPeriodOfTimeToAdd.BeginUtc }.Min();
-      var utcEndToAdd = new[] { CurrentUtcPeriodOfTime.EndUtc, utcPeriodOfTimeToAdd.EndUtc }.Max();
+      var utcBegin = new[] { CurrentUtcPeriodOfTime.BeginUtc, utcPeriodOfTimeToAdd.BeginUtc }.Min();
+      var utcEnd = new[] { CurrentUtcPeriodOfTime.EndUtc, utcPeriodOfTimeToAdd.EndUtc }.Max();
 
-      return new PeriodOfTime(utcBeginToAdd, utcEndToAdd, TimeZoneInfoSource.UtcTimeZoneInfo);
+      return new PeriodOfTime(utcBegin, utcEnd, TimeZoneInfoSource.UtcTimeZoneInfo);
     }
 
 
@@ -469,7 +469,7 @@ namespace PLMPerformanceAnalytics.ViewModels
 
     private ListCollectionView CreateAveragesChartDataCollectionView()
     {
-      var collectionView = new ListCollectionView(metricStatisticsRows)
+      return new ListCollectionView(metricStatisticsRows)
       {
         CustomSort = new MetricDataViewModelBase.SortComparer(),
         Filter = item =>
@@ -480,8 +480,6 @@ namespace PLMPerformanceAnalytics.ViewModels
           return Equals(viewModel.MetricSerie.ResultValueSpecification, SelectedResultValueSpecificationForAveragesChartData) && viewModel.VisualState.IsSelectedAsActive;
         },
       };
-
-      return collectionView;
     }
 
     /// <summary>

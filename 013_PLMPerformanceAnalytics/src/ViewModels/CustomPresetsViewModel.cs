@@ -189,7 +189,7 @@ public abstract class CustomPresetsViewModel<
     /// </summary>
     SettingsOptions AsyncSettingsOptions(TPreset? preset = null)
     {
-        var instanceName = (preset as CustomPreset)?.Id.ToString();
+        var instanceName = preset?.Id.ToString();
         var settingsOptions = SettingsOptions.Async().WithInstanceName(instanceName);
 
         if (MeasurementProfileId.HasValue)
@@ -199,7 +199,7 @@ public abstract class CustomPresetsViewModel<
     }
     SettingsOptions SynchronousSettingsOptions(TPreset? preset = null)
     {
-        var instanceName = (preset as CustomPreset)?.Id.ToString();
+        var instanceName = preset?.Id.ToString();
         var settingsOptions = SettingsOptions.Synchronously().WithInstanceName(instanceName);
 
         if (MeasurementProfileId.HasValue)

@@ -45,8 +45,8 @@ public class EventsViewModel : ViewModelBase
     /// </summary>
     public async Task InitializeAsync()
     {
-        var databaseAccessOptions = new EventsRepository.GetByConditions(IsVisible: true, this.MeasurementProfile, true, PeriodOfTime: null);
-        var eventEntities = await Session.GetContext().Events.GetBy(databaseAccessOptions);
+        var conditions = new EventsRepository.GetByConditions(IsVisible: true, this.MeasurementProfile, true, PeriodOfTime: null);
+        var eventEntities = await Session.GetContext().Events.GetBy(conditions);
         this.InitializeEvents(eventEntities);
     }
 

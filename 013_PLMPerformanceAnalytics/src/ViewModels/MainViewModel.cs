@@ -40,7 +40,7 @@ public class MainViewModel : ViewModelBase
     private readonly bool viewModelIsInitializing;
     private MeasurementProfile? measurementProfile;
     public string? windowTitle;
-    private bool showYAxisMaximumValueAutoRange;
+    private bool yAxisMaximumValueAutoRange;
     private bool showPerformanceStandardDeviationRangeArea;
     private bool showPingStandardDeviationRangeArea;
     private DateTime utcFromTimestamp = DateTime.UtcNow.Date;
@@ -222,15 +222,15 @@ public class MainViewModel : ViewModelBase
     
     public bool YAxisMaximumValueAutoRange
     {
-        get => this.showYAxisMaximumValueAutoRange;
+        get => this.yAxisMaximumValueAutoRange;
         set
         {
-            if (this.showYAxisMaximumValueAutoRange == value)
+            if (this.yAxisMaximumValueAutoRange == value)
             {
                 return;
             }
             
-            this.showYAxisMaximumValueAutoRange = value;
+            this.yAxisMaximumValueAutoRange = value;
             OnPropertyChanged();
         }
     }
@@ -497,9 +497,8 @@ public class MainViewModel : ViewModelBase
         }
     }
     /// <summary>
-    /// Covers the min and max timestamps of the series selected as active. Despite their names, the
-    /// returned values are in the view time zone with unspecified kind, which is what
-    /// SetPeriodOfTime expects.
+    /// Covers the min and max timestamps of the series selected as active. The returned values are
+    /// in the view time zone with unspecified kind, which is what SetPeriodOfTime expects.
     /// </summary>
     private async Task<(DateTime, DateTime)> GetViewFromToDateTimeOfAllAvailableData()
     {
@@ -507,10 +506,10 @@ public class MainViewModel : ViewModelBase
         
         using var context = Session.GetContext();
         var (combinedUtcMetricsPeriodOfTime, _) = await context.Metrics.GetMinMaxMetricTimestamps(loadedMetricSeries);
-        var utcPeriodOfTime = combinedUtcMetricsPeriodOfTime.ToTimeZonePeriodOfTime(this.ViewTimeZone);
-        var utcFromDateTime = utcPeriodOfTime.Begin.ToUnspecifiedDateTimeKind();
-        var utcToDateTime = utcPeriodOfTime.End.ToUnspecifiedDateTimeKind();
-        return (utcFromDateTime, utcToDateTime);
+        var viewPeriodOfTime = combinedUtcMetricsPeriodOfTime.ToTimeZonePeriodOfTime(this.ViewTimeZone);
+        var viewFromDateTime = viewPeriodOfTime.Begin.ToUnspecifiedDateTimeKind();
+        var viewToDateTime = viewPeriodOfTime.End.ToUnspecifiedDateTimeKind();
+        return (viewFromDateTime, viewToDateTime);
     }
     
     /// <summary>
@@ -608,15 +607,15 @@ public class MainViewModel : ViewModelBase
         var combinedUtcToDateTime = combinedMissingUtcPeriodOfTimes.Any()
                                       ? combinedMissingUtcPeriodOfTimes.Max(x => x.EndUtc)
                                       : this.utcMinDateTime;
-        var combinedJustLoadedPeriodOfTime = combinedUtcToDateTime.Subtract(combinedUtcFromDateTime);
+        var combinedDuration = combinedUtcToDateTime.Subtract(combinedUtcFromDateTime);
         
         // Example: in Automatic mode a combined span of 8 days loads daily aggregates, while 7
         // days or less loads raw metrics. KeepAsCurrent follows the data already shown and falls
         // back to the same 7-day rule when nothing is loaded.
         bool loadAggregatedMetrics = aggregationMode switch
         {
-            ChartViewMetricsAggregationMode.Automatic => combinedJustLoadedPeriodOfTime.TotalDays>7,
-            ChartViewMetricsAggregationMode.KeepAsCurrent => this.ContentViewModel.IsAggregatedMetrics ?? combinedJustLoadedPeriodOfTime.TotalDays>7,
+            ChartViewMetricsAggregationMode.Automatic => combinedDuration.TotalDays>7,
+            ChartViewMetricsAggregationMode.KeepAsCurrent => this.ContentViewModel.IsAggregatedMetrics ?? combinedDuration.TotalDays>7,
             ChartViewMetricsAggregationMode.NotAggregated => false,
             ChartViewMetricsAggregationMode.AggregatedByDays => true,
             _ => throw new ArgumentOutOfRangeException(nameof(aggregationMode), aggregationMode, null)
@@ -1109,7 +1108,7 @@ public class MainViewModel : ViewModelBase
             
             // The filter selects elements to remove, not to keep. Names are compared
             // case-insensitively.
-            Func<XElement, bool> includeFilter = customizationSet switch
+            Func<XElement, bool> isPartToRemove = customizationSet switch
                                 {
                                     XamDataGridCustomizationSet.DisplayPresets => (XElement x) => !x.Name.LocalName.EqualsAnyOfIgnoringCase("sortedFields", "recordFilters"),
                                     XamDataGridCustomizationSet.GridLayout => (XElement x) => x.Name.LocalName.EqualsAnyOfIgnoringCase("sortedFields", "recordFilters"),
@@ -1117,7 +1116,7 @@ public class MainViewModel : ViewModelBase
                                 };
             
             var fieldLayoutElement = document.Root.Descendants("fieldLayout").FirstOrDefault();
-            var descendantsToRemove = fieldLayoutElement?.Elements().Where(includeFilter).ToList();
+            var descendantsToRemove = fieldLayoutElement?.Elements().Where(isPartToRemove).ToList();
             descendantsToRemove ??= new List<XElement>();
             foreach (var toRemove in descendantsToRemove)
             {
@@ -1128,7 +1127,7 @@ public class MainViewModel : ViewModelBase
             {
                 var currentXmlRootElement = XDocument.Parse(currentXml).Root;
                 var currentTargetParentElement = currentXmlRootElement?.Descendants("fieldLayout").FirstOrDefault();
-                var currentSubElementsToMask = currentTargetParentElement?.Elements().Where(includeFilter).ToList();
+                var currentSubElementsToMask = currentTargetParentElement?.Elements().Where(isPartToRemove).ToList();
                 currentSubElementsToMask ??= new List<XElement>();
                 foreach (var elementToMask in currentSubElementsToMask)
                 {
@@ -1138,8 +1137,7 @@ public class MainViewModel : ViewModelBase
                 }
             }
             
-            var preparedXml = document.ToString();
-            return preparedXml;
+            return document.ToString();
         }
         catch (Exception)
         {

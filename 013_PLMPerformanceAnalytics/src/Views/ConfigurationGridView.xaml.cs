@@ -254,9 +254,7 @@ namespace PLMPerformanceAnalytics.Views
 
             // Uses the simple type name, so two entity types with the same name in different
             // namespaces share one layout.
-            var instanceName = viewModel.EntityType.Name;
-
-            return instanceName;
+            return viewModel.EntityType.Name;
         }
 
         private void OnEditModeStarting(object sender, EditModeStartingEventArgs e)

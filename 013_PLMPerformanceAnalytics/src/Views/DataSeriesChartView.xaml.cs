@@ -60,7 +60,6 @@ public partial class DataSeriesChartView : UserControl
         var behaviors = Microsoft.Xaml.Behaviors.Interaction.GetBehaviors(XamDataChart);
         // Without such a behavior attached in XAML, null is handed back; with several, only the
         // first is used.
-        var zap = behaviors.OfType<XamDataChartZoomAndPanBehavior>().FirstOrDefault();
-        e.RequestedBehavior = zap;
+        e.RequestedBehavior = behaviors.OfType<XamDataChartZoomAndPanBehavior>().FirstOrDefault();
     } // XamDataChartZoomAndPanBehaviorRequestHandler(object?, MainViewModel.RequestXamDataChartZoomAndPanBehaviorEventArgs)
 } // DataSeriesChartView

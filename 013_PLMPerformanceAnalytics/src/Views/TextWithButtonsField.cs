@@ -78,8 +78,8 @@ namespace PLMPerformanceAnalytics.Views
             {
                 // Only the edit template of an editable field is TwoWay with a writable text box;
                 // every other case is OneWay and read-only.
-                var useTransparentMode = isReadOnly || !editMode;
-                var bindingMode = useTransparentMode ? BindingMode.OneWay : BindingMode.TwoWay;
+                var isTextReadOnly = isReadOnly || !editMode;
+                var bindingMode = isTextReadOnly ? BindingMode.OneWay : BindingMode.TwoWay;
                 var binding = new Binding("(igEditors:TemplateEditor.Editor).Value")
                 {
                     RelativeSource = RelativeSource.Self,
@@ -103,7 +103,7 @@ namespace PLMPerformanceAnalytics.Views
                 // buttons.
                 var textBoxFactory = new FrameworkElementFactory(typeof(TextBox));
                 textBoxFactory.SetBinding(TextBox.TextProperty, binding);
-                textBoxFactory.SetValue(TextBox.IsReadOnlyProperty, useTransparentMode);
+                textBoxFactory.SetValue(TextBox.IsReadOnlyProperty, isTextReadOnly);
                 textBoxFactory.SetValue(Control.BorderThicknessProperty, new Thickness(0));
                 // Only the display template is transparent, so the cell reads as plain text until
                 // edited.

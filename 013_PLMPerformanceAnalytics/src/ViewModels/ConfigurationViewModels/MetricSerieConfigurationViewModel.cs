@@ -539,11 +539,11 @@ namespace PLMPerformanceAnalytics.ViewModels.ConfigurationViewModels
         /// iterator is lazy, so the preferences are read when enumeration starts, not when the
         /// method is called.
         /// </summary>
-        protected new static IEnumerable<(Field field, string label)> GetDataGridFields()
+        protected new static IEnumerable<(Field field, string category)> GetDataGridFields()
         {
             MetricStatisticsGridPreferences preferences = MetricStatisticsGridPreferencesProvider.Get.Instance;
             
-            (Field field, string label) fieldTuple;
+            (Field field, string category) fieldTuple;
 
             // The Id column is still produced but collapsed. It stays available to bindings and
             // lookups while being hidden from users.

@@ -293,10 +293,10 @@ namespace PLMPerformanceAnalytics.ViewModels.ConfigurationViewModels
         }
 
         /// <summary>
-        /// Produces one (field, header) pair per property, in the order yielded. A property left
+        /// Produces one (field, category) pair per property, in the order yielded. A property left
         /// out here gets no grid column. Each property is named by a lambda, not by a string.
         /// </summary>
-        protected static IEnumerable<(Infragistics.Windows.DataPresenter.Field field, string header)> GetDataGridFields()
+        protected static IEnumerable<(Infragistics.Windows.DataPresenter.Field field, string category)> GetDataGridFields()
         {
             yield return CreateDataGridFieldForProperty((ResultValueSpecificationConfigurationViewModel p) => p.UnitName);
             yield return CreateDataGridFieldForProperty((ResultValueSpecificationConfigurationViewModel p) => p.UnitShortName);

@@ -345,7 +345,7 @@ namespace PLMPerformanceAnalytics.ViewModels.ConfigurationViewModels
         /// DbPassword yields a column that always shows the mask. ScriptParameters is yielded last,
         /// although it is declared earlier in the class.
         /// </summary>
-        protected static IEnumerable<(Infragistics.Windows.DataPresenter.Field field, string header)> GetDataGridFields()
+        protected static IEnumerable<(Infragistics.Windows.DataPresenter.Field field, string category)> GetDataGridFields()
         {
             yield return CreateDataGridFieldForProperty((SiteDefinitionConfigurationViewModel p) => p.SiteId);
             yield return CreateDataGridFieldForProperty((SiteDefinitionConfigurationViewModel p) => p.IsEnabled);
