@@ -389,13 +389,13 @@ namespace VALSALOR.Tools.ProcessMonitoring {
                     // survive the split on ';', so unescaped separators are first swapped for this
                     // character and the split is done on it. Input that already contains this
                     // character would be split there too.
-                    var word = Convert.ToChar(250);
+                    var tempSeparator = Convert.ToChar(250);
                     // Order matters here. "\;" is first parked as "\\:", then every remaining ';'
                     // becomes the temporary separator, and then the parked form is turned back
                     // into a plain ';'. For "mask;a\;b;c" the result is ["a;b", "c"]. A literal
                     // "\\:" in the input would also come out as ';'.
-                    return new StringBuilder(fileContainsString.Substring(indexOf)).Replace(@"\;", @"\\:").Replace(";", word.ToString()).Replace(@"\\:", ";")
-                        .ToString().Split(word);
+                    return new StringBuilder(fileContainsString.Substring(indexOf)).Replace(@"\;", @"\\:").Replace(";", tempSeparator.ToString()).Replace(@"\\:", ";")
+                        .ToString().Split(tempSeparator);
                 }
                 else
                 {

@@ -143,7 +143,7 @@ namespace VALSALOR.Tools.ProcessMonitoring {
               DateTime currDtTm_lp = System.DateTime.Now;
               // Rebuilds the timestamp from its parts; this drops sub-millisecond ticks, so gaps
               // and printed times work in whole milliseconds.
-              currDtTm_lp = new System.DateTime(currDtTm_lp.Year, currDtTm_lp.Month, currDtTm_lp.Day, currDtTm_lp.Hour, currDtTm_lp.Minute, currDtTm_lp.Second, Convert.ToInt32(Math.Round(Convert.ToDecimal(currDtTm_lp.Millisecond), 3)));
+              currDtTm_lp = new System.DateTime(currDtTm_lp.Year, currDtTm_lp.Month, currDtTm_lp.Day, currDtTm_lp.Hour, currDtTm_lp.Minute, currDtTm_lp.Second, currDtTm_lp.Millisecond);
               // A gap is reported only after a first line exists and when the threshold is not -1;
               // a threshold of 0 reports a gap before every line.
               if(lastWriteTime.CompareTo(System.DateTime.MinValue) > 0 && clArgs.duraTimeSpanIfGreaterThen > -1) {
@@ -245,13 +245,13 @@ namespace VALSALOR.Tools.ProcessMonitoring {
       try {
         // With no arguments cmdArgsOK stays false and usage help is printed instead of monitoring.
         if(args.Length > 0) {
-          CommandLine.CommandLineParserSettings clpArgs = new CommandLine.CommandLineParserSettings();
-          clpArgs.CaseSensitive = false;
+          CommandLine.CommandLineParserSettings parserSettings = new CommandLine.CommandLineParserSettings();
+          parserSettings.CaseSensitive = false;
           // Options are matched without regard to case, and mutually exclusive options are
           // enforced by the parser.
-          clpArgs.MutuallyExclusive = true;
+          parserSettings.MutuallyExclusive = true;
 
-          CommandLine.CommandLineParser clArgsCmdParser = new CommandLine.CommandLineParser(clpArgs);
+          CommandLine.CommandLineParser clArgsCmdParser = new CommandLine.CommandLineParser(parserSettings);
           cmdArgsOK = clArgsCmdParser.ParseArguments(args, clArgs);
         }
 
@@ -325,7 +325,6 @@ namespace VALSALOR.Tools.ProcessMonitoring {
             windowWidth = Console.WindowWidth;
           } catch(Exception ex) {
             ProjectData.SetProjectError(ex);
-            Exception writeLineEx = ex;
             windowWidth = 80;
             ProjectData.ClearProjectError();
           }
@@ -335,7 +334,6 @@ namespace VALSALOR.Tools.ProcessMonitoring {
         }
       } catch(Exception ex) {
         ProjectData.SetProjectError(ex);
-        Exception writeLineEx = ex;
         Console.Write("ex.Source.: {0}", ex.Source);
         Console.Write("ex.Message: {0}", ex.Message);
         ProjectData.ClearProjectError();
@@ -469,7 +467,7 @@ namespace VALSALOR.Tools.ProcessMonitoring {
       List<string> ignoreList_lp = new List<string>();
 
       if(!string.IsNullOrEmpty(clArgs.fileTailLines_ignoreList)) {
-        char[] stringSeparators = ";".ToCharArray().ToArray();
+        char[] stringSeparators = ";".ToCharArray();
         // "\;" stands for a literal semicolon: it is masked before the split on ";" and put back
         // afterwards. Example: "a\;b;c" gives "a;b" and "c". Empty entries are dropped.
         string[] ignoreListSplt_lp = (clArgs.fileTailLines_ignoreList.Replace("\\;", "[ESC_SEMICOLON]")).Split(stringSeparators, StringSplitOptions.RemoveEmptyEntries);
@@ -509,9 +507,8 @@ namespace VALSALOR.Tools.ProcessMonitoring {
           System.IO.File.AppendAllLines(clArgs.tailTextFile_log, new string[] { line_p });
         } catch(Exception ex) {
           ProjectData.SetProjectError(ex);
-          Exception writeLineEx = ex;
           Console.WriteLine(string.Format("Exception on writing line to logfile [{0}]", clArgs.tailTextFile_log));
-          Console.WriteLine(writeLineEx.ToString());
+          Console.WriteLine(ex.ToString());
           ProjectData.ClearProjectError();
         }
       }

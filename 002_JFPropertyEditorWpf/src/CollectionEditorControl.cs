@@ -346,8 +346,8 @@ public partial class CollectionEditorControl : UserControl
     private object GetPreviousOrNextItem(object relativeItem)
     {
         object previousItem = null;
-        object nextItem = null;
-        object newSelectedItem = null;
+        object itemBefore = null;
+        object itemAfter = null;
         bool found = false;
         var thisItemsCollectionView = ItemsCollectionView;
         if (thisItemsCollectionView == null)
@@ -361,20 +361,20 @@ public partial class CollectionEditorControl : UserControl
             if (item == relativeItem)
             {
                 found = true;
-                nextItem = previousItem;
-                newSelectedItem = null;
+                itemBefore = previousItem;
+                itemAfter = null;
             }
             else
             {
                 previousItem = item;
-                if (found && newSelectedItem == null)
+                if (found && itemAfter == null)
                 {
-                    newSelectedItem = item;
+                    itemAfter = item;
                 }
             }
         }
 
-        return newSelectedItem ?? nextItem;
+        return itemAfter ?? itemBefore;
     }
 
     private ActionCommand<string> defaultVaulesImportCommand;

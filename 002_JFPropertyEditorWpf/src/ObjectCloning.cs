@@ -24,7 +24,7 @@ internal static class ObjectCloning
             return true;
         }
 
-        if (TryCloneByJfToolsICloneObject(source, out clone))
+        if (TryCloneByJfToolsCloneObject(source, out clone))
         {
             return true;
         }
@@ -57,7 +57,7 @@ internal static class ObjectCloning
         }
     }
 
-    private static bool TryCloneByJfToolsICloneObject(object source, out object? clone)
+    private static bool TryCloneByJfToolsCloneObject(object source, out object? clone)
     {
         clone = null;
         try

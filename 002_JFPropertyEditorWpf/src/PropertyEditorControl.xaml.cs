@@ -44,25 +44,25 @@ public partial class PropertyEditorControl
     /// </summary>
     private static object? SelectedObjectCoerceValueCallback(DependencyObject d, object? newValue)
     {
-        var dataTemplateProviderControl = (PropertyEditorControl)d;
+        var control = (PropertyEditorControl)d;
 
         //remove current property editor definition for each property to get default behavior back
-        dataTemplateProviderControl.CollectionEditorDefinition.TargetProperties ??= [];
-        dataTemplateProviderControl.PasswordEditorDefinition.TargetProperties ??= [];
+        control.CollectionEditorDefinition.TargetProperties ??= [];
+        control.PasswordEditorDefinition.TargetProperties ??= [];
 
-        dataTemplateProviderControl.CollectionEditorDefinition.TargetProperties.Clear();
-        dataTemplateProviderControl.PasswordEditorDefinition.TargetProperties.Clear();
+        control.CollectionEditorDefinition.TargetProperties.Clear();
+        control.PasswordEditorDefinition.TargetProperties.Clear();
 
         var propertyGridEditorDefinitions =
-            dataTemplateProviderControl.PropertyGridControl.EditorDefinitions.ToList();
+            control.PropertyGridControl.EditorDefinitions.ToList();
 
         foreach (var propertyGridEditorDefinition in propertyGridEditorDefinitions)
         {
             if (!Equals(propertyGridEditorDefinition,
-                    dataTemplateProviderControl.CollectionEditorDefinition) &&
-                !Equals(propertyGridEditorDefinition, dataTemplateProviderControl.PasswordEditorDefinition))
+                    control.CollectionEditorDefinition) &&
+                !Equals(propertyGridEditorDefinition, control.PasswordEditorDefinition))
             {
-                dataTemplateProviderControl.PropertyGridControl.EditorDefinitions.Remove(
+                control.PropertyGridControl.EditorDefinitions.Remove(
                     propertyGridEditorDefinition);
             }
         }
@@ -81,7 +81,7 @@ public partial class PropertyEditorControl
             if (propertyInfo.TryGetAttribute<PasswordPropertyTextAttribute>(out var passwordPropertyTextAttribute) &&
                 passwordPropertyTextAttribute.Password)
             {
-                dataTemplateProviderControl.PasswordEditorDefinition.TargetProperties.Add(propertyInfo.Name);
+                control.PasswordEditorDefinition.TargetProperties.Add(propertyInfo.Name);
             }
 
             // Every enumerable property except string is edited through the "..." button, which
@@ -89,7 +89,7 @@ public partial class PropertyEditorControl
             if (propertyInfo.PropertyType.IsImplementationOf<IEnumerable>() &&
                 propertyInfo.PropertyType != typeof(string))
             {
-                dataTemplateProviderControl.CollectionEditorDefinition.TargetProperties.Add(propertyInfo.Name);
+                control.CollectionEditorDefinition.TargetProperties.Add(propertyInfo.Name);
             }
 
             if (propertyInfo.TryGetAttribute<PropertyValueLookupSourceAttribute>(out var lookupSourceAttribute))
@@ -98,7 +98,7 @@ public partial class PropertyEditorControl
 
                 // A lookup source that cannot be resolved throws here, inside the coerce callback,
                 // so assigning SelectedObject fails.
-                AddLookupEditorDefinition(dataTemplateProviderControl, propertyInfo, data!);
+                AddLookupEditorDefinition(control, propertyInfo, data!);
             }
 
             hasAttribute_PropertyOrder |= propertyInfo.HasAttribute<PropertyOrderAttribute>();
@@ -114,12 +114,12 @@ public partial class PropertyEditorControl
         if (hasAttribute_PropertyOrder && !hasAttribute_PropertySortOrderAttribute &&
             !hasAttribute_PropertySortOrderAttribute_fromLib)
         {
-            dataTemplateProviderControl.PropertyGridControl.PropertySortComparer =
+            control.PropertyGridControl.PropertySortComparer =
                 new PropertySortComparer();
         }
         else
         {
-            dataTemplateProviderControl.PropertyGridControl.PropertySortComparer = null;
+            control.PropertyGridControl.PropertySortComparer = null;
         }
 
         return newValue;

@@ -23,14 +23,14 @@ public class PropertySortComparer : IComparer<PropertyGridPropertyItem>
     ///     Ist sie noch nicht im Cache, wird sie über den PropertySorter ermittelt und im Cache gecached.
     /// </summary>
     /// <param name="obj">Objekt, dessen Property-Reihenfolge ermittelt werden soll.</param>
-    private static Dictionary<string, int> GetPropertyDescriptorCollectionFor(object obj)
+    private static Dictionary<string, int> GetPropertyOrderFor(object obj)
     {
         // The cache is keyed by runtime type, so the order is computed once per type and shared by
         // all instances and threads.
-        return cache.GetOrAdd(obj.GetType(), static (_, o) => BuildPropertyDescriptorCollectionFor(o), obj);
+        return cache.GetOrAdd(obj.GetType(), static (_, o) => BuildPropertyOrderFor(o), obj);
     }
 
-    private static Dictionary<string, int> BuildPropertyDescriptorCollectionFor(object obj)
+    private static Dictionary<string, int> BuildPropertyOrderFor(object obj)
     {
         return PropertySorter.GetProperties(obj)
             .OfType<PropertyDescriptor>()
@@ -46,13 +46,13 @@ public class PropertySortComparer : IComparer<PropertyGridPropertyItem>
         }
 
         // Only x's type is looked up, on the assumption that both items belong to the same object.
-        var dictionary = GetPropertyDescriptorCollectionFor(x.SourceObject);
-        if (!dictionary.TryGetValue(x.PropertyName, out int indexX))
+        var propertyOrder = GetPropertyOrderFor(x.SourceObject);
+        if (!propertyOrder.TryGetValue(x.PropertyName, out int indexX))
         {
             indexX = -1;
         }
 
-        if (!dictionary.TryGetValue(y.PropertyName, out int indexY))
+        if (!propertyOrder.TryGetValue(y.PropertyName, out int indexY))
         {
             indexY = -1;
         }

@@ -39,7 +39,7 @@ namespace Valsalor.InfoSys
         private readonly JF_Appl_DebugSetting_cls debugSettings;
         private readonly int printTimer_ms;
         private readonly Timer printTimer;
-        private readonly ExApi ex;
+        private readonly ExApi exApi;
 
         private readonly object stateLock = new object();
         private readonly object applyLock = new object();
@@ -79,14 +79,14 @@ namespace Valsalor.InfoSys
             debugSettings = DebugSettings_p;
             printTimer_ms = printTimer_ms_p;
             printTimer = new Timer( _ => Flush( false ) );
-            ex = new ExApi( this );
+            exApi = new ExApi( this );
         }
 
         protected abstract TextBoxControlWrapper<TTextBox> GetTextBoxControlWrapper( TTextBox controlInstance );
 
         protected abstract StatusBarControlWrapper<TStatusBar> GetStatusBarControlWrapper( TStatusBar controlInstance );
 
-        public IInfoSysEx Ex => ex;
+        public IInfoSysEx Ex => exApi;
 
         /// <summary>When set, everything printed is also logged through NLog (logger "InfoSys", level Info).</summary>
         public bool NLogOutputIsEnabled { get; set; } = true;

@@ -284,7 +284,9 @@ public record ObjectFieldDefinition<T>
     public string GetSqlDbTypeLiteral()
     {
         // Based on https://learn.microsoft.com/en-us/sql/t-sql/data-types/data-types-transact-sql
-        string dataType = SqlDbType switch
+        // Types without a size or precision are emitted under their enum member name, for example
+        // "Int" or "UniqueIdentifier". SQL Server type names are case-insensitive.
+        return SqlDbType switch
         {
             SqlDbType.Binary or SqlDbType.VarBinary
                 => GetDataTypeNameWithMaxLength(SqlDbType, MaxLength),
@@ -298,10 +300,6 @@ public record ObjectFieldDefinition<T>
                 => "sql_variant",
             _ => $"{SqlDbType}",
         };
-
-        // Types without a size or precision are emitted under their enum member name, for example
-        // "Int" or "UniqueIdentifier". SQL Server type names are case-insensitive.
-        return dataType;
     }
 
     /// <summary>

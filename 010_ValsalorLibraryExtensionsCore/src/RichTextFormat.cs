@@ -107,9 +107,7 @@ namespace Valsalor.Library.Extensions.Core
 		{
 			try
 			{
-				rtf = ConvertImages( rtf, TargetImageFormat.Metafile );
-
-				return rtf;
+				return ConvertImages( rtf, TargetImageFormat.Metafile );
 			}
 			catch ( Exception )
 			{
@@ -152,7 +150,7 @@ namespace Valsalor.Library.Extensions.Core
 
 			foreach ( string fontDef in fontsDef )
 			{
-				var find = findFontsNamesRegex.Matches( fontDef )
+				var fontIsUsed = findFontsNamesRegex.Matches( fontDef )
 				                              .OfType<Match>()
 				                              .Select( x => x.Value )
 				                              .ToList()
@@ -160,7 +158,7 @@ namespace Valsalor.Library.Extensions.Core
 				                              .Select( x => new Regex( x, RegexOptions.Singleline | RegexOptions.IgnoreCase ) )
 				                              .Any( r => r.IsMatch( rtfContent ) );
 
-				if ( find )
+				if ( fontIsUsed )
 				{
 					keepFonts.Add( fontDef );
 				}
@@ -177,15 +175,11 @@ namespace Valsalor.Library.Extensions.Core
 			}
 			sb.AppendLine( "}" );
 			sb.Append( rtf.Substring( fontTableMatch.Index + fontTableMatch.Length ) );
-			rtf = sb.ToString();
-
-			return rtf;
+			return sb.ToString();
 		}
 		private static string RemoveUnwantedSections( string rtf )
 		{
-			rtf = unwantedSectionsRegex.Replace( rtf, "" );
-
-			return rtf;
+			return unwantedSectionsRegex.Replace( rtf, "" );
 		}
 
 		/// <summary>
@@ -306,9 +300,7 @@ namespace Valsalor.Library.Extensions.Core
 			rtfBuilder.Append( hexString );
 			rtfBuilder.Append( rtf.Substring( dataGroup.Index + dataGroup.Length ) );
 
-			string result = rtfBuilder.ToString();
-
-			return result;
+			return rtfBuilder.ToString();
 		}
 
 		private static byte[] HexStringToByteArray( string hexBytes )
@@ -335,10 +327,8 @@ namespace Valsalor.Library.Extensions.Core
 		private static string ByteArrayToHexString( byte[] bytes )
 		{
 			string hexBytes = BitConverter.ToString( bytes ).Replace( "-", "" );
-			string result = fixedLengthSubstringRegex.Replace( hexBytes, "$0\n" )
-			                                         .Trim();
-
-			return result;
+			return fixedLengthSubstringRegex.Replace( hexBytes, "$0\n" )
+			                                .Trim();
 		}
 
 		/// <summary>
@@ -430,7 +420,6 @@ namespace Valsalor.Library.Extensions.Core
 				// the two sizes differ.
 				float scaleX = (float)bitmap.Width / metafileIn.Width;
 				float scaleY = (float)bitmap.Height / metafileIn.Height;
-				int nn = 0;
 
 				if ( ( metafileIn.Width != bitmap.Width ) || ( metafileIn.Height != bitmap.Height ) )
 				{
@@ -438,7 +427,6 @@ namespace Valsalor.Library.Extensions.Core
 					graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
 					graphics.SmoothingMode = SmoothingMode.HighQuality;
 					graphics.ScaleTransform( scaleX, scaleY );
-					nn = 0;
 				}
 
 				if ( UseDebug )
@@ -452,21 +440,21 @@ namespace Valsalor.Library.Extensions.Core
 					debugInfo.AppendLine( $"ScaleTransform scaleX: {scaleX}, scaleY: {scaleY}" );
 				}
 
-				graphics.DrawImage( metafileIn, 0, 0, metafileIn.Width + nn, metafileIn.Height + nn );
+				graphics.DrawImage( metafileIn, 0, 0, metafileIn.Width, metafileIn.Height );
 				graphics.Flush();
 
 				using ( var jpgStream = new MemoryStream() )
 				using ( var pngStream = new MemoryStream() )
 				{
-					var jgpCodec = GetEncoder( ImageFormat.Jpeg );
+					var jpegCodec = GetEncoder( ImageFormat.Jpeg );
 
-					if ( jgpCodec != null )
+					if ( jpegCodec != null )
 					{
 						var qualityEncoder = System.Drawing.Imaging.Encoder.Quality;
 						var encoderParameters = new EncoderParameters( 1 );
 						encoderParameters.Param[0] = new EncoderParameter( qualityEncoder, 98L );
 
-						bitmap.Save( jpgStream, jgpCodec, encoderParameters );
+						bitmap.Save( jpgStream, jpegCodec, encoderParameters );
 					}
 
 					bitmap.Save( pngStream, ImageFormat.Png );
@@ -534,19 +522,19 @@ namespace Valsalor.Library.Extensions.Core
 			{
 				nint hdc = graphics.GetHdc();
 
-				using ( var metafileGraphics = new Metafile( hdc, EmfType.EmfOnly ) )
+				using ( var metafile = new Metafile( hdc, EmfType.EmfOnly ) )
 				{
 					// The device context is needed only to create the metafile. It is released
 					// before a Graphics object is opened on the metafile.
 					graphics.ReleaseHdc( hdc );
-					using ( var tempGraphics = Graphics.FromImage( metafileGraphics ) )
+					using ( var tempGraphics = Graphics.FromImage( metafile ) )
 					{
 						tempGraphics.DrawImage( bitmap, 0, 0, widthPx, heightPx );
 					}
 
 					// GetHenhmetafile hands the handle to the caller, so it is freed with
 					// DeleteEnhMetaFile after the conversion.
-					nint hEmf = metafileGraphics.GetHenhmetafile();
+					nint hEmf = metafile.GetHenhmetafile();
 					// The first call, with a null buffer, returns the required size. The second
 					// call fills a buffer of that size.
 					uint requiredBufferSize = GdipEmfToWmfBits( hEmf

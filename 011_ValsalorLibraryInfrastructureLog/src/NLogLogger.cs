@@ -221,7 +221,7 @@ namespace Valsalor.Library.Infrastructure.Logging
             ChainsawTarget logChainsawTarget = new ChainsawTarget()
             {
                 Name = "Log2Console",
-                Address = "udp://localhost:7071",
+                Address = NLogLoggerConfiguration.Log2ConsoleAddressDefault,
             };
 
             var logAsyncTargetWrapper = new AsyncTargetWrapper(logChainsawTarget)

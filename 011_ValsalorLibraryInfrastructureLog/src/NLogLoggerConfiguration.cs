@@ -42,7 +42,7 @@ namespace Valsalor.Library.Infrastructure.Logging
         /// </summary>
         internal static NLogLoggerConfiguration GetDefault(Assembly callingAssembly)
         {
-            var configuration = new NLogLoggerConfiguration
+            return new NLogLoggerConfiguration
             {
                 UseFileLogging = true,
                 LogDirectory = GetDefaultLogDirectory(callingAssembly),
@@ -50,7 +50,6 @@ namespace Valsalor.Library.Infrastructure.Logging
                 LogFormat = "${longdate} ${pad:padding=-5:inner=${uppercase:${level}}} [TID${pad:padding=4:inner=${threadid}}] ${message} (${logger})${onexception:${newline}                         EXCEPTION DETAILS\\: ${exception:format=type,method:maxInnerExceptionLevel=5:innerFormat=shortType,message,method}${newline}${exception:format=tostring}${newline}}",
                 MinimumLogLevel = LogLevel.Debug, // Create debug log file by default
             };
-            return configuration;
         }
 
         private static string GetDefaultLogDirectory(Assembly callingAssembly)
@@ -83,8 +82,7 @@ namespace Valsalor.Library.Infrastructure.Logging
             var entryAssembly = Assembly.GetEntryAssembly();
             if (entryAssembly != null)
             {
-                var baseName = Path.GetFileNameWithoutExtension(entryAssembly.Location);
-                return baseName;
+                return Path.GetFileNameWithoutExtension(entryAssembly.Location);
             }
 
             return "ProgramName";

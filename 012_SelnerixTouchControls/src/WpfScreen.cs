@@ -53,15 +53,10 @@ namespace Selnerix.TouchControls
 
         private static WpfScreen GetScreenFrom(System.Drawing.Point point)
         {
-            var x = (int)point.X;
-            var y = (int)point.Y;
-
             // A point that lies on no monitor maps to the nearest screen.
-            var screen = Screen.FromPoint(new System.Drawing.Point(x, y));
+            var screen = Screen.FromPoint(point);
 
-            var wpfScreen = new WpfScreen(screen);
-
-            return wpfScreen;
+            return new WpfScreen(screen);
         }
 
         private static System.Drawing.Point GetMousePosition()
