@@ -10,7 +10,6 @@ namespace CommandLine.Text {
     private readonly string heading;
     private readonly List<string> preOptionsLines = new List<string>();
     private readonly List<string> postOptionsLines = new List<string>();
-    private readonly StringBuilder options = new StringBuilder();
     private object optionsObject;
 
     public HelpText(string heading) {

@@ -7,7 +7,7 @@ namespace PLMPerformanceAnalytics.Tests.Data;
 public class AggregationTests
 {
     // 2026-03-02, Berlin is UTC+1: the 23:30 UTC value belongs to the next day there.
-    private static readonly AggregatableMetric[] Series =
+    private static readonly AggregatableMetric[] Metrics =
     [
         new(new DateTime(2026, 3, 2, 10, 0, 0, DateTimeKind.Utc), 2f, TestTimeZones.UtcIndex),
         new(new DateTime(2026, 3, 2, 12, 0, 0, DateTimeKind.Utc), 4f, TestTimeZones.UtcIndex),
@@ -19,12 +19,12 @@ public class AggregationTests
     {
         var metricSerie = new MetricSerie(Guid.NewGuid());
 
-        AggregatedMetrics utcDay = Assert.Single(MetricAggregation.AggregateMetricsForSingleTimeZone(metricSerie, Series, TestTimeZones.Utc));
+        AggregatedMetrics utcDay = Assert.Single(MetricAggregation.AggregateMetricsForSingleTimeZone(metricSerie, Metrics, TestTimeZones.Utc));
         Assert.Equal((new DateTime(2026, 3, 2), 3, 2f, 6f, 4f, 2f), (utcDay.AggregationDate, utcDay.MetricCount, utcDay.MinResultValue, utcDay.MaxResultValue, utcDay.AverageResultValue, utcDay.StandardDeviation));
-        Assert.Equal((Series[0].MeasureTimestampUtc, Series[2].MeasureTimestampUtc), (utcDay.EarliestMeasureTimestampUtc, utcDay.LatestMeasureTimestampUtc));
+        Assert.Equal((Metrics[0].MeasureTimestampUtc, Metrics[2].MeasureTimestampUtc), (utcDay.EarliestMeasureTimestampUtc, utcDay.LatestMeasureTimestampUtc));
         Assert.Same(metricSerie, utcDay.MetricSerie);
 
-        var berlinDays = MetricAggregation.AggregateMetricsForSingleTimeZone(metricSerie, Series, TestTimeZones.Berlin).OrderBy(x => x.AggregationDate).ToList();
+        var berlinDays = MetricAggregation.AggregateMetricsForSingleTimeZone(metricSerie, Metrics, TestTimeZones.Berlin).OrderBy(x => x.AggregationDate).ToList();
         Assert.Equal(new[] { new DateTime(2026, 3, 2), new DateTime(2026, 3, 3) }, berlinDays.Select(x => x.AggregationDate));
         Assert.Equal((2, 3f, 1.4142135f), (berlinDays[0].MetricCount, berlinDays[0].AverageResultValue, berlinDays[0].StandardDeviation));
         Assert.Equal((1, 6f, 0f), (berlinDays[1].MetricCount, berlinDays[1].AverageResultValue, berlinDays[1].StandardDeviation));

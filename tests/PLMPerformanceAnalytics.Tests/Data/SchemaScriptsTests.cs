@@ -110,11 +110,11 @@ public class SchemaScriptsTests
     /// </summary>
     private static object MaterializeRow(Type type, Dictionary<string, Type> columnTypes, IEnumerable<(string Name, string Column)> selected)
     {
-        var row = new DataTable();
+        var table = new DataTable();
         foreach ((string name, string column) in selected)
-            row.Columns.Add(name, columnTypes[column]);
-        row.Rows.Add(row.Columns.Cast<DataColumn>().Select(c => SampleValues[c.DataType]).ToArray());
-        return Assert.Single(new DataTableReader(row).Parse(type));
+            table.Columns.Add(name, columnTypes[column]);
+        table.Rows.Add(table.Columns.Cast<DataColumn>().Select(c => SampleValues[c.DataType]).ToArray());
+        return Assert.Single(new DataTableReader(table).Parse(type));
     }
 
     private static readonly Dictionary<Type, object> SampleValues = new()
