@@ -385,7 +385,7 @@ internal class JobClientConnectionHandler
             }
 
             // process job result here...
-            this.logger.LogInformation("{MessagePrefix}Processing received job result: {ExecutedJobInfoName}", this.MessagePrefix, packetReceived.ExecutedJobInfo.Name);
+            this.logger.LogInformation("{MessagePrefix}Processing received job result: {ExecutedJobInfoName}", this.MessagePrefix, packetReceived.ExecutedJobInfo?.Name);
 
             // The handler is created from the root provider for each result, not inside a scope
             // like the job generator.

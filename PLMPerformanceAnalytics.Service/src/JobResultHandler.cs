@@ -214,7 +214,8 @@ namespace PLMPerformanceAnalytics.Service
 
                             // The generation timestamp from the original job is passed into the
                             // MeasureJobResult constructor. It replaces whatever the executed job
-                            // info carried.
+                            // info carried; a package without one gets one named after the sent job.
+                            jobResultPackage.ExecutedJobInfo ??= new ExecutingJobInfo_cls { Name = jobToExecute.JobName };
                             jobResultPackage.ExecutedJobInfo.JobGenerationTimestampUtc = jobToExecute.JobGenerationTimestampUtc;
                             var results = MeasureJobResults_cls.GetNoResult();
                             results.JobResultCode = "DNF";

@@ -52,14 +52,14 @@ namespace PLMPerformanceAnalytics.Model.EntityDataStatus
 			if (string.IsNullOrEmpty(propertyName)) { return; }
 			if (!DoesPropertyAffectDataStatus(propertyName)) { return; }
 			// Generation only advances on the first change after Unchanged. E.g. at generation 3,
-			// two edits after SetToUnchanged give 4, not 5. The status becomes Dirty whatever it
-			// was before.
+			// two edits after SetToUnchanged give 4, not 5. Only an Unchanged entity becomes Dirty:
+			// a New one stays New and a Deleted one stays Deleted.
 			if (entityStatus == EntityStatus.Unchanged) {
 				long oldGeneration = generation;
 				Interlocked.Increment(ref generation);
 				OnDataStatusChanged(new(entity, oldGeneration, generation));
+				SetEntityStatus(EntityStatus.Dirty);
 			}
-			SetEntityStatus(EntityStatus.Dirty);
 		}
 
 		/// <summary>

@@ -26,7 +26,14 @@ public class EntityRulesTests
 
         recovery.RollbackStatus();
         Assert.Equal((7L, EntityStatus.Unchanged), (status.Generation, status.EntityStatus));
-        Assert.Equal(EntityStatus.New, ((IDataStatusEntity)new MetricSerie(Guid.NewGuid())).GetDataStatus().EntityStatus);
+
+        // An edit leaves a new entity new and a deleted one deleted.
+        var newSerie = new MetricSerie(Guid.NewGuid());
+        newSerie.DisplayName = "new";
+        Assert.Equal(EntityStatus.New, ((IDataStatusEntity)newSerie).GetDataStatus().EntityStatus);
+        status.SetToDeleted();
+        metricSerie.Notes = "after delete";
+        Assert.Equal(EntityStatus.Deleted, status.EntityStatus);
     }
 
     [Fact]
